@@ -1,0 +1,5 @@
+using ALBELOR.Sys.AlignmentChecks;
+
+namespace ALBELOR.AV.Interop.PixFmt
+{
+}

@@ -1,0 +1,16 @@
+#nullable enable
+using System;
+
+namespace ALBELOR.UI.Manager;
+
+internal static class HotReloadManager
+{
+    /// <summary>
+    /// The changed types are ignored; the whole application is told to reload, and nothing happens
+    /// when there is no base instance.
+    /// </summary>
+    public static void UpdateApplication(Type[] types)
+    {
+        Application.BaseInstance?.OnHotReload();
+    }
+}
