@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -150,5 +151,51 @@ public static class LocalizableStringExtension {
         }
         result.Strings[i] = new(language, value);
         return result;
+    }
+}
+
+/// <summary>
+/// The language of the current thread, taken from its UI culture, and the default language that
+/// texts fall back to.
+/// </summary>
+public static class Local {
+    public static Languages DefaultLanguage = Languages.English;
+
+    public static Languages CurrentLanguage {
+        get => GetCultureLanguage(Thread.CurrentThread.CurrentUICulture);
+        set => SetCurrentThreadLanguage(value);
+    }
+
+    /// <summary>
+    /// A culture of a language not in LanguageInfo.List, or none, gives the default language.
+    /// </summary>
+    public static Languages GetCultureLanguage(CultureInfo culture) {
+        if (culture == null)
+            return DefaultLanguage;
+        var info = LanguageInfo.FromCode(culture.TwoLetterISOLanguageName, false);
+        return info?.Language ?? DefaultLanguage;
+    }
+
+    public static CultureInfo GetLanguageCulture(Languages language) {
+        var code = LanguageInfo.LanguageCodeFromLanguage(language == Languages.None ? DefaultLanguage : language);
+        return CultureInfo.CreateSpecificCulture(code);
+    }
+
+    /// <summary>
+    /// Sets both culture and UI culture of the current thread. With lazy set, a thread that already
+    /// has this culture is left alone.
+    /// </summary>
+    public static void SetCurrentThreadCulture(CultureInfo culture, bool lazy) {
+        if (culture == null)
+            return;
+        var thread = Thread.CurrentThread;
+        if (lazy && Equals(thread.CurrentCulture, culture) && Equals(thread.CurrentUICulture, culture))
+            return;
+        thread.CurrentCulture = culture;
+        thread.CurrentUICulture = culture;
+    }
+
+    public static void SetCurrentThreadLanguage(Languages language) {
+        SetCurrentThreadCulture(GetLanguageCulture(language), true);
     }
 }

@@ -187,7 +187,7 @@ namespace ALBELOR.Sys
                 }
 
                 Console.WriteLine("press enter to stop");
-                Console.Read();
+                System.Console.Read();
                 Console.WriteLine("stopping");
                 Running = false;
             }

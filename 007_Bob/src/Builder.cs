@@ -8,6 +8,7 @@ namespace Bob
     using System.Threading;
 
     using LibGit2Sharp;
+    using LibGit2Sharp.Handlers;
 
     using Microsoft.Alm.Authentication;
 
@@ -395,7 +396,7 @@ namespace Bob
                 {
                     BranchName = branchName,
                     Checkout = true,
-                    CredentialsProvider = GetDefaultCredentialsProvider(),
+                    FetchOptions = { CredentialsProvider = GetDefaultCredentialsProvider() },
                     OnCheckoutProgress = (path, steps, totalSteps) =>
                     {
                         if(Verbose)
@@ -577,7 +578,7 @@ namespace Bob
             // System.Version needs a purely numeric tag with two to four parts. Only the third
             // part is raised, for example 1.2.3 becomes 1.2.4, and a two-part tag such as 1.2 has
             // Build -1 and so becomes 1.2.0.
-            var ver = new Version(latestTag.FriendlyName);
+            var ver = new System.Version(latestTag.FriendlyName);
             var newVersion = $"{ver.Major}.{ver.Minor}.{ver.Build + 1}";
             return newVersion;
         }

@@ -95,7 +95,7 @@ namespace Bob
                     WaitTime = arguments.GetInt(WaitTime, "WaitTime");
                     if ( arguments["buildRepositoryId"] is { } repositoryId )
                     {
-                        foreach(var project in RepositoryServer.GetRepositories(filter: (id) => id == repositoryId ).ToArray())
+                        foreach(var project in RepositoryServer.GetRepositories(condition: (id) => id == repositoryId ).ToArray())
                             Builder.BuildRepoProjects(project, false, false);
                     }
                     else

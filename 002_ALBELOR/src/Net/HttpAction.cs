@@ -167,6 +167,13 @@ public class HttpAction : IArguments
         set => _Parameters[name] = value;
     }
 
+    /// <summary>
+    /// The i-th parameter given without a value, as AppArguments counts its positional arguments.
+    /// </summary>
+    public string this[int i] => GetParameters().Where(p => p.Value == string.Empty).Select(p => p.Key).ElementAtOrDefault(i);
+
+    public string Command => this[0];
+
     public override string ToString()
     {
         return _ActionText;

@@ -72,8 +72,8 @@ public class HttpResponse : IProtocolResponse
                 var bh = bufHeader.Length;
                 var bc = bufBody.Length;
                 _Result = new byte[bh + bc];
-                Buffer.BlockCopy(bufHeader, 0, _Result, 0, bh);
-                Buffer.BlockCopy(bufBody, 0, _Result, bh, bc);
+                System.Buffer.BlockCopy(bufHeader, 0, _Result, 0, bh);
+                System.Buffer.BlockCopy(bufBody, 0, _Result, bh, bc);
             }
             return _Result;
         }

@@ -54,7 +54,7 @@ public static class EtcHandler<T> where T : class
             var lines = File.ReadAllLines(fileFull);
 
             // Duplicate keys in the file make the dictionary constructor throw.
-            var dict = new Dictionary<string, string>(lines.Select(ParseLine).Where(kvp => kvp.Key is not null));
+            var dict = lines.Select(ParseLine).Where(kvp => kvp.Key is not null).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
             config = LoadFromEnvironment(config, name => dict.TryGetValue(name, out var value) ? value : null);
         }
@@ -69,7 +69,7 @@ public static class EtcHandler<T> where T : class
         // Lines starting with '#', shorter than two characters or without '=' give a default pair
         // with a null key, which the caller filters out. Only the text between the first and
         // second '=' becomes the value, so "A=b=c" yields "b".
-        return l.StartsWith('#') || l.Length < 2 || p.Length < 2 ? default : new(p[0], p[1]);
+        return l.StartsWith("#") || l.Length < 2 || p.Length < 2 ? default : new(p[0], p[1]);
     }
 
     public static T LoadFromEnvironment(T? config = default, Func<string, string?>? getVar = default)

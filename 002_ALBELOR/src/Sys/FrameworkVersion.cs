@@ -112,7 +112,7 @@ namespace ALBELOR.Sys
         }
         else
         {
-          string[] packageKeys = RegistryWOW6432.GetRegKey32Subkeys(RegistryWOW6432.HKEY_LOCAL_MACHINE, keyPath);
+          var packageKeys = RegistryWOW6432.GetRegKey32Subkeys(RegistryWOW6432.HKEY_LOCAL_MACHINE, keyPath);
           foreach (string k in packageKeys)
           {
             version = GetVersionFromRegistry(keyPath, k);

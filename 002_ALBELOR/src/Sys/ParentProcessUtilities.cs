@@ -55,7 +55,7 @@ public struct ParentProcessUtilities {
 		// The parent id may already have exited or been reused by another process; a missing id
 		// returns null.
 		try {
-			return Process.GetProcessById(pbi.InheritedFromUniqueProcessId.ToInt32());
+			return Process.GetProcessById((int)pbi.InheritedFromUniqueProcessId);
 		}
 		catch (ArgumentException) {
 			// not found

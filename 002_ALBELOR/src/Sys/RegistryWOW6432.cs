@@ -9,8 +9,8 @@ public static class RegistryWOW6432 {
 	/// <summary>
 	/// Predefined hive handle values as passed to the Win32 registry calls.
 	/// </summary>
-	public static nuint HKEY_LOCAL_MACHINE = new nuint(0x80000002);
-	public static nuint HKEY_CURRENT_USER = new nuint(0x80000001);
+	public static nuint HKEY_LOCAL_MACHINE = (nuint)0x80000002u;
+	public static nuint HKEY_CURRENT_USER = (nuint)0x80000001u;
 
 	internal const int ERROR_SUCCESS = 0x0;
 	internal const int ERROR_ACCESS_DENIED = 0x5;
@@ -103,7 +103,7 @@ public static class RegistryWOW6432 {
 			return HKEY_CURRENT_USER;
 		}
 		else
-			return nuint.Zero;
+			return UIntPtr.Zero;
 	}
 
 	public static List<string>? GetRegKey32Subkeys(nuint inHive, string inKeyName) {

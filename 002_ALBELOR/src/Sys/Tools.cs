@@ -782,7 +782,7 @@ out int lpdwProcessId);
             {
                 // The title is set to a unique name so that FindWindow can locate this console by
                 // title.
-                Console.Title = name;
+                System.Console.Title = name;
                 SetConsoleWindowVisibility(false, name);
             }
             catch (Exception error)
@@ -849,19 +849,19 @@ out int lpdwProcessId);
 
         public static string GetMD5Hash(byte[] bytes)
         {
-            return ByteArrayToHexString(System.Security.Cryptography.MD5.HashData(bytes));
+            return ByteArrayToHexString(System.Security.Cryptography.MD5.Create().ComputeHash(bytes));
         }
 
         public static string GetMD5Hash(string path)
         {
             using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             // Opening with FileShare.Read lets other readers stay open while the file is hashed.
-            return ByteArrayToHexString(System.Security.Cryptography.MD5.HashData(stream));
+            return ByteArrayToHexString(System.Security.Cryptography.MD5.Create().ComputeHash(stream));
         }
 
         public static string GetMD5HashForText(string text)
         {
-            return ByteArrayToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(text)));
+            return ByteArrayToHexString(System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text)));
         }
 
         /// <summary>
@@ -870,7 +870,7 @@ out int lpdwProcessId);
         /// </summary>
         public static string GetMD5Hash(string text, int len = 0, string charSet = CharSet)
         {
-            byte[] bytes = System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(text));
+            byte[] bytes = System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text));
             if (len == 0)
             {
                 len = bytes.Length;

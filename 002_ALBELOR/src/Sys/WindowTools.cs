@@ -52,7 +52,7 @@ namespace ALBELOR.Sys
         {
             // The title must match exactly. Only the first match in enumeration order is used, and
             // IntPtr.Zero means no match.
-            var hwnd = FindTopLevelWindowWithClassAndTitle(className, t => t == title).FirstOrDefault(IntPtr.Zero);
+            var hwnd = FindTopLevelWindowWithClassAndTitle(className, t => t == title).FirstOrDefault();
             if (hwnd == IntPtr.Zero)    {
                 Trace.WriteLine($"no window found with class {className} and title {title}");
                 return false;

@@ -1,0 +1,10 @@
+namespace ALBELOR.Sys
+{
+    public static class StringExtensions
+    {
+        public static string QuotedPath(this string path)
+        {
+            return ProcessRunner.QuotedPath(path);
+        }
+    }
+}
