@@ -229,9 +229,9 @@ namespace Bob
             }
             catch (Exception ex)
             {
-                // Build failures are recorded on the repository and reported as false rather than
-                // thrown.
-                Repository.Error = ex.Message;
+                // Build failures are recorded on the repository (none in a local build) and
+                // reported as false rather than thrown.
+                Repository?.Error = ex.Message;
                 return false;
             }
 

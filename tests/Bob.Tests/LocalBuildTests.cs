@@ -1,0 +1,41 @@
+using NUnit.Framework;
+
+namespace Bob.Tests
+{
+    public class LocalBuildTests
+    {
+        const string Library = """
+            <Project Sdk="Microsoft.NET.Sdk">
+              <PropertyGroup><TargetFramework>net10.0</TargetFramework><IsPackable>true</IsPackable></PropertyGroup>
+            </Project>
+            """;
+
+        [Test]
+        public void ProjectOfTaggedRepositoryIsPackedWithTheTagAsVersion()
+        {
+            var dir = BobRun.NewDirectory();
+            BobRun.CreateRepository(dir, "1.2.0",
+                (".gitignore", "bin/\nobj/\nrelease/\n"),
+                ("Lib1/Lib1.csproj", Library),
+                ("Lib1/Greeting.cs", "namespace Lib1; public static class Greeting { public static string Hello => \"hi\"; }"));
+
+            BobRun.Main(Path.Combine(dir, "Lib1", "Lib1.csproj"));
+
+            FileAssert.Exists(Path.Combine(dir, "release", "Lib1.1.2.0.nupkg"));
+        }
+
+        [Test]
+        public void FailingProjectIsReportedNotThrown()
+        {
+            var dir = BobRun.NewDirectory();
+            BobRun.CreateRepository(dir, "1.0.0",
+                ("Bad/Bad.csproj", Library),
+                ("Bad/Bad.cs", "class Bad { int X = \"text\"; }"));
+
+            var output = BobRun.Main(Path.Combine(dir, "Bad", "Bad.csproj"));
+
+            StringAssert.Contains("error running build of", output);
+            Assert.IsEmpty(Directory.GetFiles(Path.Combine(dir, "release")));
+        }
+    }
+}
