@@ -21,7 +21,7 @@ namespace Bob.Tests
             CreateFeed(BinDir, Path.Combine(BinDir, "..", "feed"), ("Lib1", "1.0.0"), ("Lib1", "1.1.0"), ("Tool2", "0.3.0"));
         }
 
-        public static string Main(params string[] args)
+        public static string Run(params string[] args)
         {
             args = args.Append("ExeDirectory=" + BinDir).ToArray();
             var output = new StringWriter();

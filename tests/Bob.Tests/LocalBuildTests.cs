@@ -19,7 +19,7 @@ namespace Bob.Tests
                 ("Lib1/Lib1.csproj", Library),
                 ("Lib1/Greeting.cs", "namespace Lib1; public static class Greeting { public static string Hello => \"hi\"; }"));
 
-            BobRun.Main(Path.Combine(dir, "Lib1", "Lib1.csproj"));
+            BobRun.Run(Path.Combine(dir, "Lib1", "Lib1.csproj"));
 
             FileAssert.Exists(Path.Combine(dir, "release", "Lib1.1.2.0.nupkg"));
         }
@@ -32,7 +32,7 @@ namespace Bob.Tests
                 ("Bad/Bad.csproj", Library),
                 ("Bad/Bad.cs", "class Bad { int X = \"text\"; }"));
 
-            var output = BobRun.Main(Path.Combine(dir, "Bad", "Bad.csproj"));
+            var output = BobRun.Run(Path.Combine(dir, "Bad", "Bad.csproj"));
 
             StringAssert.Contains("error running build of", output);
             Assert.IsEmpty(Directory.GetFiles(Path.Combine(dir, "release")));

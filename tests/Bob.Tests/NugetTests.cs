@@ -7,7 +7,7 @@ namespace Bob.Tests
         [Test]
         public void ListNugetPackagesNamesTheNewestVersionOfEachPackage()
         {
-            var output = BobRun.Main("ListNugetPackages");
+            var output = BobRun.Run("ListNugetPackages");
 
             StringAssert.Contains("Lib1 1.1.0", output);
             StringAssert.Contains("Tool2 0.3.0", output);
@@ -17,7 +17,7 @@ namespace Bob.Tests
         [Test]
         public void NuGetVersionGivesTheNewestVersionAndNothingForAnUnknownPackage()
         {
-            var output = BobRun.Main("NuGetVersion=Lib1,Nope");
+            var output = BobRun.Run("NuGetVersion=Lib1,Nope");
 
             StringAssert.Contains("Lib1 1.1.0", output);
             StringAssert.Contains("Nope " + Environment.NewLine, output);
