@@ -332,6 +332,7 @@ public class HttpResponse : IProtocolResponse
                     // and LastModified used.
                     if (ETag != null)
                     {
+                        sb.Append(string.Format(Header.ETag, ETag));
                         if (CacheMaxAge > 0)
                         {
                             sb.Append(string.Format(Header.CacheMaxAge, CacheMaxAge));

@@ -1,0 +1,57 @@
+using System.Collections.Concurrent;
+using ALBELOR.Messaging;
+using ALBELOR.Net;
+using ALBELOR.UI.Web;
+using NUnit.Framework;
+
+namespace ALBELOR.Tests.Messaging
+{
+    public class HttpMessageTests
+    {
+        public class Order
+        {
+            public int Number;
+        }
+
+        [Test]
+        public void MessagesPassBothWaysOverTheLongPoll()
+        {
+            var serializer = new Serializer(typeof(Order));
+            var atServer = new BlockingCollection<Message>();
+            var atClient = new BlockingCollection<Message>();
+            var delivered = new BlockingCollection<Message>();
+            var server = new HttpMessageServer(atServer.Add, serializer, "secret", delivered.Add) { PeekTimeout = TimeSpan.FromSeconds(2), DebugQueue = false };
+            // hosted the way the web server hosts its handlers
+            var listener = new ProtocolSocket(new IPAddressAndPort("127.0.0.1:0"), request =>
+            {
+                if (!(request is HttpRequest { Ready: true } http))
+                    return null;
+                var args = new HttpHandlerArgs(null, http);
+                return server.HandleRequest(args) ? args.Response ?? new HttpResponse("ok") : new HttpResponse("?") { Status = HttpResponse.Header.NotFound };
+            });
+            var client = new HttpMessageClient($"http://127.0.0.1:{listener.ListenerPort}/messageexchange", atClient.Add, serializer, "secret") { RetryInterval = TimeSpan.FromMilliseconds(100) };
+            try
+            {
+                client.Send(new Message(new Order { Number = 5 }));
+                Assert.IsTrue(atServer.TryTake(out var pushed, 5000));
+                Assert.AreEqual(5, ((Order)pushed.Data).Number);
+
+                var first = new Message(new Order { Number = 6 });
+                server.Send(first);
+                server.Send(new Message(new Order { Number = 7 }));
+                Assert.IsTrue(atClient.TryTake(out var polled, 5000));
+                Assert.AreEqual(first.ID, polled.ID);
+                Assert.IsTrue(atClient.TryTake(out polled, 5000));
+                Assert.AreEqual(7, ((Order)polled.Data).Number);
+                // the next poll acknowledged the first message
+                Assert.IsTrue(delivered.TryTake(out var acked, 5000));
+                Assert.AreEqual(first.ID, acked.ID);
+            }
+            finally
+            {
+                client.Dispose();
+                listener.Close();
+            }
+        }
+    }
+}
