@@ -195,7 +195,8 @@ namespace Bob
             }
             string releaseDir = Path.Combine(ReleasePath, GetRepoDirectoryName(repo), version);
             // A release dir that already holds any file counts as built, so each version is built
-            // once. A failed build deletes its dir below so that it can be retried.
+            // once, and its files are handed on as they are. A failed build deletes its dir below
+            // so that it can be retried.
             if (!Directory.Exists(releaseDir))
             {
                 Directory.CreateDirectory(releaseDir);
@@ -203,7 +204,7 @@ namespace Bob
             else if (Directory.EnumerateFiles(releaseDir, "*", SearchOption.AllDirectories).Any())
             {
                 if (Verbose) Debug.WriteLine("skip build for " + releaseDir);
-                return null;
+                return releaseDir;
             }
 
             string releaseParentDir = Path.GetDirectoryName(releaseDir);
@@ -343,6 +344,15 @@ namespace Bob
             // so unchanged repos keep their parsed state, including linked packages.
             if (GitPull(releaseRepoDir, commitHash ?? repository.LatestCommit.Id, repository.LatestTag))
                 repository.Projects = null;
+            // A release build wants the tagged commit, which may lie behind the pulled branch head.
+            using (var repo = new Repository(releaseRepoDir))
+            {
+                if (commitHash != null && repo.Head.Tip.Sha != commitHash)
+                {
+                    Commands.Checkout(repo, commitHash);
+                    repository.Projects = null;
+                }
+            }
             repository.Projects ??= Directory
                 .GetFiles(releaseRepoDir, "*", SearchOption.AllDirectories)
                 .Where(ProjectInfo.IsProjectFile)
@@ -365,6 +375,10 @@ namespace Bob
             // The hard reset drops local edits that would otherwise make the fast-forward-only
             // pull fail.
             ResetRepository(repo);
+            // After a release build the head is detached at the tagged commit; pulling needs the
+            // branch again.
+            if (repo.Info.IsHeadDetached)
+                Commands.Checkout(repo, repo.Branches.First(b => !b.IsRemote));
             Debug.WriteLine("git pull " + checkoutPath);
             Commands.Pull(
                 repo,
