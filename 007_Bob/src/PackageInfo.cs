@@ -26,7 +26,11 @@ namespace Bob
         /// get the nuget packages 
         /// </summary>
         public static IEnumerable<PackageInfo> GetPackages(SourceRepository repo) =>
-            ListPackages(repo).Result.Select(p => new PackageInfo { Name = p.Identity.Id, Version = p.Identity.Version.ToString() });
+            ListPackages(repo).Result
+                // A local folder feed can list a package once for each of its versions.
+                .GroupBy(p => p.Identity.Id, StringComparer.OrdinalIgnoreCase)
+                .Select(g => g.OrderByDescending(p => p.Identity.Version).First())
+                .Select(p => new PackageInfo { Name = p.Identity.Id, Version = p.Identity.Version.ToString() });
 
         /// <summary>
         /// Searches with a null query and take int.MaxValue to list every package, prereleases

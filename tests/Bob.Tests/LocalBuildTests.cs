@@ -4,7 +4,7 @@ namespace Bob.Tests
 {
     public class LocalBuildTests
     {
-        const string Library = """
+        internal const string Library = """
             <Project Sdk="Microsoft.NET.Sdk">
               <PropertyGroup><TargetFramework>net10.0</TargetFramework><IsPackable>true</IsPackable></PropertyGroup>
             </Project>

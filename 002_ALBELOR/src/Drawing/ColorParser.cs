@@ -206,11 +206,11 @@ namespace ALBELOR.Drawing
 					case "mix":
 						return Mix(expr);
 					case "red":
-						return EvalColor(expr.Lhs).R;
+						return (int)EvalColor(expr.Lhs).R;
 					case "green":
-						return EvalColor(expr.Lhs).G;
+						return (int)EvalColor(expr.Lhs).G;
 					case "blue":
-						return EvalColor(expr.Lhs).B;
+						return (int)EvalColor(expr.Lhs).B;
 					case "lum":
 					case "luminance":
 						// With a second argument this returns a shifted Color. Without it, it

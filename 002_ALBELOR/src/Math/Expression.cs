@@ -915,11 +915,10 @@ namespace ALBELOR.Math
 			_RootExpr = rootexpr;
 			_CompareExpr = compareexpr;
 
-			// For an ExprList root the whole Parts list goes in as one entry, while Compare casts
-			// every entry to Expression.
-			if (rootexpr.Function is ExprList)
+			// An ExprList compare expression gives one sort key per entry.
+			if (compareexpr.Function is ExprList)
 			{
-				_Parts.Add(compareexpr.Parts);
+				_Parts.AddRange(compareexpr.Parts);
 			}
 			else
 			{

@@ -927,6 +927,7 @@ namespace ALBELOR.Math
 			// check, together mean the text must be equal to it, ignoring letter case.
 			if (mustStartWith && ! var.StartsWith(val)) return false;
 			if (mustEndWith && ! var.EndsWith(val)) return false;
+			if (mustStartWith && mustEndWith && var.Length != val.Length) return false;
 			return (var.IndexOf(val)>=0);
 		}
 	}

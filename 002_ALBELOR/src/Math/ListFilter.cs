@@ -37,7 +37,7 @@ public class ListFilter {
 		// The input list is never modified; a new list is always returned, even when both where
 		// and order are null.
 		ArrayList results=new ArrayList();
-		if (where==null) {
+		if ((object)where==null) {
 			results.AddRange(list);
 		} else {
 			foreach(object item in list) {
@@ -50,7 +50,7 @@ public class ListFilter {
 			}
 		}
 		
-		if (order!=null) {
+		if ((object)order!=null) {
 			// Sorting also rebinds root.VarVal per comparison, so root is left holding whatever
 			// item the sort compared last.
 			ExpressionValueComparer cmp=new ExpressionValueComparer(root, order);

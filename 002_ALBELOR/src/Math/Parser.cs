@@ -178,7 +178,7 @@ public class Parser
 	/// Parenthesis functions are never rotated, keeping grouped contents intact.
 	/// </summary>
 	private Expression UnaryLevelSort(Expression expr) {
-		if (expr.Parts==null || expr.Lhs.Rhs==null) {
+		if (expr.Parts==null || (object)expr.Lhs.Rhs==null) {
 			return expr;
 		}
 		if (expr.Lhs.Level>expr.Level) {
@@ -223,7 +223,7 @@ public class Parser
 			if (rclose!=nulchar) {
 				ParseToken(rclose.ToString());
 			}
-			if (result.Lhs==null) {
+			if ((object)result.Lhs==null) {
 				throw ParseException("Fehlende linke Seite für " + result.ToString());
 			}
 			result=UnaryLevelSort(result);
@@ -242,7 +242,7 @@ public class Parser
 		if (func!=null) {
 			GetToken();
 			result=new Expression(token, func, result, ParseExpression());
-			if (result.Rhs==null) {
+			if ((object)result.Rhs==null) {
 				throw ParseException("Fehlende rechte Seite für "+result.ToString());
 			}
 			result=BinaryLevelSort(result);
@@ -253,7 +253,7 @@ public class Parser
 		ArrayList list=new ArrayList();
 		while (true) {
 			Expression expr=ParseExpression();
-			if (expr!=null) {
+			if ((object)expr!=null) {
 				list.Add(expr);
 			}
 			object sep=PeekToken();

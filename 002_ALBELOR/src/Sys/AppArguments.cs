@@ -113,8 +113,7 @@ namespace ALBELOR.Sys
                 }
                 sb.Append(c);
             }
-            // Text still in the builder after the loop is never added to the list, so the final
-            // unquoted token is lost unless trailing whitespace follows it.
+            WriteArg(sb, list);
             Init(list.ToArray(),fixedcount);
         }
 

@@ -35,10 +35,10 @@ namespace ALBELOR.Sys
         GetSystemTimePreciseAsFileTime(out long filetime);
         IsAvailable = true;
       }
-      catch (EntryPointNotFoundException)
+      catch (Exception x) when (x is EntryPointNotFoundException || x is DllNotFoundException)
       {
         Trace.WriteLine("no hires timer available, need windows 8 or higher");
-        // Not running Windows 8 or higher.
+        // Not running Windows 8 or higher, or not Windows at all.
         IsAvailable = false;
       }
     }

@@ -249,7 +249,7 @@ namespace ALBELOR.Sys
             public static class Linux
             {
                 private const string LibraryPath = "LD_LIBRARY_PATH";
-                private const string DynamicLoadingLibraryName = "libdl.so";
+                private const string DynamicLoadingLibraryName = "libdl.so.2";
 
                 [DllImport(DynamicLoadingLibraryName, EntryPoint = "dlclose")]
                 public static extern int FreeLibrary(IntPtr hLibModule);

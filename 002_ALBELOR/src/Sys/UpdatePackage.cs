@@ -53,20 +53,19 @@ namespace ALBELOR.Sys
 
         public UpdatePackage(string exeFile, string[] files = null)
         {
-            Assembly assembly;
+            AssemblyName assemblyName;
             if (exeFile == null)
             {
-                assembly = Assembly.GetEntryAssembly();
+                var assembly = Assembly.GetEntryAssembly();
                 exeFile = assembly.Location;
+                assemblyName = assembly.GetName();
             }
             else
             {
-                // ReflectionOnlyLoadFrom is not supported on .NET Core and later and throws
-                // PlatformNotSupportedException there.
-                assembly = Assembly.ReflectionOnlyLoadFrom(exeFile);
+                assemblyName = AssemblyName.GetAssemblyName(exeFile);
             }
 
-            Version = assembly.GetName().Version;
+            Version = assemblyName.Version;
 
             BaseDir = Path.GetDirectoryName(exeFile);
 
@@ -131,9 +130,7 @@ namespace ALBELOR.Sys
 
         internal void AddFile(string baseDir, string path)
         {
-            // A backslash is assumed, so on systems using "/" the prefix check fails for every
-            // file.
-            if (!baseDir.EndsWith(@"\")) { baseDir += @"\"; }
+            if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString())) { baseDir += Path.DirectorySeparatorChar; }
             if (!path.StartsWith(baseDir))
             {
                 throw new Exception(path + " has to start with " + baseDir);
@@ -147,7 +144,7 @@ namespace ALBELOR.Sys
             var info = new FileInfo(path);
             pkgfile.Timestamp = info.LastWriteTimeUtc;
             pkgfile.Length = info.Length;
-            // The stored path is relative to baseDir, for example "sub\a.dll".
+            // The stored path is relative to baseDir, for example "sub\a.dll" on Windows.
             pkgfile.Path = path.Substring(baseDir.Length);
             pkgfile.MD5Hash = Tools.GetMD5Hash(path);
             this.Files.Add(pkgfile);

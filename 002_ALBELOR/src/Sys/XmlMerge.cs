@@ -78,7 +78,7 @@ namespace ALBELOR.Sys
             string path = Path.Combine(directory, filemask);
 
             string direc = IO.GetDirectoryName(path);
-            string mask = Path.GetFileName(path);
+            string mask = Path.GetFileName(IO.NormalizeToFilePath(path));
 
             string[] files = Directory.GetFiles(direc, mask);
             if (files.Length == 0)
@@ -104,12 +104,12 @@ namespace ALBELOR.Sys
         {
             XmlNodeList l = doc.ChildNodes;
             int i = l.Count;
-            while (i-- >= 0)
+            while (--i >= 0)
             {
                 XmlNode node = l[i];
                 if (node is XmlDeclaration)
                     continue;
-                parent.AppendChild(node);
+                parent.DocumentElement.AppendChild(parent.ImportNode(node, true));
             }
         }
     }

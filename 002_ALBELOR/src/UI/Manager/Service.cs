@@ -29,7 +29,8 @@ public class Service : BackgroundService
 
 		while (!stoppingToken.IsCancellationRequested)
 		{
-			await Task.Delay(10000, stoppingToken);
+			// The delay ends by throwing when the host stops; Stop must still run.
+			try { await Task.Delay(10000, stoppingToken); } catch (OperationCanceledException) { }
 		}
 		Trace.WriteLine("stopping service task");
 		Stop();

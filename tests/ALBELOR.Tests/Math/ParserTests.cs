@@ -1,0 +1,32 @@
+using System.Collections;
+using System.Globalization;
+using ALBELOR.Math;
+using NUnit.Framework;
+
+namespace ALBELOR.Tests.Math
+{
+    public class ParserTests
+    {
+        /// <summary>
+        /// Operators by precedence, nested functions with argument lists, and the culture's
+        /// decimal and list separators.
+        /// </summary>
+        [Test]
+        public void ExpressionsEvaluateWithOperatorsAndFunctions()
+        {
+            var inv = CultureInfo.InvariantCulture;
+            Assert.AreEqual(11.5m, Parser.ParseExpr("2*(3+4)-10/4", inv).Val);
+            Assert.AreEqual(-4m, Parser.ParseExpr("-2^2", inv).Val);
+            Assert.AreEqual(14m, Parser.ParseExpr("Summe(Min(4,2),Max(1,5))*2", inv).Val);
+            Assert.AreEqual(0.3m, Parser.ParseExpr("Wenn(Wurzel(16)>3, 15%*2, 0)", inv).Val);
+            Assert.AreEqual(true, Parser.ParseExpr("MinMax(0,15,10)=10 Und Nicht 1>2", inv).Val);
+            Assert.AreEqual(2m, Parser.ParseExpr("Mittelwert(1,5;2,5)", new CultureInfo("de-DE")).Val);
+
+            var withVars = Parser.ParseExpr("a*2+b", inv);
+            withVars.Variables = new Hashtable { { "a", 3m }, { "b", 1m } };
+            Assert.AreEqual(7m, withVars.Val);
+
+            Assert.Throws<Exception>(() => Parser.ParseExpr("(1+2", inv));
+        }
+    }
+}
