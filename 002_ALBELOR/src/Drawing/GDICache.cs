@@ -51,8 +51,11 @@ namespace ALBELOR.Drawing
 		static GDICache()
 		{
 			// Makes code-page encodings available, since .NET 6 provides only a few encodings by
-			// default.
+			// default. .NET Framework has them built in, and under Mono the provider breaks
+			// Encoding.GetEncoding(0) (it asks the Windows API), which SharpZipLib needs.
+#if NET
 			System.Text.Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+#endif
 		}
 
 		[ThreadStatic] private static Dictionary<string, Font> FontMap;
@@ -113,6 +116,34 @@ namespace ALBELOR.Drawing
 		internal static Font GetFont(Font font, float size)
 		{
 			return GetFont(font.Name, font.Style.ToString(), size.ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
+		}
+
+		/// <summary>
+		/// Shared across all threads, so every access locks on the dictionary.
+		/// </summary>
+		static Dictionary<FontInfo, FontInfo> FontInfoMap = new Dictionary<FontInfo, FontInfo>();
+
+		/// <summary>
+		/// Equal requests share one FontInfo instance. Calculate runs under the lock, so each key
+		/// is computed exactly once across threads.
+		/// </summary>
+		public static FontInfo GetFontInfo(string family, string style, string size, DrawContext dc)
+		{
+			FontInfo fi = new FontInfo(family, style, size, dc);
+
+			FontInfo fiNew;
+
+			lock (FontInfoMap)
+			{
+				if (!FontInfoMap.TryGetValue(fi, out fiNew))
+				{
+					fi.Calculate(dc);
+					FontInfoMap.Add(fi, fi);
+					fiNew = fi;
+				}
+			}
+
+			return fiNew;
 		}
 
 		#region Pen
@@ -239,8 +270,8 @@ namespace ALBELOR.Drawing
 		private static Hashtable GraphicsPathCache;
 
 		/// <summary>
-		/// The path is cached per rectangle and rounding. An empty rounding caches nothing, because
-		/// RoundRect returns null and the lookup misses every time.
+		/// The path is cached per rectangle and rounding. An empty rounding gives null (RoundRect
+		/// returns null), so its lookup misses every time and stores null again.
 		/// </summary>
 		public static GraphicsPath GetGraphicsPath(Rectangle rect, Rounding rounding)
 		{
@@ -253,7 +284,7 @@ namespace ALBELOR.Drawing
 			{
 				graphicsPath = RoundRect(rect, rounding);
 
-				GraphicsPathCache.Add(key, graphicsPath);
+				GraphicsPathCache[key] = graphicsPath;
 			}
 			return graphicsPath;
 		}

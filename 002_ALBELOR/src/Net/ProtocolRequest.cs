@@ -18,6 +18,11 @@ public abstract class ProtocolRequest
 
     public ProtocolSocket Socket;
 
+    /// <summary>
+    /// What a handler keeps with the request while its content arrives in parts (e.g. an upload).
+    /// </summary>
+    public object Object;
+
     protected ProtocolRequest(ProtocolSocket socket)
     {
         Socket = socket;
@@ -35,6 +40,14 @@ public abstract class ProtocolRequest
     public virtual string RemoteIP => Socket?.RemoteIP;
 
     public string LocalIP => Socket?.LocalIP;
+
+    /// <summary>
+    /// Gives up the request: the connection is closed and nothing more is read.
+    /// </summary>
+    public void Cancel()
+    {
+        Socket?.Disconnected();
+    }
 
     public abstract void Read(Buffer buffer);
 

@@ -107,6 +107,8 @@ namespace ALBELOR.CSS
                     // lower-cased or passed through Helper.GetCSSName, depending on
                     // LowerFieldName.
                     name = attr.Name ?? (attr.LowerFieldName ? prop.ToLower() : Helper.GetCSSName(prop));
+                    if (attr.Prefix)
+                        name = ns2 + name;
                 }
                 else if (nameProvider is not null)
                     name = nameProvider(f);

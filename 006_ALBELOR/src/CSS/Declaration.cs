@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Linq;
-using ALBELOR.Logic;
 using Newtonsoft.Json.Linq;
 using System.IO;
 

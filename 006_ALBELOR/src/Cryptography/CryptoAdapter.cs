@@ -187,7 +187,8 @@ namespace ALBELOR.Cryptography
             try
             {
 
-                int bcount = crystream.Read(buffer, 0, buffer.Length);
+                int bcount = 0, read;
+                while ((read = crystream.Read(buffer, bcount, buffer.Length - bcount)) > 0) bcount += read;
                 returntext = Encoding.Unicode.GetString(buffer, 0, bcount);
 
             }
@@ -215,7 +216,8 @@ namespace ALBELOR.Cryptography
             try
             {
 
-                int bcount = crystream.Read(buffer, 0, buffer.Length);
+                int bcount = 0, read;
+                while ((read = crystream.Read(buffer, bcount, buffer.Length - bcount)) > 0) bcount += read;
                 if (bcount != buffer.Length)
                 {
                     byte[] buffer2 = new byte[bcount];
@@ -314,7 +316,8 @@ namespace ALBELOR.Cryptography
             try
             {
 
-                int bcount = crystream.Read(buffer, 0, buffer.Length);
+                int bcount = 0, read;
+                while ((read = crystream.Read(buffer, bcount, buffer.Length - bcount)) > 0) bcount += read;
                 if (bcount != buffer.Length)
                 {
                     byte[] buffer2 = new byte[bcount];

@@ -250,9 +250,7 @@ namespace ALBELOR.Imaging
 										_Image.Save(mem, format);
 									}
 									mem.Close();
-									// GetBuffer returns the stream's internal buffer, which can be
-									// longer than the data written.
-									_Bytes = mem.GetBuffer();
+									_Bytes = mem.ToArray();
 								}
 							}
 							catch (Exception e)

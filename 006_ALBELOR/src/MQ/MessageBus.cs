@@ -95,7 +95,12 @@ namespace ALBELOR.MQ
         /// </summary>
         public void Send<T>(T command)
         {
-            var subscribers = GetSubscribers(typeof(T));
+            var type = typeof(T);
+            // A command sent as ICommand (e.g. from a CommandAction) goes to the handler of its
+            // runtime type, as Publish does for IMessage.
+            if (type == typeof(ICommand))
+                type = command.GetType();
+            var subscribers = GetSubscribers(type);
             var count = subscribers.Length;
 
             // Commands require exactly one handler: zero or two or more both throw before any

@@ -16,7 +16,7 @@ namespace ALBELOR.Sys
 		/// Records start at a "Revision:" line; Author, Date or Message lines before the first one
 		/// hit a null svn.
 		/// </summary>
-		private static ArrayList ReadTxt( string txtpath )
+		public static ArrayList ReadTxt( string txtpath )
 		{
 			ArrayList svnList = new ArrayList();
 			TextReader reader = new StreamReader( txtpath , Encoding.Default );
@@ -76,9 +76,7 @@ namespace ALBELOR.Sys
 						if ( svn.Message != null )
 							while( svn.Message.EndsWith( Environment.NewLine ) )
 							{
-								// Strips two characters per pass, which matches
-								// Environment.NewLine only where it is "\r\n".
-								svn.Message = svn.Message.Substring( 0 , svn.Message.Length-2);
+								svn.Message = svn.Message.Substring( 0 , svn.Message.Length-Environment.NewLine.Length);
 							}
 					}
 				}
@@ -87,7 +85,7 @@ namespace ALBELOR.Sys
 			return svnList;
 		}
 
-		private static void WriteXml( string xmlpath , ArrayList svnList )
+		public static void WriteXml( string xmlpath , ArrayList svnList )
 		{
 			System.IO.Stream xmlstream = System.IO.File.Open(xmlpath, FileMode.Create, FileAccess.Write, FileShare.Write);
 

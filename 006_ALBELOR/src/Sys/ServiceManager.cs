@@ -22,6 +22,10 @@ namespace ALBELOR.Sys
     {
         private static object LockObject = new Object();
         internal static bool UserInteractiveOverride = false;
+        /// <summary>
+        /// Set when the process was started to run as a service ("runasservice").
+        /// </summary>
+        public static bool RunningAsService = false;
 
         private const string ShowCallStackArg = "/showCallStack";
 

@@ -1,5 +1,4 @@
 using ALBELOR.Sys;
-using ALBELOR.Sys.Local;
 using ALBELOR.Sys.Ntfs;
 using ICSharpCode.SharpZipLib.GZip;
 using ICSharpCode.SharpZipLib.Zip;

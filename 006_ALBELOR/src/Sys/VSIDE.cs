@@ -208,7 +208,7 @@ namespace ALBELOR.Sys
 						{
 								return;
 						}
-						Thread runner=new Thread(STARunner);
+						System.Threading.Thread runner=new System.Threading.Thread(STARunner);
 						runner.SetApartmentState(ApartmentState.STA);
 						runner.IsBackground=true;
 						runner.Name="STARunner";

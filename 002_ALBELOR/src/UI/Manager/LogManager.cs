@@ -15,7 +15,10 @@ namespace ALBELOR.UI.Manager
         Error,
         Info,
         RequestInfo,
-        Bitmap
+        Bitmap,
+        StartLog,
+        Debug,
+        ProtocolSessionEvent
     }
 	
 	public interface ILogger

@@ -1,6 +1,5 @@
 using ALBELOR.Net.GoogleAPI;
 using ALBELOR.Sys;
-using ALBELOR.Web.Browser;
 using System;
 using System.IO;
 using System.Net;

@@ -1,5 +1,4 @@
 using ALBELOR.Sys;
-using ALBELOR.Web.Browser;
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -59,7 +58,7 @@ namespace ALBELOR.Net.ForecastAPI
 
         public bool LoadXml(string xmltext)
         {
-            // XmlPosDocument is loaded and passed on as an XmlNode. Its name must be "alerts",
+            // XmlPosDocument is loaded and its root element passed on. Its name must be "alerts",
             // compared without regard to case, for LoadXml(XmlNode) to accept it.
             XmlPosDocument doc = new XmlPosDocument();
 
@@ -73,7 +72,7 @@ namespace ALBELOR.Net.ForecastAPI
                 return false;
             }
 
-            return LoadXml(doc);
+            return LoadXml(doc.DocumentElement);
         }
 
         public bool LoadXml(XmlNode xmlResponse)
@@ -81,7 +80,7 @@ namespace ALBELOR.Net.ForecastAPI
             if (xmlResponse == null)
                 return false;
 
-            // Rejects any document whose own node name is not "alerts" without reading it.
+            // Rejects any root element whose name is not "alerts" without reading it.
             if (String.Compare(xmlResponse.Name, "alerts", true) != 0)
             {
                 System.Diagnostics.Trace.WriteLine("wrong root element '" + xmlResponse.Name + "' != 'alerts'");

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-using ALBELOR.Web.Browser;
 using System.Diagnostics;
 
 namespace ALBELOR.Net.ForecastAPI

@@ -26,7 +26,7 @@ namespace ALBELOR.Net.ForecastAPI {
                 return false;
             }
 
-            return LoadXml(doc);
+            return LoadXml(doc.DocumentElement);
         }
 
         public bool LoadXml(System.Xml.XmlNode xmlResponse) {

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-using ALBELOR.Web.Browser;
-
 using System.Diagnostics;
 using ALBELOR.Imaging;
-using ALBELOR.Sys.UserInterface;
 
 namespace ALBELOR.Net.ForecastAPI
 {

@@ -481,7 +481,7 @@ namespace ALBELOR.Net.ForecastAPI
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
                 return false;
             }
-            return LoadXml(xmldoc);
+            return LoadXml(xmldoc.DocumentElement);
         }
         /// <summary>
         /// Loads the XML.
@@ -807,7 +807,10 @@ namespace ALBELOR.Net.ForecastAPI
                 System.Globalization.DateTimeStyles.None, out result))
             {
                 //ca be CEST OR CET
-                TimeZoneInfo euzone = TimeZoneInfo.FindSystemTimeZoneById("Central European Standard Time");
+                TimeZoneInfo euzone;
+                // Mono off Windows knows only the IANA name of the zone.
+                try { euzone = TimeZoneInfo.FindSystemTimeZoneById("Central European Standard Time"); }
+                catch (TimeZoneNotFoundException) { euzone = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin"); }
                 // The parsed wall-clock time is treated as Central European time and converted to
                 // this machine's local time. For example, 3:47 PM CET becomes 9:47 AM on a machine
                 // at UTC-5 in winter.

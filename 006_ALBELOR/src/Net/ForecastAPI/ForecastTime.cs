@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using System.Diagnostics;
-using ALBELOR.Web.Browser;
 
 namespace ALBELOR.Net.ForecastAPI
 {

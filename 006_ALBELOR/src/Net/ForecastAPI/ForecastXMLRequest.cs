@@ -188,7 +188,7 @@ namespace ALBELOR.Net.ForecastAPI
             try { xmldoc.LoadXml(xmltext); }
             catch (Exception e) { Trace.WriteLine(e.ToString()); return false; }
 
-            return LoadXml(xmldoc);
+            return LoadXml(xmldoc.DocumentElement);
         }
 
 

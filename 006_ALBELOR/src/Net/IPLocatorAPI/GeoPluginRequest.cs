@@ -204,9 +204,8 @@ namespace ALBELOR.Net.IPLocatorAPI
             try { xmldoc.LoadXml(xmltext); }
             catch (Exception e) { Trace.WriteLine(e.ToString()); return false; }
 
-            // The whole document is passed in, not its DocumentElement, so the root-name check
-            // below must also pass for the document node.
-            return LoadXml(xmldoc);
+            // The root element is passed in, so the root-name check below sees its name.
+            return LoadXml(xmldoc.DocumentElement);
         }
 
 

@@ -132,7 +132,7 @@ namespace ALBELOR.Net.IPLocatorAPI
             try { xmldoc.LoadXml(xmltext); }
             catch (Exception e) { Trace.WriteLine(e.ToString()); return false; }
 
-            return LoadXml(xmldoc);
+            return LoadXml(xmldoc.DocumentElement);
         }
 
 

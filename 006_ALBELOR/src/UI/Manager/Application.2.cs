@@ -3,14 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices.ComTypes;
 using ALBELOR.MQ;
-using ALBELOR.Net;
 using ALBELOR.Sys;
-using ALBELOR.Sys.Messaging;
 using ALBELOR.UI.React;
-using ALBELOR.UI.SmartMapping;
 using ALBELOR.UI.Web;
 using ALBELOR.Net;
-using ALBELOR.Sys.Cache;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

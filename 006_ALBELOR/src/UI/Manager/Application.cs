@@ -377,7 +377,7 @@ namespace ALBELOR.UI.Manager {
 					while(remainingTries-- > 0) {
 						string outputlogname = Path.Combine(logPath, DateTime.Now.ToString("yyyyMMddHHmmss") + ".log");
 						try {
-							DateTimeTextWriterTraceListener.AddDebugListener(outputlogname);
+							DebugToListener = DateTimeTextWriterTraceListener.AddDebugListener(outputlogname);
 							Trace.WriteLine("log " + outputlogname);
 							break;
 						} catch(Exception ex) {

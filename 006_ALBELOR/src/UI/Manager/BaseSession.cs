@@ -13,9 +13,7 @@ using System.Threading;
 using System.Windows.Forms;
 using ALBELOR.Net;
 using ALBELOR.Sys;
-using ALBELOR.Sys.Messaging;
 using ALBELOR.Drawing;
-using ALBELOR.UI.Controls;
 using ALBELOR.UI.React;
 using ALBELOR.UI.Web;
 using Newtonsoft.Json;
@@ -243,7 +241,7 @@ namespace ALBELOR.UI.Manager
     return res;
   }
 
-  protected virtual string GetRootPage() => HTMLAdapter.GetRootPage(UserAgent);
+  protected virtual string GetRootPage() => HTMLAdapter.GetRootPage(UserAgent, null, null);
 
   public virtual HttpResponse HandleCustomRequest(HttpRequest request)
   {

@@ -3,7 +3,6 @@ using ALBELOR.Sys;
 using SDI = System.Drawing.Imaging;
 using SD = System.Drawing;
 using System.Threading;
-using ALBELOR.Sys.Io;
 
 namespace ALBELOR.UI.Manager
 {

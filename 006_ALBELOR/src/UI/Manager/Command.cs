@@ -338,6 +338,11 @@ namespace ALBELOR.UI.Manager
             return ok;
         }
 
+		internal static Command Open(Controller controller)
+		{
+			return new Command("open") { Object = controller };
+		}
+
 		internal static Command ResponseFromUrl(string tid, string response)
 		{
 			return new Command("responsefromurl") { Data = new ResponseFromUrlData(tid, response) };

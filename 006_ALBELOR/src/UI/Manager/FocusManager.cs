@@ -17,7 +17,7 @@ internal class FocusManager
     /// </summary>
     private static int GetMatchingFrontLength(VNode[] oldChain, VNode[] newChain)
     {
-        var smallerLength = Math.Min(oldChain.Length, newChain.Length);
+        var smallerLength = System.Math.Min(oldChain.Length, newChain.Length);
         var i = 0;
         while (i < smallerLength && (object)oldChain[i] == (object)newChain[i])
         {
@@ -50,7 +50,7 @@ internal class FocusManager
 
         // Focus-out fires innermost first, reversing the chain, and focus-in then fires outermost
         // first.
-        foreach (var focusOut in outNodes.Reverse())
+        foreach (var focusOut in Enumerable.Reverse(outNodes))
         {
             // A throwing handler is logged and skipped so the remaining handlers still run; it
             // adds nothing to the result.

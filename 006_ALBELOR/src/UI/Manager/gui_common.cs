@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Net.Sockets;
 
 using ALBELOR.Sys;
-using ALBELOR.Sys.Cache;
 using ALBELOR.MQ;
 using ALBELOR.Net;
 
@@ -249,7 +248,7 @@ namespace ALBELOR.UI.Manager {
                 case "printpreview": Print(true); return true;
                 case "printdocument": Print(false); return true;
 
-                case "runvnc": Application.RunVNC(); return true;
+                case "runvnc": VNCRunner.RunVNC(); return true;
 
                 // cmd.Data must hold a Keys value, or the unboxing cast throws.
                 case "keydown": HandleKeyDown((System.Windows.Forms.Keys)cmd.Data); return true;
@@ -346,6 +345,7 @@ namespace ALBELOR.UI.Manager {
     }  
 
 
+#if MIRROR // never created; needs session members of an older version (README)
     /// <summary>
     /// Second viewer session that collects copies of the messages the followed session produces and
     /// hands them out on poll.
@@ -407,6 +407,7 @@ namespace ALBELOR.UI.Manager {
         public override void ResetCallId() {}
 
     }
+#endif
 	
     [Obsolete("Use generic application variant instead for type safe instance access")]
     public abstract class Session : Session<Session> {

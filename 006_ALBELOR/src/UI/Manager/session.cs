@@ -9,18 +9,12 @@ using System.Reflection;
 using System.Runtime;
 using System.Threading;
 using System.Windows.Forms;
-using ALBELOR.Config;
-using ALBELOR.Config.Items;
 using ALBELOR.CSS;
 using ALBELOR.Drawing;
 using ALBELOR.MQ;
 using ALBELOR.Net;
-using ALBELOR.Observe;
 using ALBELOR.Sys;
-using ALBELOR.Sys.Cache;
-using ALBELOR.Sys.Ports;
 using ALBELOR.UI.React;
-using ALBELOR.UI.Setup;
 using ALBELOR.UI.Web;
 using AngleSharp.Css.Mod;
 using Newtonsoft.Json;
@@ -599,7 +593,7 @@ namespace ALBELOR.UI.Manager
 
               KeyInfo keyinfo = new KeyInfo() { Key = cmd.Key, Down = true };
               // Runs key handlers innermost first and stops at the first one that sets Handled.
-              foreach ( VNode n in cmd.NodePath.Reverse().Where( n => n.OnKey != null ) )
+              foreach ( VNode n in Enumerable.Reverse( cmd.NodePath ).Where( n => n.OnKey != null ) )
               {
                 n.OnKey?.Invoke( keyinfo );
                 if ( keyinfo.Handled )
@@ -748,7 +742,7 @@ namespace ALBELOR.UI.Manager
       HashSet<VNode> visited = new HashSet<VNode>();
       // Walks from the innermost node outward; a target reachable from several nodes is yielded
       // only once.
-      foreach ( var cursor in nodePath.Reverse() )
+      foreach ( var cursor in Enumerable.Reverse( nodePath ) )
       {
         var target = cursor.GetSelfOrChildClickTarget();
         if ( target != null && visited.Add( target ) )

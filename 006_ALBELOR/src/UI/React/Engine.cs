@@ -1,5 +1,3 @@
-using ALBELOR.Base;
-using ALBELOR.Configuration;
 using ALBELOR.CSS;
 using ALBELOR.UI.Web;
 using System;
@@ -166,7 +164,7 @@ namespace ALBELOR.UI.React
                 htmlelement.CustomTag = node.CustomTag;
             // Inputs get no tab index here, and neither do textareas or nodes flagged NoTab,
             // because of how the && and || bind: only other click targets become tabbable at 0.
-            if (node.CanBeClickTarget && HTMLTag.Input != tag && (HTMLTag.TextArea != tag && !node.InputMode.HasFlag(InputMode.NoTab))) htmlelement.TabIndex = new int?(0);
+            if (node.CanBeClickTarget && HTMLTag.Input != tag && (HTMLTag.TextArea != tag && !node.InputMode.HasFlag(InputMode.NoTab))) htmlelement.TabIndex = 0;
             htmlelement.Info = node.DebugInfo;
             htmlelement.CustomData = node.Data;
             htmlelement.CustomAttributes = node.CustomAttributes;

@@ -5,17 +5,17 @@ namespace ALBELOR.UI.React
     /// <summary>
     /// Frames of methods marked with this are left out of a NodeTrace.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Method)]
     public class HiddenAttribute : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Method)]
     public class PermutationAttribute : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Method)]
     public class PermutationGeneratedAttribute : Attribute
     {
     }

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 
-using ALBELOR.DataModel;
-using ALBELOR.Rule;
 using ALBELOR.Sys;
 
 namespace ALBELOR.UI.React

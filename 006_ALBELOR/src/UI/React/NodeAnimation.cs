@@ -41,7 +41,7 @@ namespace ALBELOR.UI.React
             }
             public object RefPoint;
             public object Container;
-            public CSS.Style Style;
+            public Style Style;
             public AnchorModifier Modifier;
         }
         public enum Modes { None, MoveSelf }

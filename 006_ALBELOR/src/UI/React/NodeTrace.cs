@@ -20,7 +20,7 @@ namespace ALBELOR.UI.React
         /// </summary>
         public static (string file, SequencePoint point)? GetMethodLocation(this MethodInfo methodInfo)
         {
-            ArgumentNullException.ThrowIfNull(methodInfo, nameof(methodInfo));
+            if (methodInfo == null) throw new ArgumentNullException(nameof(methodInfo));
             string path = methodInfo.DeclaringType?.Assembly.Location;
             if (string.IsNullOrEmpty(path))
                 return default;
@@ -108,7 +108,7 @@ namespace ALBELOR.UI.React
         {
             // Using the longer length makes arrays of different lengths unequal, because the
             // bounds check fails.
-            return ArraysEquals(a1, 0, a2, 0, Math.Max(a1.Length, a2.Length));
+            return ArraysEquals(a1, 0, a2, 0, System.Math.Max(a1.Length, a2.Length));
         }
         private static bool ArraysEquals<T>(T[] a1, int offset1, T[] a2, int offset2, int count)
         {

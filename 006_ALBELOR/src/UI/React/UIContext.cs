@@ -2,12 +2,8 @@ using System;
 using System.Runtime.CompilerServices;
 using ALBELOR.UI.Manager;
 using ALBELOR.Sys;
-using ALBELOR.UI.React.InternalComponent;
-using Health = ALBELOR.LOGIC.General.HealthCheck;
 using ALBELOR.CSS;
-using static ALBELOR.CSS.Flex;
 using ALBELOR.MQ;
-using ALBELOR.Sys.Cache;
 using static ALBELOR.UI.React.FocusFlags;
 
 #nullable enable

@@ -6,7 +6,6 @@ using System.Linq;
 using ALBELOR.Sys;
 using ALBELOR.UI.Manager;
 using System.Collections;
-using ALBELOR.UI.React.ReactComponents;
 
 #nullable enable
 

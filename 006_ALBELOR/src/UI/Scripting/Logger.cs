@@ -65,7 +65,7 @@ namespace ALBELOR.UI.Scripting {
 			// appends nothing.
 			var logStartMsg = "startlog\t\t" + name + "\t" + _LogName + "\t" + ALBELORVersion + "\t" + MainVersion;
 
-			LogEvent(LogEvents.STARTLOG, logStartMsg);
+			LogEvent(LogEvents.StartLog, logStartMsg);
 		}
 
 		private static void WriteToFile(string filepath, string text) {
@@ -80,12 +80,12 @@ namespace ALBELOR.UI.Scripting {
 
 		private static string GetLineHeader(LogEvents logevent) {
 			// Only the first letter of the event name goes into the line, e.g. "134510\tE\t" for
-			// ERROR.
+			// Error.
 			return CurrentTime + logevent.ToString().Substring(0, 1) + Separator;
 		}
 
 		public void LogError(string error) {
-			var msg = GetLineHeader(LogEvents.ERROR) + error;
+			var msg = GetLineHeader(LogEvents.Error) + error;
 			WriteToFile(this.LogErrorPath, msg);
 		}
 

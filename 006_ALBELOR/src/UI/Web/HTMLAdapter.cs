@@ -10,7 +10,6 @@ using System.Threading;
 using System.Net;
 using System.Drawing;
 using ALBELOR.Sys;
-using ALBELOR.Sys.Cache;
 using ALBELOR.UI.Manager;
 using static ALBELOR.UI.Manager.JSON;
 using static ALBELOR.UI.Web.HTMLAdapter;

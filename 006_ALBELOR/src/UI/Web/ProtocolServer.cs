@@ -30,7 +30,7 @@ namespace ALBELOR.UI.Web
 			_Running = true;
 			// The groomer thread starts in the constructor and runs until Stop clears _Running; it
 			// exits only after its current sleep ends.
-			Tools.StartBackgroundThread($"{nameof(ALBELOR)}.{nameof(WebServer)}.SessionGroomer{this.GetHashCode():X8}", GroomSessionList);
+			Tools.StartBackgroundThread($"{nameof(ALBELOR)}.WebServer.SessionGroomer{this.GetHashCode():X8}", GroomSessionList);
 		}
 		public ProtocolSocket PrimaryListener {
 			get { return ListenList.FirstOrDefault(); }

@@ -11,14 +11,12 @@ using ALBELOR.CSS;
 using ALBELOR.Net;
 using ALBELOR.Sys;
 using ALBELOR.UI.Manager;
-using NUnit.Framework;
 
 namespace ALBELOR.UI.Web
 {
     /// <summary>
     /// Base class for web server implementations
     /// </summary>
-    [TestFixture]
     public class Server : ProtocolServer
     {
         #region private data
@@ -267,7 +265,7 @@ namespace ALBELOR.UI.Web
                             session = GetSession(request);
                             if (session != null)
                             {
-                                session.Touch();
+                                session.Touch(false);
                                 return new HttpResponse("([])");
                             }
                             Trace.WriteLine("got ping for unknown session from " + request.RemoteIP);
@@ -582,7 +580,7 @@ namespace ALBELOR.UI.Web
                 // modifier.
                 if (!Single.TryParse(remValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float rem))
                     rem = 0;
-                var modifier = rem != 0 ? new AngleSharp.Css.Mod.CSSModifier(rem).ModifyDeclaration : null;
+                var modifier = rem != 0 ? (Func<string, string>)new AngleSharp.Css.Mod.CSSModifier(rem).ModifyDeclaration : null;
                 Trace.WriteLine("generate css cache entry " + cacheKey);
 
                 cssCode = Application.UsePredefinedStyles ? 
@@ -685,7 +683,7 @@ namespace ALBELOR.UI.Web
         {
             // A trailing separator is added so a sibling folder that shares the prefix, such as
             // "app2" next to "app", does not count as inside.
-            string prefix = Path.TrimEndingDirectorySeparator(fullBaseDir) + Path.DirectorySeparatorChar;
+            string prefix = fullBaseDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return fullPath.StartsWith(prefix, StringComparison.Ordinal);
         }
 
@@ -711,6 +709,7 @@ namespace ALBELOR.UI.Web
             return new HttpResponse("( [ { \"name\":\"" + cmdName + "\" } ] )");
         }
 
+#if WEBDAV // never called; its DAVFileInfo exists nowhere (README)
         private HttpResponse HandlePut(HttpRequest request)
         {
             string ifHeader = request.GetHeaderVal("If:");
@@ -735,6 +734,7 @@ namespace ALBELOR.UI.Web
             return new HttpResponse { UserHeader = "HTTP/1.1 204 No Content" };
         }
 
+#endif
         private HttpResponse HandleGet(HttpRequest request)
         {
             if (!request.FullRequestLine.StartsWith("/temp/"))
@@ -751,6 +751,7 @@ namespace ALBELOR.UI.Web
             byte[] bytes = File.ReadAllBytes(path);
             HttpResponse response = new HttpResponse() { ContentBytes = bytes, ContentType = MimeTypeMapper.GetMimeType(path) };
             return response;
+#if WEBDAV // never called; its DAVFileInfo exists nowhere (README)
         }
 
         private IProtocolResponse HandlePropfind(HttpRequest request)
@@ -776,6 +777,7 @@ namespace ALBELOR.UI.Web
             if (info == null)
                 info = new DAVFileInfo(request.FullRequestLine, path);
             return info;
+#endif
         }
 
         private List<string> ReadPropList(string text)
@@ -819,6 +821,7 @@ namespace ALBELOR.UI.Web
             if (req.StartsWith("\\"))
                 req = req.Substring(1);
             return Path.Combine(WebDAVBaseDir, req);
+#if WEBDAV // never called; its DAVFileInfo exists nowhere (README)
         }
 
         private IProtocolResponse HandleLock(HttpRequest request)
@@ -854,6 +857,7 @@ namespace ALBELOR.UI.Web
             res.UserHeader = "HTTP/1.1 200 OK\r\n";
             res.AddHeader("Content-Type: text/xml; charset=\"utf-8\"");
             return res;
+#endif
         }
 
         private IProtocolResponse HandleDAVOptions(HttpRequest request)

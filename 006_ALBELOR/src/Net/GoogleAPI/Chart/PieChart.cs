@@ -135,9 +135,9 @@ namespace ALBELOR.Net.GoogleAPI.Chart {
         s.Append("&");
       }
 
-      // Never null in practice, since cht is always appended; the whole address is URL-encoded as
-      // in the directions request.
-      if (s.Length > 0) return WebUtility.UrlEncode(URL + s);
+      // Never null in practice, since cht is always appended; the parameters follow the base
+      // address as they are, as in the directions request.
+      if (s.Length > 0) return URL + s;
       else return null;
     }}
       

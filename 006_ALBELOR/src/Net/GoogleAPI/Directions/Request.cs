@@ -92,9 +92,8 @@ namespace ALBELOR.Net.GoogleAPI.Directions {
       	s.Append(Sensor.ToString().ToLower());
       	}
       	
-      // The whole string, base address included, is passed through UrlEncode, so separators such
-      // as ":", "/", "?" and "&" are escaped as well.
-      if (s.Length > 0) return WebUtility.UrlEncode(URL + s);
+      // The parameters go after the base address as they are; the codes are already in query form.
+      if (s.Length > 0) return URL + s;
       else return null;
       }}
 

@@ -49,7 +49,7 @@ namespace ALBELOR.Net.GoogleAPI.Directions {
 		  Trace.WriteLine(e.ToString());
       	return false;
       	}
-      return LoadXml(doc);
+      return LoadXml(doc.DocumentElement);
       }
     /// <summary>
     /// Expects the DirectionsResponse element itself; callers pass it directly.

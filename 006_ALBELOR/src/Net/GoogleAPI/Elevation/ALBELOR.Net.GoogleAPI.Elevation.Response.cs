@@ -59,9 +59,8 @@ namespace ALBELOR.Net.GoogleAPI.Elevation
                 Trace.WriteLine(ex.ToString());
                 return false;
             }
-            // The document node itself is passed, so the name check below depends on how
-            // XmlPosDocument names it.
-            return LoadXml(xmldoc);
+            // The root element is passed, so the name check below sees ElevationResponse.
+            return LoadXml(xmldoc.DocumentElement);
         }
 
         /// <summary> 

@@ -15,6 +15,11 @@ namespace ALBELOR.Net.GoogleAPI.Translate
 	{
 		private const string URL = @"https://ajax.googleapis.com/ajax/services/language/translate?v=1.0";
 
+		/// <summary>
+		/// The service address the query is appended to; defaults to the real one.
+		/// </summary>
+		public static string BaseURL = URL;
+
 
 		private string _Query                     = null;
 		private Languages _SourceLanguage         = Languages.GERMAN;
@@ -85,7 +90,7 @@ namespace ALBELOR.Net.GoogleAPI.Translate
 				sb.Append(@"&format=text");
 
 				if (sb.Length > 0)
-					return URL + sb.ToString();
+					return BaseURL + sb.ToString();
 				else
 					return null;
 			}

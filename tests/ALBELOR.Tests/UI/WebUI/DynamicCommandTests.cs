@@ -1,7 +1,6 @@
 using ALBELOR.Sys;
 
 using NUnit.Framework;
-using ALBELOR.Sys.Threading;
 
 namespace ALBELOR.UI.Manager
 {

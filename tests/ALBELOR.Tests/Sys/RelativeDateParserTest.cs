@@ -7,7 +7,9 @@ namespace ALBELOR.Sys.Test {
   /// <summary>
   /// Test : RelativeDateParser.
   /// </summary>
-  [TestFixture] public class RelativeDateParserTest {
+  // The expected weeks are German calendar weeks (Monday first, first four-day week), and
+  // RelativeDateParser's week methods follow the current culture's week rules.
+  [TestFixture, SetCulture("de-DE")] public class RelativeDateParserTest {
     /// <summary>
     /// Test.
     /// </summary>

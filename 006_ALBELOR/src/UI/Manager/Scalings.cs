@@ -1,0 +1,10 @@
+namespace ALBELOR.UI.Manager
+{
+    /// <summary>
+    /// How a page is scaled to the paper (PageInfo.Scaling).
+    /// </summary>
+    public enum Scalings
+    {
+        None = 0
+    }
+}

@@ -1,0 +1,39 @@
+using ALBELOR.UI.React;
+using NUnit.Framework;
+using React = ALBELOR.UI.React.DOM;
+
+namespace ALBELOR.Tests.UI.WebUI
+{
+    [TestFixture]
+    public class ReconcileTests
+    {
+        public class Counter
+        {
+            public int Count;
+        }
+
+        static VNode Render(object key) =>
+            React.Div(React.Text("head"), new ComponentNode<Counter>(c => React.Text("count " + c.Count), key));
+
+        [Test]
+        public void ReconcileKeepsComponentStateOfSameKey()
+        {
+            var first = Render("a");
+            Engine.Reconcile(first, null);
+            var state = ((ComponentNode<Counter>)first.Children[1]).State;
+            state.Count = 5;
+
+            var second = Render("a");
+            Engine.Reconcile(second, first);
+            var next = (ComponentNode<Counter>)second.Children[1];
+            Assert.AreSame(state, next.State);
+            Assert.AreEqual("count 5", next.Children[0].Text);
+            Assert.AreEqual("<div><div>head</div><div>count 5</div></div>", Engine.BuildHtmlElementFromNode(second).InnerHTML);
+
+            var third = Render("b");
+            Engine.Reconcile(third, second);
+            Assert.AreNotSame(state, ((ComponentNode<Counter>)third.Children[1]).State);
+            Assert.AreEqual("count 0", third.Children[1].Children[0].Text);
+        }
+    }
+}
