@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 namespace ALBELOR.Sys
 {
-    public class SimpleDialog
+    class SimpleDialog
     {
         /// <summary>
         /// The caption is null, so the dialog shows no title.

@@ -42,12 +42,12 @@ namespace ALBELOR.Sys.VSExtender
 						if(request==null) return response;
 						if(!request.Ready) return null; // wait for rest
 
-						switch(request.PathName?.ToLower())
+						switch(request.Path?.TrimStart('/').ToLower())
 						{
 								case "goto":
 								return HandleGoto(request);
 						}
-						return HandleFile(request.PathName);
+						return HandleFile(request.Path?.TrimStart('/'));
 				}
 
 				private HttpResponse HandleGoto(HttpRequest request)
