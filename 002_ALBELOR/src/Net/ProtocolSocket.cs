@@ -17,6 +17,9 @@ public class ProtocolSocket : TcpSocket
 
     ProtocolRequest _Request;
 
+    // answered before all of its content was in: the rest is read, not answered again
+    ProtocolRequest _Answered;
+
     public ProtocolSocket(IPAddressAndPort addrPort, RequestDelegate requestCallback)
     {
         _RequestCallback = requestCallback;
@@ -42,6 +45,13 @@ public class ProtocolSocket : TcpSocket
             try
             {
                 request.Read(buffer);
+                if (request == _Answered)
+                {
+                    if (!request.Ready)
+                        break;
+                    _Request = _Answered = null;
+                    continue;
+                }
                 response = _RequestCallback(request);
             }
             catch (Exception e)
@@ -53,6 +63,8 @@ public class ProtocolSocket : TcpSocket
                 break;
             if (!SendResponse(response))
                 return false;
+            if (!request.Ready)
+                _Request = _Answered = request;
         }
         buffer.Collapse();
         return Connected;

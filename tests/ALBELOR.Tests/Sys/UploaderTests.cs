@@ -54,7 +54,8 @@ namespace ALBELOR.Tests.Sys
                 Assert.IsTrue(posts.TryTake(out post, 10000));
                 StringAssert.Contains("filename=\"bericht.txt\"", post.Body);
                 StringAssert.Contains(latin1.GetString(Encoding.UTF8.GetBytes("Umsatz März: 1.234 €")), post.Body);
-                Assert.IsFalse(File.Exists(file));
+                // Done is raised before the file is deleted, on the uploader's thread.
+                Assert.IsTrue(SpinWait.SpinUntil(() => !File.Exists(file), 5000));
             }
             finally
             {

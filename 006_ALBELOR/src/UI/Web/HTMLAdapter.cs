@@ -935,6 +935,9 @@ $@"<!DOCTYPE html PUBLIC ""-//W3C//DTD XHTML 1.0 Transitional//EN"" ""http://www
                     last?.RemoveOriginalInTree();
                 }
                 HTMLElement finger = IdentifyNodeAndElementForCommandInDOM(cmd,last);
+                if (cmd.DragItems != null)
+                    foreach (var item in cmd.DragItems)
+                        item.Node = last?.ElementsByPath(item.ID).LastOrDefault()?.Node;
                 switch (cmd.Name)
                 {
                     case "drag":
@@ -1025,7 +1028,7 @@ $@"<!DOCTYPE html PUBLIC ""-//W3C//DTD XHTML 1.0 Transitional//EN"" ""http://www
                         File.GetLastWriteTimeUtc(filePath)
                         : CSSVersionTimestamp;
             var dtModified = lastchangetime.ToString("yyyyMMddHHmmss");
-            var url = $"{staticRootUrl}{ALBELOR.UI.Manager.Application.CSSPath}{filename}?{CSSVersionKey}={dtModified}";
+            var url = $"{staticRootUrl}{Server.RequestNames.CSS}{filename}?{CSSVersionKey}={dtModified}";
             if (SupportREMScaling && remPixel > 0) // > when some rem value is in response stream (REM==root element font size in css)
             {
                 var parameter = remPixel.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture);

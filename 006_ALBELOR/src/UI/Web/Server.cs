@@ -525,8 +525,8 @@ namespace ALBELOR.UI.Web
         public string WebDAVBaseDir;
         public static bool EnablePingInWebClient = false;
 
-        private static Cache<string, string> CSSContentCache;
-        private static Cache<string, Rule[]> CSSRulesCache; 
+        private static Cache<string, string> CSSContentCache = new Cache<string, string>();
+        private static Cache<string, Rule[]> CSSRulesCache = new Cache<string, Rule[]>(); 
 
         public static void ClearCaches()
         {
