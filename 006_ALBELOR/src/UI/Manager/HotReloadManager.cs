@@ -1,6 +1,9 @@
 #nullable enable
 using System;
 
+// Hot reload calls UpdateApplication after it applied changed code.
+[assembly: System.Reflection.Metadata.MetadataUpdateHandler(typeof(ALBELOR.UI.Manager.HotReloadManager))]
+
 namespace ALBELOR.UI.Manager;
 
 internal static class HotReloadManager
