@@ -1,7 +1,5 @@
 namespace ALBELOR.Net.GoogleAPI.StaticMap
 {
-    using System.Net;
-
     /// <summary>
     /// Fetches map and icon images.
     /// </summary>
@@ -12,20 +10,8 @@ namespace ALBELOR.Net.GoogleAPI.StaticMap
         /// </summary>
         public static ALBELOR.Imaging.Image CallImage(string url, int timeout)
         {
-            try
-            {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                request.Timeout = timeout * 1000;
-                // The response stays open: GDI+ may read the stream after FromStream.
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                System.Drawing.Image image = System.Drawing.Image.FromStream(response.GetResponseStream());
-                return new ALBELOR.Imaging.Image(image);
-            }
-            catch (System.Exception ex)
-            {
-                System.Diagnostics.Trace.WriteLine(ex.ToString());
-                return null;
-            }
+            // The chart requests load their images the same way.
+            return Chart.QRCode.CallImage(url, timeout);
         }
     }
 }
