@@ -131,11 +131,10 @@ namespace Bob
                 // check on api
                 while (true)
                 {
-                    // Polls every 3 seconds until the feed reports the pushed version as latest,
-                    // so a following build resolves it; there is no timeout, and a higher version
-                    // already on the feed keeps this looping.
+                    // Polls every 3 seconds until the feed's latest version is the pushed one or
+                    // newer, so a following build resolves it; there is no timeout.
                     string latestVersion = await GetLatestVersionFromNuget(info.Name, repository);
-                    if (latestVersion == info.Version)
+                    if (NuGetVersion.TryParse(latestVersion, out var latest) && latest >= NuGetVersion.Parse(info.Version))
                         break;
                     Debug.WriteLine($"wait for {info} to appear on nuget [{latestVersion}]");
                     await Task.Delay(3000);

@@ -69,7 +69,7 @@ namespace Bob
                     {
                         // no projects given, try search with current dir as root
                         string baseDir = args.Where(a => !a.Contains('=')).FirstOrDefault(Directory.Exists) ?? ".";
-                        projectFiles = Directory.GetFiles(baseDir, "*", SearchOption.AllDirectories).Where(ProjectInfo.IsProjectFile).ToArray();
+                        projectFiles = Directory.GetFiles(baseDir, "*", SearchOption.AllDirectories).Where(ProjectInfo.IsProjectFile).Select(Path.GetFullPath).ToArray();
                         // A broad search root is refused to avoid building a whole drive tree by
                         // accident.
                         if (projectFiles.Length > 10)

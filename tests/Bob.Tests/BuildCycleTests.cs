@@ -1,6 +1,7 @@
 using System.Net.Http;
 using System.Text;
 using LibGit2Sharp;
+using NuGet.Protocol;
 using NUnit.Framework;
 
 namespace Bob.Tests
@@ -78,6 +79,17 @@ namespace Bob.Tests
                 Assert.AreEqual("autoupdate", app.Head.Tip.MessageShort);
                 StringAssert.Contains("Version=\"1.0.1\"", ((Blob)app.Head.Tip["App/App.csproj"].Target).GetContentText());
             }
+        }
+
+        [Test]
+        public void WaitAfterAPushEndsWhenTheFeedHoldsANewerVersion()
+        {
+            // A feed of its own, away from the running cycle, holds Lib1 1.1.0; 1.0.0 is pushed to it.
+            var feed = BobRun.NewDirectory();
+            File.Copy(Path.Combine(BobRun.FeedDir, "Lib1.1.1.0.nupkg"), Path.Combine(feed, "Lib1.1.1.0.nupkg"));
+            var push = Task.Run(() => PackageInfo.Push(NuGet.Protocol.Core.Types.Repository.Factory.GetCoreV3(feed), Path.Combine(BobRun.FeedDir, "Lib1.1.0.0.nupkg"), true));
+
+            Assert.IsTrue(push.Wait(TimeSpan.FromSeconds(30)));
         }
     }
 }

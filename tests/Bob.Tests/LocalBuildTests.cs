@@ -25,6 +25,20 @@ namespace Bob.Tests
         }
 
         [Test]
+        public void ProjectsFoundUnderARelativeFolderBelowTheGitRootAreBuilt()
+        {
+            var dir = BobRun.NewDirectory();
+            BobRun.CreateRepository(dir, "1.3.0", (".gitignore", "bin/\nobj/\nrelease/\n"), ("Sub/Lib2/Lib2.csproj", Library));
+
+            var cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try { BobRun.Run("Sub"); }
+            finally { Environment.CurrentDirectory = cwd; }
+
+            FileAssert.Exists(Path.Combine(dir, "release", "Lib2.1.3.0.nupkg"));
+        }
+
+        [Test]
         public void FailingProjectIsReportedNotThrown()
         {
             var dir = BobRun.NewDirectory();
