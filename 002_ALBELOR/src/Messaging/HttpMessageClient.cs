@@ -99,7 +99,7 @@ public class HttpMessageClient : IDisposable
 				var w = req.GetRequestStream();
 				w.Write( bytes, 0, length);
 				w.Close();
-				var resp = (HttpWebResponse)req.GetResponse();
+				using var resp = (HttpWebResponse)req.GetResponse();
 				// we don't actually read a response
 				// but if there's an error, we know the request failed
 				return;

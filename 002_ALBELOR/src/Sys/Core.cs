@@ -12,7 +12,8 @@ namespace ALBELOR.Sys
 
         /// <summary>
         /// Makes the code-page encodings (e.g. windows-1252) available, which .NET provides only
-        /// through the provider.
+        /// through the provider. .NET Framework has them built in; under Mono the provider breaks
+        /// Encoding.GetEncoding(0), which SharpZipLib needs.
         /// </summary>
         public static void Init()
         {
@@ -20,7 +21,9 @@ namespace ALBELOR.Sys
             {
                 if (_Initialized)
                     return;
+#if NET
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+#endif
                 _Initialized = true;
             }
         }

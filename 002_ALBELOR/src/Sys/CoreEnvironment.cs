@@ -24,7 +24,8 @@ namespace ALBELOR.Sys
             (IsWindows ? "win" : IsMac ? "osx" : "linux") + "-" + RuntimeInformation.OSArchitecture.ToString().ToLowerInvariant();
 
         /// <summary>
-        /// Blocks until the process is asked to end by ctrl-c (SIGINT) or SIGTERM.
+        /// Blocks until ctrl-c (SIGINT) or the process exit; on SIGTERM the process ends without
+        /// returning here.
         /// </summary>
         public static void WaitForUnixTerminationSignal()
         {

@@ -30,7 +30,7 @@ public class Time
     name = zone switch
     {
       Zone.PacificHonolulu => "Hawaiian Standard Time",
-      Zone.AmericaPhoenix => "Mountain Standard Time",
+      Zone.AmericaPhoenix => "US Mountain Standard Time",
       Zone.AmericaChicago => "Central Standard Time",
       Zone.AmericaNewYork => "Eastern Standard Time",
       Zone.EuropeBerlin => "W. Europe Standard Time",

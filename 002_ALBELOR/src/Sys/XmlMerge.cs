@@ -57,7 +57,7 @@ namespace ALBELOR.Sys
                 return true;
             }
 
-            foreach (XmlNode childnode in parent.ChildNodes)
+            foreach (XmlNode childnode in parent.ChildNodes.Cast<XmlNode>().ToList())
             {
                 LoadIncludes(childnode, path);
             }

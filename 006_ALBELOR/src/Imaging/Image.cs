@@ -315,7 +315,12 @@ namespace ALBELOR.Imaging
 
 		public void RotateFlip(RotateFlipType rotateFlipType)
 		{
-			_Image.RotateFlip(rotateFlipType);
+			lock (_Image)
+			{
+				_Image.RotateFlip(rotateFlipType);
+				_Size = _Image.Size;
+				_Bytes = null;
+			}
 		}
 
 		public static Image FromStream(Stream imgStream)

@@ -59,15 +59,14 @@ namespace ALBELOR.Sys
                     }
                     _HTML2StringDictionary.Add("&#34;", '"'.ToString());
                     _HTML2StringDictionary.Add("&quot;", '"'.ToString());
-                    // This covers 35 to 37 only. 38 and 39 follow with their named forms "&amp;"
-                    // and "&apos;".
+                    // This covers 35 to 37 only. 38 and 39 follow, 39 with its named form
+                    // "&apos;"; "&amp;" comes last.
                     for (int i = 35; i < 38; i++)
                     {
                         char c = (char)i;
                         _HTML2StringDictionary.Add("&#" + i.ToString("00") + ";", (c).ToString());
                     }
                     _HTML2StringDictionary.Add("&#38;", '&'.ToString());
-                    _HTML2StringDictionary.Add("&amp;", '&'.ToString());
                     _HTML2StringDictionary.Add("&#39;", '\''.ToString());
                     _HTML2StringDictionary.Add("&apos;", '\''.ToString());
                     // This covers 40 to 59. 60 to 62 are added by hand so that "&lt;" and "&gt;"
@@ -133,7 +132,7 @@ namespace ALBELOR.Sys
                     _HTML2StringDictionary.Add("&#184;", ((char)0x00B8).ToString()); _HTML2StringDictionary.Add("&cedil;", ((char)0x00B8).ToString());
                     _HTML2StringDictionary.Add("&#185;", ((char)0x00B9).ToString()); _HTML2StringDictionary.Add("&sup1;", ((char)0x00B9).ToString());
                     _HTML2StringDictionary.Add("&#186;", ((char)0x00BA).ToString()); _HTML2StringDictionary.Add("&ordm;", ((char)0x00BA).ToString());
-                    _HTML2StringDictionary.Add("&#187;", ((char)0x00BB).ToString()); _HTML2StringDictionary.Add("&rquo;", ((char)0x00BB).ToString());
+                    _HTML2StringDictionary.Add("&#187;", ((char)0x00BB).ToString()); _HTML2StringDictionary.Add("&raquo;", ((char)0x00BB).ToString());
                     _HTML2StringDictionary.Add("&#188;", ((char)0x00BC).ToString()); _HTML2StringDictionary.Add("&frac14;", ((char)0x00BC).ToString());
                     _HTML2StringDictionary.Add("&#189;", ((char)0x00BD).ToString()); _HTML2StringDictionary.Add("&frac12;", ((char)0x00BD).ToString());
                     _HTML2StringDictionary.Add("&#190;", ((char)0x00BE).ToString()); _HTML2StringDictionary.Add("&frac34;", ((char)0x00BE).ToString());
@@ -211,6 +210,8 @@ namespace ALBELOR.Sys
                     // This is the only entry above 255. Its decimal and named keys both map to
                     // 0x20AC, which is 8364.
                     _HTML2StringDictionary.Add("&#8364;", ((char)0x20AC).ToString()); _HTML2StringDictionary.Add("&euro;", ((char)0x20AC).ToString());
+                    // Last, so an escaped entity such as "&amp;lt;" becomes "&lt;" and not "<".
+                    _HTML2StringDictionary.Add("&amp;", '&'.ToString());
                 }
                 return _HTML2StringDictionary;
             }
@@ -357,7 +358,7 @@ namespace ALBELOR.Sys
                     _String2NamedHTMLDictionary.Add(((char)0x00BA).ToString(), "&ordm;");
                     // This name matches the one the decoding table uses for 0xBB, so that code
                     // comes back unchanged after encoding and then decoding.
-                    _String2NamedHTMLDictionary.Add(((char)0x00BB).ToString(), "&rquo;");
+                    _String2NamedHTMLDictionary.Add(((char)0x00BB).ToString(), "&raquo;");
                     _String2NamedHTMLDictionary.Add(((char)0x00BC).ToString(), "&frac14;");
                     _String2NamedHTMLDictionary.Add(((char)0x00BD).ToString(), "&frac12;");
                     _String2NamedHTMLDictionary.Add(((char)0x00BE).ToString(), "&frac34;");

@@ -72,6 +72,7 @@ namespace ALBELOR.Tests.Drawing
                 StringAssert.Contains("url('fonts/TestWebSans.ttf')", css);
                 Assert.IsTrue(File.Exists(Path.Combine(dir, "TestWebSerif.css")));
 
+                ALBELOR.Sys.Core.Init(); // as every web UI app does: zip work goes on after it
                 using (var zip = new ZipOutputStream(File.Create(Path.Combine(fonts, "TestWebSans.zip"))))
                 {
                     foreach (var (name, bytes) in new[] { ("TestWebSans.css", Encoding.UTF8.GetBytes(css)), ("TestWebSans.ttf", File.ReadAllBytes(DejaVuSans)) })

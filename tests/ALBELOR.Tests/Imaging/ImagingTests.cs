@@ -79,6 +79,11 @@ namespace ALBELOR.Tests.Imaging
                     ALBELOR.Imaging.BitmapExtension.SaveBestQualityJpeg(bmp, jpgPath);
                     using (var back = new Bitmap(jpgPath))
                         AssertNear(Color.Blue, back.GetPixel(30, 15));
+
+                    image.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                    Assert.AreEqual(new Size(30, 40), image.Size);
+                    using (var back = new Bitmap(new MemoryStream(image.Bytes)))
+                        Assert.AreEqual(new Size(30, 40), back.Size);
                 }
             }
             finally

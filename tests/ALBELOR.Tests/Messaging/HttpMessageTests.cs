@@ -32,8 +32,14 @@ namespace ALBELOR.Tests.Messaging
             var client = new HttpMessageClient($"http://127.0.0.1:{listener.ListenerPort}/messageexchange", atClient.Add, serializer, "secret") { RetryInterval = TimeSpan.FromMilliseconds(100) };
             try
             {
-                client.Send(new Message(new Order { Number = 5 }));
-                Assert.IsTrue(atServer.TryTake(out var pushed, 5000));
+                // more sends than connections per host: each gives its connection back
+                Message pushed = null;
+                for (int number = 3; number <= 5; number++)
+                {
+                    var message = new Message(new Order { Number = number });
+                    Assert.IsTrue(System.Threading.Tasks.Task.Run(() => client.Send(message)).Wait(10000));
+                    Assert.IsTrue(atServer.TryTake(out pushed, 5000));
+                }
                 Assert.AreEqual(5, ((Order)pushed.Data).Number);
 
                 var first = new Message(new Order { Number = 6 });

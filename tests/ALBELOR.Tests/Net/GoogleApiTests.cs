@@ -17,7 +17,7 @@ namespace ALBELOR.Tests.Net
             var request = new Directions.Request
             {
                 Origin = new Address("Lindenweg", "7", "54321", "Kleinbergen"),
-                Destination = new Address("Obermühle am See"),
+                Destination = new Address("Obermühle & See"),
                 WayPoints = new PositionList { new Location(50.1, 8.7) }
             };
             StringAssert.StartsWith("http://maps.google.com/maps/api/directions/xml?origin=Lindenweg+7,54321+Kleinbergen&", request.FullURL);
@@ -28,7 +28,7 @@ namespace ALBELOR.Tests.Net
             var route = response.FirstRoute;
             Assert.AreEqual(2, route.LegsCount);
             Assert.AreEqual("Lindenweg 7, 54321 Kleinbergen", route.FirstLeg.StartAddress);
-            Assert.AreEqual("Obermühle am See", route.LastLeg.EndAddress);
+            Assert.AreEqual("Obermühle & See", route.LastLeg.EndAddress);
             Assert.AreEqual("50.1,8.7", route.FirstLeg.EndLocation.Code);
             Assert.AreEqual(3, route.FirstLeg.StepsCount);
             Assert.AreSame(Directions.Modes.Driving, route.FirstLeg.FirstStep.TravelMode);

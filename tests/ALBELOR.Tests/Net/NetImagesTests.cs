@@ -12,11 +12,12 @@ namespace ALBELOR.Tests.Net
         [Test]
         public void ChartQRCodeAndIconImagesLoad()
         {
-            var pie = new PieChart { Size = new Size(200, 100), Data = new List<double> { 30, 50, 20 } };
+            var pie = new PieChart { Size = new Size(200, 100), Data = new List<double> { 30, 50, 20 }, Color = Color.DodgerBlue };
             var chart = (Bitmap)pie.Image.GetImageClone();
             Assert.AreEqual(new Size(200, 100), chart.Size);
             Assert.AreNotEqual(chart.GetPixel(100, 30).ToArgb(), chart.GetPixel(100, 70).ToArgb(), "two slices");
             Assert.AreEqual(Color.White.ToArgb(), chart.GetPixel(2, 2).ToArgb());
+            Assert.AreEqual(Color.DodgerBlue.ToArgb(), chart.GetPixel(100, 30).ToArgb());
 
             var qr = new QRCode { Data = "Hello ALBELOR", Size = new Size(145, 145) };
             var code = (Bitmap)qr.Image.GetImageClone();

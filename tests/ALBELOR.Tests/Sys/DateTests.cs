@@ -28,6 +28,7 @@ namespace ALBELOR.Tests.Sys
             var newYork = Time.FindTimeZoneByIdOrName("americanewyork");
             var noonUtc = new DateTimeOffset(2024, 7, 1, 12, 0, 0, TimeSpan.Zero);
             Assert.AreEqual(TimeSpan.FromHours(2), Time.ToTimeZone(noonUtc, berlin).Offset);
+            Assert.AreEqual(TimeSpan.FromHours(-7), Time.ToTimeZone(noonUtc, Time.FindTimeZone(Time.Zone.AmericaPhoenix)).Offset);
             Assert.AreEqual(new LocalDateTime(new DateOnly(2024, 7, 1), new TimeOnly(8, 0)), Time.ToTimeZoneLocal(noonUtc, newYork));
             Assert.AreEqual(new DateTimeOffset(2024, 1, 1, 9, 0, 0, TimeSpan.FromHours(1)), Time.ToOffset(new LocalDateTime(new DateOnly(2024, 1, 1), new TimeOnly(9, 0)), berlin));
             Assert.IsFalse(Time.TryToOffset(new DateOnly(2024, 3, 31), new TimeOnly(2, 30), out _, berlin));

@@ -16,6 +16,11 @@ namespace ALBELOR.Tests.Sys
             var numeric = HTMLEncoding.String2UnicodeHTML("<ä & €>");
             Assert.AreEqual("&#60;&#228;&#32;&#38;&#32;&#8364;&#62;", numeric);
             Assert.AreEqual("<ä & €>", HTMLEncoding.HTML2String(numeric));
+
+            // an escaped entity stays an entity; » has a named form
+            Assert.AreEqual("&lt;", HTMLEncoding.HTML2String("&amp;lt;"));
+            Assert.AreEqual("&raquo;", HTMLEncoding.String2NamedHTML("»"));
+            Assert.AreEqual("»", HTMLEncoding.HTML2String("&raquo;"));
         }
     }
 }

@@ -7,6 +7,15 @@ namespace ALBELOR.Tests.Sys
 {
     public class ProcessRunnerTests
     {
+        class SlowStream : MemoryStream
+        {
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                System.Threading.Thread.Sleep(20);
+                base.Write(buffer, offset, count);
+            }
+        }
+
         [Test]
         public void RunsAScriptWithoutExecuteBitAndCapturesOutputAndExitCode()
         {
@@ -28,6 +37,14 @@ namespace ALBELOR.Tests.Sys
                 var shell = new ProcessRunner("/bin/sh", new List<string> { "echo from stdin", "exit 2" });
                 CollectionAssert.AreEqual(new[] { "from stdin" }, shell.Run());
                 Assert.AreEqual(2, shell.ExitCode);
+
+                // Environment names keep their case; binary output arrives whole.
+                var env = new ProcessRunner("/bin/sh", new List<string> { "echo $CORE_FOO", "exit 0" });
+                env.SetEnvironment("CORE_FOO", "bar");
+                CollectionAssert.AreEqual(new[] { "bar" }, env.Run());
+                var binary = new SlowStream();
+                new ProcessRunner("head", "-c", "2000000", "/dev/zero") { BinaryOutputStream = binary }.Run();
+                Assert.AreEqual(2000000, binary.ToArray().Length);
 
                 // A program that cannot be started reports why, not a follow-up error of the cleanup.
                 Assert.Throws<System.ComponentModel.Win32Exception>(() => new ProcessRunner("no-such-program-" + Path.GetRandomFileName()).Run());

@@ -24,7 +24,9 @@ namespace ALBELOR.Tests.Sys
         public void MergeExpandsIncludesFromASubfolderIntoTheTarget()
         {
             File.WriteAllText(Path.Combine(Dir, "main.xml"), "<?xml version=\"1.0\"?>\n<config><item id=\"main\"/><include name=\"parts/*.xml\"/></config>");
-            File.WriteAllText(Path.Combine(Dir, "parts", "a.xml"), "<?xml version=\"1.0\"?>\n<part id=\"a\"><value>1</value></part>");
+            File.WriteAllText(Path.Combine(Dir, "parts", "a.xml"), "<?xml version=\"1.0\"?>\n<part id=\"a\"><value>1</value><include name=\"deeper/c.xml\"/></part>");
+            Directory.CreateDirectory(Path.Combine(Dir, "parts", "deeper"));
+            File.WriteAllText(Path.Combine(Dir, "parts", "deeper", "c.xml"), "<leaf id=\"c\"/>");
             File.WriteAllText(Path.Combine(Dir, "parts", "b.xml"), "<part id=\"b\"><value>2</value></part>");
             var target = Path.Combine(Dir, "merged.xml");
 
@@ -35,6 +37,8 @@ namespace ALBELOR.Tests.Sys
             CollectionAssert.AreEquivalent(new[] { "a", "b" },
                 merged.DocumentElement.SelectNodes("part").Cast<XmlElement>().Select(e => e.GetAttribute("id")));
             Assert.AreEqual("2", merged.DocumentElement.GetNodeById("b").InnerText);
+            // an include inside an included file is resolved against that file's folder
+            Assert.IsNotNull(merged.DocumentElement.SelectSingleNode("part[@id='a']/leaf[@id='c']"));
         }
 
         [Test]

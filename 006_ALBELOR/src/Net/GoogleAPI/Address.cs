@@ -139,6 +139,14 @@ namespace ALBELOR.Net.GoogleAPI
         }
 
         /// <summary>
+        /// A text part, percent-encoded for the query, with spaces as plus signs.
+        /// </summary>
+        static string Encode(string part)
+        {
+            return Uri.EscapeDataString(part.Trim()).Replace("%20", "+");
+        }
+
+        /// <summary>
         /// Gets the code for the GET request to the API.
         /// </summary>
         public string Code
@@ -152,20 +160,20 @@ namespace ALBELOR.Net.GoogleAPI
                 {
                     // A POI is used alone, with spaces turned into plus signs. The structured
                     // parts are ignored even if set.
-                    sb.Append(poi.Trim().Replace(" ", "+"));
+                    sb.Append(Encode(poi));
                 }
                 else 
                 {
                     string street = this.Street;
                     if (!string.IsNullOrEmpty(street))
                     {
-                        sb.Append(street.Trim().Replace(" ", "+"));
+                        sb.Append(Encode(street));
 
                         string houseno = this.HouseNo;
                         if (!string.IsNullOrEmpty(houseno))
                         {
                             sb.Append("+");
-                            sb.Append(houseno.Trim().Replace(" ", "+"));
+                            sb.Append(Encode(houseno));
                         }
                     }
                     // A comma separates street and house number from the rest only if something
@@ -180,12 +188,12 @@ namespace ALBELOR.Net.GoogleAPI
                         // Street "Main Street", house number "5", postcode "10115" and city
                         // "Berlin" give "Main+Street+5,10115+Berlin". A postcode without a city
                         // leaves a trailing plus sign.
-                        sb.Append(postcode.Trim());
+                        sb.Append(Encode(postcode));
                         sb.Append("+"); //no space
                     }
                     string city = this.City;
                     if (!string.IsNullOrEmpty(city))
-                        sb.Append(city.Trim().Replace(" ", "+"));
+                        sb.Append(Encode(city));
 
                     string state = this.State;
                     if (!string.IsNullOrEmpty(state))
@@ -195,7 +203,7 @@ namespace ALBELOR.Net.GoogleAPI
                         if (sb.Length > 0)
                             sb.Append(",");
 
-                        sb.Append(state.Trim().Replace(" ", "+"));
+                        sb.Append(Encode(state));
                     }
 
                     string country = this.Country;
@@ -204,7 +212,7 @@ namespace ALBELOR.Net.GoogleAPI
                         if (sb.Length > 0)
                             sb.Append(",");
 
-                        sb.Append(country.Trim().Replace(" ", "+"));
+                        sb.Append(Encode(country));
                     }
                 }
 

@@ -57,9 +57,8 @@ namespace ALBELOR.Net.GoogleAPI.Chart {
       }
       if (Color != Color.Empty) {
         s.Append("chco=");
-        // ToHtml may give a named colour such as "Red" instead of a hex code when the colour is a
-        // known colour.
-        s.Append(ColorTranslator.ToHtml(Color));
+        // The chart API takes the colour as six hex digits RRGGBB, e.g. "1E90FF".
+        s.Append((Color.ToArgb() & 0xFFFFFF).ToString("X6"));
         s.Append("&");
       }
 
@@ -75,7 +74,7 @@ namespace ALBELOR.Net.GoogleAPI.Chart {
         string titleFormat = null;
         // Black is treated as the default and not sent; a font size alone gives "chts=12".
         if ((TitleColor != Color.Empty) && (TitleColor != Color.Black)) {
-          titleFormat = ColorTranslator.ToHtml(TitleColor);
+          titleFormat = (TitleColor.ToArgb() & 0xFFFFFF).ToString("X6");
         }
         if (TitleFontSize > 0) {
           if (titleFormat != null) titleFormat += "," + TitleFontSize.ToString(CultureInfo.InvariantCulture);
@@ -162,10 +161,12 @@ namespace ALBELOR.Net.GoogleAPI.Chart {
       try {
         WebRequest r = WebRequest.Create(url);
           r.Timeout = timeout * 1000;
-          HttpWebResponse response = (HttpWebResponse) r.GetResponse();
+          MemoryStream bytes = new MemoryStream();
+          using (HttpWebResponse response = (HttpWebResponse) r.GetResponse())
+            response.GetResponseStream().CopyTo(bytes);
           // The library image is wrapped in the Imaging.Image type, which the Image alias refers
           // to; any failure returns null without a trace.
-          System.Drawing.Image image = System.Drawing.Image.FromStream(response.GetResponseStream());
+          System.Drawing.Image image = System.Drawing.Image.FromStream(bytes);
           Image img = new Image(image);
 		  return img;
       }

@@ -158,8 +158,10 @@ namespace ALBELOR.Net.GoogleAPI.Chart
                 // Get the url response as an image
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Timeout = timeout * 1000;
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                System.Drawing.Image image = System.Drawing.Image.FromStream(response.GetResponseStream());
+                System.IO.MemoryStream bytes = new System.IO.MemoryStream();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                    response.GetResponseStream().CopyTo(bytes);
+                System.Drawing.Image image = System.Drawing.Image.FromStream(bytes);
 
                 // Return the image
                 ALBELOR.Imaging.Image QRimage = new ALBELOR.Imaging.Image(image);
