@@ -6,8 +6,9 @@ namespace ALBELOR.Net;
 /// <summary>
 /// Listens on an address and port; every accepted client gets a ProtocolSocket of its own that
 /// reads HTTP requests (or HL7 messages, which start with 0x0B) and answers each with what the
-/// callback returns. A null answer means "not yet": reading goes on, or the response is sent later
-/// through SendResponse.
+/// callback returns. A null answer means "not yet" while the request is still being read; for a
+/// whole HTTP request it is answered 404. NoResponse means the response is sent later through
+/// SendResponse.
 /// </summary>
 public class ProtocolSocket : TcpSocket
 {
@@ -60,7 +61,13 @@ public class ProtocolSocket : TcpSocket
                 response = request.ErrorResponse(e.ToString());
             }
             if (response == null)
-                break;
+            {
+                // not all in yet, or the connection was handed over (websocket); a whole HTTP
+                // request nobody answers is not found (NoResponse is the answer that comes later)
+                if (!request.Ready || !OwnsClient || !(request is HttpRequest))
+                    break;
+                response = new HttpResponse("not found") { Status = HttpResponse.Header.NotFound };
+            }
             if (!SendResponse(response))
                 return false;
             if (!request.Ready)

@@ -759,6 +759,9 @@ namespace ALBELOR.UI.Manager
         File.AppendAllLines(recordingPath, all);
         Thread.Sleep(RecordingWriteDelay);
       }
+      // what came in during the last delay
+      lock (RecordQueue)
+        File.AppendAllLines(recordingPath, RecordQueue.ToArray());
       }
       catch (Exception)
       {

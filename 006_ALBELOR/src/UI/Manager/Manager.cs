@@ -63,6 +63,8 @@ namespace ALBELOR.UI.Manager
         /// </summary>
         static public SessionStartupInfo FromRunApp(HttpAction runApp, HttpRequest request)
         {
+            if (runApp == null)
+                return null;
             var siteUrl = runApp["rooturl"];
             var parentUrl = runApp["parenturl"];
             var embedDivId = runApp["embeddivid"];

@@ -45,8 +45,10 @@ namespace ALBELOR.UI.Manager
 
 		public override void Remove(object obj)
 		{
-			base.Remove(obj);
-			OnChanged(EventArgs.Empty);
+			// removes through RemoveAt, which raises Changed once
+			int index = IndexOf(obj);
+			if (index >= 0)
+				RemoveAt(index);
 		}
 
 		public override void RemoveAt(int index)

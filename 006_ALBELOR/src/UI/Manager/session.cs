@@ -623,6 +623,15 @@ namespace ALBELOR.UI.Manager
           }
           break;
 
+        case Command.Names.Doubleclick:
+          if ( GetClickTargets( cmd.NodePath ).FirstOrDefault( t => t.OnDoubleClick != null ) is VNode doubleclicked )
+          {
+            ExecHandlerFunc( doubleclicked.OnDoubleClick, cmd.Key );
+            Refresh();
+            return true;
+          }
+          break;
+
         case "textchanged":
           if ( HandleTextChanged( cmd ) )
           {
@@ -1020,6 +1029,7 @@ namespace ALBELOR.UI.Manager
 
       AddMessage( Message.CommandTimeout( Application.CommandTimeout ) );
       AddMessage( Message.PollTimeout( PollTimeout ) );
+      AddMessage( Message.PingInterval( Application.PingInterval ) );
 
       string openreplayid = OpenReplayID;
       if ( !string.IsNullOrEmpty( openreplayid ) )
@@ -1277,7 +1287,8 @@ namespace ALBELOR.UI.Manager
                   break;
                 }
 
-                Refresh();
+                // off the worker thread: a command wakes it to render
+                SendRefreshCommand();
               }
             }
 
@@ -1875,6 +1886,9 @@ namespace ALBELOR.UI.Manager
       FocusMessages.Add( () =>
       {
         var dom = Adapter.DOM;
+        // the node of the rendered tree is the end of the successor chain
+        while ( target.Successor != null )
+          target = target.Successor;
         return Message.SetFocusTo( null,
           dom.ElementByNode( target ).Path,
           null, FocusFlags.NoScroll );
@@ -1886,14 +1900,20 @@ namespace ALBELOR.UI.Manager
       if ( FocusMessages.Count > 0 )
       {
         // we need to delay the focus after the code runs, because it may alter the focus in onblur/onfocus 
-        foreach ( Func<Message> f in FocusMessages )
+        try
         {
-          // Builds each message now, after the sync, so the element paths come from the current
-          // DOM.
-          if ( f != null )
-            AddMessage( f() );
+          foreach ( Func<Message> f in FocusMessages )
+          {
+            // Builds each message now, after the sync, so the element paths come from the current
+            // DOM.
+            if ( f != null )
+              AddMessage( f() );
+          }
         }
-        FocusMessages.Clear();
+        finally
+        {
+          FocusMessages.Clear();
+        }
         return;
       }
     }

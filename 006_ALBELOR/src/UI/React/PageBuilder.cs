@@ -6,8 +6,8 @@ namespace ALBELOR.UI.React
     public class PageBuilder
     {
         /// <summary>
-        /// The rules are rendered to CSS in the head; script and head are optional and left out
-        /// when null.
+        /// The default CSS of the served app page (layout classes) and the rules rendered to CSS go
+        /// in the head; script and head are optional and left out when null.
         /// </summary>
         public PageBuilder(VNode vnode, Rule[] rules, string script = null, string head = null) { Node = vnode; Rules = rules; Script = script; Head = head; }
         VNode Node;
@@ -26,6 +26,7 @@ namespace ALBELOR.UI.React
 <head>
 {Head}
 <style type=""text/css"">
+{HTMLAdapter.html_defaultcss}
 {css}
 </style>
 </head>

@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using ALBELOR.CSS;
 using ALBELOR.Net;
 using ALBELOR.UI.Manager;
@@ -33,6 +35,7 @@ namespace ALBELOR.Tests.UI.WebUI
             string Greeting = "Hello";
             string UploadInfo = "none";
             string DropInfo = "nothing dropped";
+            string DoubleClickInfo = "not double-clicked";
             readonly FileUploadManager Uploads;
 
             public TestSession(SessionStartupInfo info) : base(info)
@@ -41,7 +44,7 @@ namespace ALBELOR.Tests.UI.WebUI
             }
 
             // paths: ".." greeting, "..1" button, "..2" upload, "..3" upload info, "..4." source,
-            // "..4.1" target, "..5" drop info
+            // "..4.1" target, "..5" drop info, "..6" double-click target, "..7" download
             protected override VNode Render()
             {
                 var source = React.Text("box");
@@ -55,13 +58,17 @@ namespace ALBELOR.Tests.UI.WebUI
                     if (action == DragAction.Drop)
                         DropInfo = string.Join(",", context.SourcesOfType<string>()) + " on " + string.Join(",", context.TargetsOfType<string>());
                 };
+                var twice = React.Text(DoubleClickInfo);
+                twice.OnDoubleClick = () => DoubleClickInfo = "double-clicked";
                 return React.Col(
                     React.Text(Greeting),
                     React.Text("Greet", null, () => Greeting = "Hi"),
                     React.Upload(Uploads, null, "Upload"),
                     React.Text(UploadInfo),
                     React.Row(source, target),
-                    React.Text(DropInfo));
+                    React.Text(DropInfo),
+                    twice,
+                    React.Text("Report").WithOnContent(() => new MimeContent(Encoding.UTF8.GetBytes("report text"), "report.txt")));
             }
         }
 
@@ -101,20 +108,36 @@ namespace ALBELOR.Tests.UI.WebUI
                 return reader.ReadToEnd();
         }
 
-        // the messages of a "call": "( [ {..}, .. ] )"
-        JArray Call(string sessionUrl, params string[] actions)
+        HttpStatusCode Status(string url, string body = null)
         {
-            var text = Http(sessionUrl + "call." + ++_CallId + ".0", string.Join("\r\n", actions)).Trim();
+            try
+            {
+                Http(url, body);
+                return HttpStatusCode.OK;
+            }
+            catch (WebException e) when (e.Response is HttpWebResponse response)
+            {
+                return response.StatusCode;
+            }
+        }
+
+        // the messages of a "call" or a websocket message: "( [ {..}, .. ] )"
+        static JArray Parse(string text)
+        {
+            text = text.Trim();
             StringAssert.StartsWith("(", text);
             return JArray.Parse(text.Substring(1, text.Length - 2));
         }
 
+        JArray Call(string sessionUrl, params string[] actions) =>
+            Parse(Http(sessionUrl + "call." + ++_CallId + ".0", string.Join("\r\n", actions)));
+
         static JObject Message(JArray messages, string name) =>
             messages.OfType<JObject>().FirstOrDefault(m => (string)m["name"] == name);
 
-        (string url, JArray messages) RunApp()
+        (string url, JArray messages) RunApp(string root = null)
         {
-            var url = _Root + "~" + Guid.NewGuid().ToString("N") + "/";
+            var url = (root ?? _Root) + "~" + Guid.NewGuid().ToString("N") + "/";
             var messages = Call(url, "name=runapp&rooturl=" + WebUtility.UrlEncode(url) + "&width=800&height=600&ratio=1");
             return (url, messages);
         }
@@ -134,6 +157,97 @@ namespace ALBELOR.Tests.UI.WebUI
             Assert.AreEqual("[{\"o\":\"c\",\"p\":\"..\",\"h\":\"Hi\"}]", update["ops"].ToString(Newtonsoft.Json.Formatting.None));
             Assert.AreEqual("version", (string)Message(messages, "setvar")["varname"]);
             Assert.AreEqual("2", (string)Message(messages, "setvar")["value"]);
+
+            // a double click runs OnDoubleClick of the node that has it
+            messages = Call(url, "name=doubleclick&id=..6&x=5&y=5&but=1&v=2");
+            Assert.AreEqual("double-clicked", (string)Message(messages, "updatedom")["ops"]["ops"][0]["h"]);
+
+            // a call of a session that does not exist (a stale tab) finds nothing
+            Assert.AreEqual(HttpStatusCode.NotFound, Status(_Root + "~" + Guid.NewGuid().ToString("N") + "/call.1.0", "name=click&id=..1&v=1"));
+        }
+
+        [Test]
+        public void ActionsAndUpdatesPassOverAWebSocket()
+        {
+            var url = _Root + "~" + Guid.NewGuid().ToString("N") + "/";
+            using (var socket = new ClientWebSocket())
+            {
+                Assert.IsTrue(socket.ConnectAsync(new Uri("ws" + url.Substring(4) + "websocket"), CancellationToken.None).Wait(10000));
+                JObject Exchange(string action)
+                {
+                    socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(action)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                    var buffer = new byte[65536];
+                    while (true)
+                    {
+                        var text = string.Empty;
+                        WebSocketReceiveResult received;
+                        do
+                        {
+                            var receive = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                            Assert.IsTrue(receive.Wait(10000), "no updatedom after " + action);
+                            received = receive.Result;
+                            text += Encoding.UTF8.GetString(buffer, 0, received.Count);
+                        } while (!received.EndOfMessage);
+                        var update = Message(Parse(text), "updatedom");
+                        if (update != null)
+                            return update;
+                    }
+                }
+                StringAssert.Contains("<div>Hello</div>", (string)Exchange("name=runapp&rooturl=" + WebUtility.UrlEncode(url) + "&width=800&height=600&ratio=1")["ops"]["html"]);
+                Assert.AreEqual("Hi", (string)Exchange("name=click&id=..1&x=5&y=5&but=1&v=1")["ops"]["ops"][0]["h"]);
+            }
+        }
+
+        [Test]
+        public void ContentOfAClickIsDownloaded()
+        {
+            var (url, _) = RunApp();
+            Call(url, "name=click&id=..7&uid=77&v=1");
+            Assert.AreEqual("report text", Http(url + "data/?uid=77"));
+        }
+
+        [Test]
+        public void ControlPanelListsASessionAndKillEndsIt()
+        {
+            var (url, _) = RunApp();
+            var hash = url.Substring(url.IndexOf('~') + 1).TrimEnd('/');
+            var row = new Regex(@"kill=(\d+)[^<]*>x</a></td><td>" + hash);
+            // /control opens a control panel session; its links are relative to that session
+            string page;
+            Uri panel;
+            using (var response = WebRequest.Create(_Root + "control").GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                panel = response.ResponseUri;
+                page = reader.ReadToEnd();
+            }
+            var listed = row.Match(page);
+            Assert.IsTrue(listed.Success);
+            Assert.IsFalse(row.IsMatch(Http(new Uri(panel, "exec?kill=" + listed.Groups[1].Value).ToString())));
+        }
+
+        [Test]
+        public void LogPathGetsTheServerAndSessionLogs()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "webui-log-" + Guid.NewGuid().ToString("N"));
+            var arguments = Application.Arguments;
+            Application.Arguments = new ALBELOR.Sys.AppArguments(new[] { "throw", "logpath=" + dir });
+            var server = new Server(TestApp.Instance, TestApp.Instance.CreateLogger(string.Empty));
+            try
+            {
+                server.Listen("127.0.0.1:0");
+                var (url, _) = RunApp($"http://127.0.0.1:{server.FirstListenPort}/");
+                var hash = url.Substring(url.IndexOf('~') + 1).TrimEnd('/');
+                var logs = Directory.GetFiles(dir, "*.txt", SearchOption.AllDirectories).Select(Path.GetFileName).ToList();
+                Assert.AreEqual(1, logs.Count(name => !name.Contains(hash)), "server log");
+                Assert.AreEqual(1, logs.Count(name => name.Contains("." + hash + ".")), "session log");
+            }
+            finally
+            {
+                server.Stop();
+                Application.Arguments = arguments;
+                Directory.Delete(dir, true);
+            }
         }
 
         [Test]
@@ -170,6 +284,7 @@ namespace ALBELOR.Tests.UI.WebUI
             StringAssert.EndsWith("&rem=16", sheet);
             var css = Http(sheet).Replace("\r\n", "\n");
             Assert.AreEqual(".title \n{\n    font-size: 32px;\n    margin: 8px 1px;\n}\n", css);
+            Assert.AreEqual(HttpStatusCode.NotFound, Status(_Root + "~/css/nosuch.css"));
         }
 
         [Test]
