@@ -78,7 +78,7 @@ namespace WebUIExample
             target.Key = "target";
             target.OnDrag = OnDrag;
 
-            return React.Col(Styles.Page,
+            return React.Col(Styles.Page, children: new[] {
                 React.Text($"{Greeting}, {(Name.Length == 0 ? "world" : Name)}!", Styles.Title),
                 React.Input(Name, s => Name = s ?? string.Empty, Styles.Field).WithPlaceholder("Your name"),
                 React.Text("Change greeting", Styles.Button, () => Greeting = ++Clicks % 2 == 1 ? "Good day" : "Hello"),
@@ -88,8 +88,8 @@ namespace WebUIExample
                 React.Text("Download hello.txt", Styles.Button).WithOnContent(() =>
                     new MimeContent(Encoding.UTF8.GetBytes($"Hello from the example, {(Name.Length == 0 ? "world" : Name)}!\n"), "text/plain", "hello.txt")
                     { SetContentDisposition = true }),
-                React.Row(source, target),
-                React.Text(DropInfo, Styles.Info));
+                React.Row(children: new[] { source, target }),
+                React.Text(DropInfo, Styles.Info) });
         }
 
         void OnDrag(DragContext context, DragAction action, VNode node)

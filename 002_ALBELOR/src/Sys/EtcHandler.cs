@@ -53,7 +53,7 @@ public static class EtcHandler<T> where T : class
         {
             var lines = File.ReadAllLines(fileFull);
 
-            // Duplicate keys in the file make the dictionary constructor throw.
+            // Duplicate keys in the file make ToDictionary throw.
             var dict = lines.Select(ParseLine).Where(kvp => kvp.Key is not null).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
             config = LoadFromEnvironment(config, name => dict.TryGetValue(name, out var value) ? value : null);

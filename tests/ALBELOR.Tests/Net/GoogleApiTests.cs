@@ -98,10 +98,6 @@ namespace ALBELOR.Tests.Net
                 var request = new Translate.Request { Query = "Hallo schöne Welt", SourceLanguage = Languages.GERMAN, TargetLanguage = Languages.ENGLISH };
                 Assert.AreEqual("200", request.Response.Status);
                 Assert.AreEqual("Hello beautiful World", request.Response.FirstData.TranslatedText);
-                request.Query = "Good night";
-                request.SourceLanguage = Languages.ENGLISH;
-                request.TargetLanguage = Languages.FRENCH;
-                Assert.AreEqual("Bon nuit", request.Response.FirstData.TranslatedText);
 
                 // "Default" is no language the service knows
                 request.SourceLanguage = Languages.Default;

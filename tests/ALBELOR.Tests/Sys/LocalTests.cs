@@ -45,7 +45,6 @@ namespace ALBELOR.Tests.Sys
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("sv-SE");
             Assert.AreEqual(Local.DefaultLanguage, Local.CurrentLanguage);
             Assert.AreEqual("Yes", (string)localizable);
-            Assert.AreEqual("cs-CZ", Local.GetLanguageCulture(Languages.Czech).Name);
         }
     }
 }

@@ -34,8 +34,6 @@ namespace ALBELOR.Sys.Net
         bool _Closed;
         string _Name;
 
-        public bool Connected => _Stream != null && !_Closed;
-
         public static string GetAcceptKey(string secWebSocketKey)
         {
             using (var sha1 = SHA1.Create())
@@ -76,14 +74,6 @@ namespace ALBELOR.Sys.Net
             if (DebugOutput)
                 Trace.WriteLine($"{_Name} send {text}");
             SendFrame(OpText, Encoding.UTF8.GetBytes(text));
-        }
-
-        public void Close()
-        {
-            if (_Closed)
-                return;
-            SendFrame(OpClose, new byte[0]);
-            Shutdown();
         }
 
         void SendFrame(int opcode, byte[] payload)

@@ -29,47 +29,11 @@ namespace ALBELOR.UI.React
         public static VNode ColFlow(Style style = null, Action onclick = null, IEnumerable<VNode> children = null)
             => new VNode(children) { NodeType = VNodeType.ColFlow, Style = style, OnClick = onclick };
 
-        // The argument orders a source generator made from the [Permutation] methods that callers
-        // use: the children as params.
+        // The argument order a source generator made from the [Permutation] Div that CheckBox uses:
+        // the children as params.
         [PermutationGenerated]
         public static VNode Div(Style style, params VNode[] children)
             => new VNode(children) { NodeType = VNodeType.Div, Style = style };
-
-        [PermutationGenerated]
-        public static VNode Div(params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.Div };
-
-        [PermutationGenerated]
-        public static VNode Row(Style style, params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.Row, Style = style };
-
-        [PermutationGenerated]
-        public static VNode Row(params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.Row };
-
-        [PermutationGenerated]
-        public static VNode RowFlow(Style style, params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.RowFlow, Style = style };
-
-        [PermutationGenerated]
-        public static VNode RowFlow(params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.RowFlow };
-
-        [PermutationGenerated]
-        public static VNode Col(Style style, params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.Col, Style = style };
-
-        [PermutationGenerated]
-        public static VNode Col(params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.Col };
-
-        [PermutationGenerated]
-        public static VNode ColFlow(Style style, params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.ColFlow, Style = style };
-
-        [PermutationGenerated]
-        public static VNode ColFlow(params VNode[] children)
-            => new VNode(children) { NodeType = VNodeType.ColFlow };
 
         public static VNode RawText(string text)
             => new VNode(VNodeType.RawText) { Text = text };
@@ -259,10 +223,6 @@ namespace ALBELOR.UI.React
 
         [Permutation]
         public static VNode Fragment(IEnumerable<VNode> children = null)
-            => new VNode(children) { NodeType = VNodeType.Fragment };
-
-        [PermutationGenerated]
-        public static VNode Fragment(params VNode[] children)
             => new VNode(children) { NodeType = VNodeType.Fragment };
 
         [Hidden]

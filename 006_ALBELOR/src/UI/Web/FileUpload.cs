@@ -7,8 +7,8 @@ namespace ALBELOR.UI.Web
 	/// <summary>
 	/// One file sent to a session's "upload" command: while the request's content arrives, Total
 	/// (its size) and Transferred tell the progress; Parse then reads the content, a
-	/// multipart/form-data body as a browser's form or FormData sends it, into the file's name,
-	/// type and bytes (the first part that carries a file; a body that is no multipart body is taken
+	/// multipart/form-data body as a browser's form or FormData sends it, into the file's name
+	/// and bytes (the first part that carries a file; a body that is no multipart body is taken
 	/// as the file's bytes).
 	/// </summary>
 	public class FileUpload
@@ -16,7 +16,6 @@ namespace ALBELOR.UI.Web
 		public long Total;
 		public long Transferred;
 		public string FileName;
-		public string ContentType;
 		public byte[] Data;
 
 		public void Parse(ALBELOR.Net.Buffer content)
@@ -48,8 +47,6 @@ namespace ALBELOR.UI.Web
 				if (fileName.Success)
 				{
 					FileName = fileName.Groups[1].Value.Replace("%22", "\"");
-					var type = Regex.Match(headers, @"^Content-Type:\s*(.+)$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-					ContentType = type.Success ? type.Groups[1].Value.Trim() : null;
 					Data = new byte[dataEnd - dataStart];
 					Array.Copy(body, dataStart, Data, 0, Data.Length);
 					return;
@@ -73,11 +70,6 @@ namespace ALBELOR.UI.Web
 					return i;
 			}
 			return -1;
-		}
-
-		public override string ToString()
-		{
-			return $"{FileName} {Transferred}/{Total}";
 		}
 	}
 }

@@ -751,8 +751,8 @@ namespace ALBELOR.UI.Web
             byte[] bytes = File.ReadAllBytes(path);
             HttpResponse response = new HttpResponse() { ContentBytes = bytes, ContentType = MimeTypeMapper.GetMimeType(path) };
             return response;
-#if WEBDAV // never called; its DAVFileInfo exists nowhere (README)
         }
+#if WEBDAV // never called; its DAVFileInfo exists nowhere (README)
 
         private IProtocolResponse HandlePropfind(HttpRequest request)
         {
@@ -777,8 +777,8 @@ namespace ALBELOR.UI.Web
             if (info == null)
                 info = new DAVFileInfo(request.FullRequestLine, path);
             return info;
-#endif
         }
+#endif
 
         private List<string> ReadPropList(string text)
         {
@@ -821,8 +821,8 @@ namespace ALBELOR.UI.Web
             if (req.StartsWith("\\"))
                 req = req.Substring(1);
             return Path.Combine(WebDAVBaseDir, req);
-#if WEBDAV // never called; its DAVFileInfo exists nowhere (README)
         }
+#if WEBDAV // never called; its DAVFileInfo exists nowhere (README)
 
         private IProtocolResponse HandleLock(HttpRequest request)
         {
@@ -857,8 +857,8 @@ namespace ALBELOR.UI.Web
             res.UserHeader = "HTTP/1.1 200 OK\r\n";
             res.AddHeader("Content-Type: text/xml; charset=\"utf-8\"");
             return res;
-#endif
         }
+#endif
 
         private IProtocolResponse HandleDAVOptions(HttpRequest request)
         {

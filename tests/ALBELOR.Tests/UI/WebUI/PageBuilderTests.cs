@@ -12,9 +12,9 @@ namespace ALBELOR.Tests.UI.WebUI
         public void BuildsStaticPageFromVNodeTree()
         {
             var title = new Style("title");
-            var node = React.Col(
+            var node = React.Col(children: new VNode[] {
                 React.Text("Prices <today>", title),
-                React.Row(React.Text("a"), "b"));
+                React.Row(children: new VNode[] { React.Text("a"), "b" }) });
             var rules = new[] { new Rule(new Style(".title"), new Declaration("color", "red")) };
 
             var html = new PageBuilder(node, rules, script: "init();").Build().Replace("\r\n", "\n");

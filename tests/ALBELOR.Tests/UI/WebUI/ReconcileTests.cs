@@ -13,7 +13,7 @@ namespace ALBELOR.Tests.UI.WebUI
         }
 
         static VNode Render(object key) =>
-            React.Div(React.Text("head"), new ComponentNode<Counter>(c => React.Text("count " + c.Count), key));
+            React.Div(children: new VNode[] { React.Text("head"), new ComponentNode<Counter>(c => React.Text("count " + c.Count), key) });
 
         [Test]
         public void ReconcileKeepsComponentStateOfSameKey()

@@ -60,15 +60,15 @@ namespace ALBELOR.Tests.UI.WebUI
                 };
                 var twice = React.Text(DoubleClickInfo);
                 twice.OnDoubleClick = () => DoubleClickInfo = "double-clicked";
-                return React.Col(
+                return React.Col(children: new[] {
                     React.Text(Greeting),
                     React.Text("Greet", null, () => Greeting = "Hi"),
                     React.Upload(Uploads, null, "Upload"),
                     React.Text(UploadInfo),
-                    React.Row(source, target),
+                    React.Row(children: new[] { source, target }),
                     React.Text(DropInfo),
                     twice,
-                    React.Text("Report").WithOnContent(() => new MimeContent(Encoding.UTF8.GetBytes("report text"), "report.txt")));
+                    React.Text("Report").WithOnContent(() => new MimeContent(Encoding.UTF8.GetBytes("report text"), "report.txt")) });
             }
         }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ALBELOR.MQ;
 using NUnit.Framework;
 
-namespace ALBELOR.Tests.UI.WebUI
+namespace ALBELOR.Tests.MQ
 {
     [TestFixture]
     public class MessageBusTests
