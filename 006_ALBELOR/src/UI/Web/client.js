@@ -790,7 +790,7 @@ function listen() {
     d.addEventListener("submit", function (e) { e.preventDefault(); }, true);
     window.addEventListener("resize", onResize, false);
     window.addEventListener("hashchange", onHashChange, false);
-    window.addEventListener("beforeunload", function () {
+    window.addEventListener("pagehide", function () {
         // the tab is left: the server ends the session now, not at the link timeout
         if (!terminated && navigator.sendBeacon)
             navigator.sendBeacon(ROOTURL + "call." + (++callId) + "." + messageCount, encodeAction({ name: "stopapp", v: vars.version }));
