@@ -761,7 +761,10 @@ namespace ALBELOR.UI.Manager
       }
       // what came in during the last delay
       lock (RecordQueue)
+      {
         File.AppendAllLines(recordingPath, RecordQueue.ToArray());
+        RecordQueue.Clear();
+      }
       }
       catch (Exception)
       {
