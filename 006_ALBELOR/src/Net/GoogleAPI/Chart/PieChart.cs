@@ -158,21 +158,8 @@ namespace ALBELOR.Net.GoogleAPI.Chart {
       return CallImage(url, 1000);
     }
     public static Image CallImage(string url, int timeout) {
-      try {
-        WebRequest r = WebRequest.Create(url);
-          r.Timeout = timeout * 1000;
-          MemoryStream bytes = new MemoryStream();
-          using (HttpWebResponse response = (HttpWebResponse) r.GetResponse())
-            response.GetResponseStream().CopyTo(bytes);
-          // The library image is wrapped in the Imaging.Image type, which the Image alias refers
-          // to; any failure returns null without a trace.
-          System.Drawing.Image image = System.Drawing.Image.FromStream(bytes);
-          Image img = new Image(image);
-		  return img;
-      }
-      catch {
-      	return null;
-      	}
+      // The QR code request loads its images the same way; any failure gives null.
+      return QRCode.CallImage(url, timeout);
     }
   }
     
