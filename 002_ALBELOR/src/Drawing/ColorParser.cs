@@ -156,14 +156,14 @@ namespace ALBELOR.Drawing
 		private static Color Saturation(Color color, int percent)
 		{
 			HSV hsv = HSV.ColorToHSV(color);
-			hsv.Saturation = (hsv.Saturation * percent) / 100 % MaxColorByte;
+			hsv.Saturation = ColorByte((hsv.Saturation * percent) / 100);
 			return HSV.HSVtoColor(hsv);
 		}
 
 		private static Color Value(Color color, int percent)
 		{
 			HSV hsv = HSV.ColorToHSV(color);
-			hsv.Value = (hsv.Value * percent) / 100 % MaxColorByte;
+			hsv.Value = ColorByte((hsv.Value * percent) / 100);
 			return HSV.HSVtoColor(hsv);
 		}
 

@@ -35,5 +35,15 @@ namespace ALBELOR.Tests.Drawing
 
             Assert.AreEqual(new Rectangle(10, 22, 100, 75), new Size(4, 3).FitToRectangle(new Rectangle(10, 10, 100, 100)));
         }
+
+        /// <summary>
+        /// Saturation and value scaled to or past the top stay at full strength.
+        /// </summary>
+        [Test]
+        public void SaturationAndValueAreClampedAtFull()
+        {
+            AssertRgb(255, 0, 0, ColorParser.Parse("sat(red, 100)"));
+            AssertRgb(255, 0, 0, ColorParser.Parse("val(rgb(200, 0, 0), 150)"));
+        }
     }
 }
