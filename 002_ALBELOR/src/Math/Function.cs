@@ -481,7 +481,7 @@ namespace ALBELOR.Math
 
 		public override object Eval (Expression expr)
 		{
-			return ((int)Eval(expr.Lhs) ^ (int)Eval(expr.Rhs));
+			return ((int)expr.Lhs.ValDec ^ (int)expr.Rhs.ValDec);
 		}
 	}
 	public class BitNot : BinaryOperator
