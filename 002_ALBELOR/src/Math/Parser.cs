@@ -137,6 +137,9 @@ public class Parser
 			// end of input.
 			return true;
 		}
+		if (tok is Literal) {
+			return false;
+		}
 		return closingbrace.IndexOf(tok.ToString())>=0;
 	}
 	private bool IsSeqSeparator(string tok) {
