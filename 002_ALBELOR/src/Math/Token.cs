@@ -95,7 +95,7 @@ class Tokenizer {
 		if (number!=null) {
 			// Parsed with the same culture, so the decimal separator matches the one recognised
 			// here.
-			Tokens.Add(decimal.Parse(number,_Culture));
+			Tokens.Add(decimal.Parse(number,NumberStyles.Number|NumberStyles.AllowExponent,_Culture));
 			return true;
 		}
 		// On failure the position is restored so the text can be tried as an identifier, e.g.
@@ -121,6 +121,7 @@ class Tokenizer {
 					noSepYet=false;
 				} else if (c=='e' || c=='E') {
 					s.Append(c);
+					MoveNext();
 					c=Current;
 					switch (c) {
 						case '+':

@@ -28,5 +28,20 @@ namespace ALBELOR.Tests.Math
 
             Assert.Throws<Exception>(() => Parser.ParseExpr("(1+2", inv));
         }
+
+        /// <summary>
+        /// Numbers with an exponent, empty or brace-holding quoted text as an operand, and Xor on
+        /// two numbers.
+        /// </summary>
+        [Test]
+        public void ExponentsQuotedBracesAndXorEvaluate()
+        {
+            var inv = CultureInfo.InvariantCulture;
+            Assert.AreEqual(2001m, Parser.ParseExpr("2e3+1", inv).Val);
+            Assert.AreEqual(0.25m, Parser.ParseExpr("2.5e-1", inv).Val);
+            Assert.AreEqual(true, Parser.ParseExpr("'a'<>''", inv).Val);
+            Assert.AreEqual("a)", Parser.ParseExpr("'a'+')'", inv).Val);
+            Assert.AreEqual(5, new Expression("Xor", new Xor(), 6m, 3m).Val);
+        }
     }
 }
