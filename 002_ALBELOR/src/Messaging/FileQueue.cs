@@ -97,8 +97,20 @@ public class FileQueue : IQueue, IDisposable, IMessageStoreByDate
 		return msg;
 	}
 
+	Message? TryLoad( string filePath)
+	{
+		try
+		{
+			return Load( filePath);
+		} catch(Exception ex)
+		{
+			Trace.WriteLine( "error loading " + filePath + ": " + ex.ToString());
+			return null;
+		}
+	}
+
 	public IEnumerable<Message> GetMessages(DateTime date) => GetMessagesFromFolder( GetDoneDirForDate( date));
-	IEnumerable<Message> GetMessagesFromFolder(string dir) => Directory.GetFiles( dir).Select( Load);
+	IEnumerable<Message> GetMessagesFromFolder(string dir) => Directory.GetFiles( dir).Select( TryLoad).OfType<Message>();
 
 	/// <summary>
 	/// reads the queue directory and tries to find a handler for the JSON messages and deserialized objects
@@ -111,14 +123,15 @@ public class FileQueue : IQueue, IDisposable, IMessageStoreByDate
 			{
 				// load all the messages in the queue that we find
 				var fileEvents = Directory.GetFiles( QueueDir)
-					.Select( path => new { Path = path, Message = Load( path) })
+					.Select( path => new { Path = path, Message = TryLoad( path) })
+					.Where( e => e.Message != null)
 					// ensure order from oldest to newest
-					.OrderBy(e=>e.Message.Created)
+					.OrderBy(e=>e.Message!.Created)
 					.ToArray();
 				// for each message
 				foreach(var e in fileEvents)
 				{
-					var m = e.Message;
+					var m = e.Message!;
 					var data = m.Data;
 					if (Handle( data))
 					{

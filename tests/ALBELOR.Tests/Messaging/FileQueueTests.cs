@@ -61,5 +61,28 @@ namespace ALBELOR.Tests.Messaging
                 Directory.Delete(dir, true);
             }
         }
+
+        [Test]
+        public void AnUnreadableFileDoesNotStopTheQueue()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "albelor-queue-" + Guid.NewGuid().ToString("N"));
+            var handled = new BlockingCollection<Order>();
+            try
+            {
+                using (var queue = new FileQueue(new Serializer(typeof(Order)), dir) { PollInterval = 20, DebugOutput = false })
+                {
+                    File.WriteAllText(Path.Combine(dir, "queue", "broken.json"), "{ not json");
+                    queue.Send(new Order { Number = 3, Item = "milk" });
+                    Assert.AreEqual(3, ((Order)queue.Peek().Data).Number);
+                    queue.Subscribe<Order>(o => { handled.Add(o); return true; });
+                    Assert.IsTrue(handled.TryTake(out var got, 5000));
+                    Assert.AreEqual("milk", got.Item);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
