@@ -501,7 +501,7 @@ public class HttpResponse : IProtocolResponse
                 {
                     // A suffix range counts from the end. For example, length 10000 with "-500"
                     // gives from 9500 and to 9999.
-                    from = (length - to);
+                    from = Math.Max(0L, length - to);
                     to = length - 1L;
                 }
 
@@ -568,8 +568,8 @@ public class HttpResponse : IProtocolResponse
         {
             if (AsyncStreaming)
             {
-                // The returned task is not awaited, so this call returns before the copy ends.
-                StreamToAsync(outputStream, ContentLength);
+                // The returned task is waited on, so this call returns only after the copy ends.
+                StreamToAsync(outputStream, ContentLength).GetAwaiter().GetResult();
             }
             else
             {

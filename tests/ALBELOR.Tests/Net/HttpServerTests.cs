@@ -32,7 +32,7 @@ namespace ALBELOR.Tests.Net
                         page.SetCookie("sid", "abc", "/");
                         return page;
                     case "data.bin":
-                        var file = new HttpResponse();
+                        var file = new HttpResponse { AsyncStreaming = http["async"] != null };
                         file.AddMimeContent(http, new SimpleFileStream(path));
                         return file;
                     default:
@@ -86,6 +86,23 @@ namespace ALBELOR.Tests.Net
                     Assert.AreEqual(HttpStatusCode.PartialContent, part.StatusCode);
                     Assert.AreEqual("bytes 100-199/1000", part.Headers["Content-Range"]);
                     CollectionAssert.AreEqual(data.Skip(100).Take(100).ToArray(), bytes.ToArray());
+                }
+
+                // the asynchronous copy is sent whole before the connection closes
+                using (var whole = Get("data.bin?async=1", r => r.ReadWriteTimeout = 5000))
+                using (var bytes = new MemoryStream())
+                {
+                    whole.GetResponseStream().CopyTo(bytes);
+                    CollectionAssert.AreEqual(data, bytes.ToArray());
+                }
+
+                // a suffix range longer than the file gives the whole file
+                using (var whole = Get("data.bin", r => { r.AddRange(-2000); r.ReadWriteTimeout = 5000; }))
+                using (var bytes = new MemoryStream())
+                {
+                    Assert.AreEqual("bytes 0-999/1000", whole.Headers["Content-Range"]);
+                    whole.GetResponseStream().CopyTo(bytes);
+                    CollectionAssert.AreEqual(data, bytes.ToArray());
                 }
             }
             finally
