@@ -144,10 +144,9 @@ namespace ALBELOR.Net
         public override bool Equals(object obj)
         {
             var arg = obj as IPAddrPortCert;
-            // Addresses are compared by reference, so two equal addresses parsed separately make
-            // the objects unequal.
+            // Addresses are compared by value, so two equal addresses parsed separately are equal.
             return arg != null ?
-                (((object)this.IPAddr == (object)arg.IPAddr) && (this.Port == arg.Port) && (Certificate != null ? Certificate.Equals(arg.Certificate) : (object)Certificate == (object)arg.Certificate))
+                (object.Equals(this.IPAddr, arg.IPAddr) && (this.Port == arg.Port) && (Certificate != null ? Certificate.Equals(arg.Certificate) : (object)Certificate == (object)arg.Certificate))
             :
                 base.Equals(obj)
             ;
