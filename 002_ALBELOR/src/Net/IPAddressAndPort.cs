@@ -56,7 +56,7 @@ public class IPAddressAndPort
     public override bool Equals(object obj)
     {
         if (obj is not IPAddressAndPort right) return base.Equals(obj);
-        return ((object)IPAddr == (object)right.IPAddr) && (Port == right.Port);
+        return Equals(IPAddr, right.IPAddr) && (Port == right.Port);
     }
 
     /// <summary>
