@@ -337,10 +337,12 @@ namespace ALBELOR.Net {
                         BeginReadStreamToBuffer();
                 }
             } catch (System.IO.IOException e) {
-                // With TraceIOExceptions off, an IOException here is swallowed and the socket
-                // stays connected.
+                // With TraceIOExceptions off, an IOException here is not traced, but the socket
+                // is still disconnected.
                 if(TraceIOExceptions)
                     HandleReceiveException(e);
+                else
+                    Disconnected();
             } catch (ObjectDisposedException e) {
                 HandleReceiveException(e);
             } catch (System.InvalidOperationException e) {
