@@ -121,7 +121,13 @@ namespace ALBELOR.Net {
         private void ReceiveCallback(IAsyncResult ar) {
             try {
                 if (_Socket != null) {
-                    var read = _Socket.EndReceive(ar);
+                    int read;
+                    try {
+                        read = _Socket.EndReceive(ar);
+                    } catch (SocketException se) when (se.SocketErrorCode == SocketError.MessageSize) {
+                        // The buffer holds the first part of the datagram.
+                        read = _ReceiveBuffer.Length;
+                    }
                     Received(read);
                     // Re-arms the receive only after the handler returns, so handlers run one at a
                     // time and the shared buffer is never overwritten mid-copy.
