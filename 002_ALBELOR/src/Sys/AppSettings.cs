@@ -50,8 +50,8 @@ namespace ALBELOR.Sys
                 var node = doc.SelectSingleNode("//" + sectionname);
                 var core = new NameValueSectionHandler();
 
-                object section = core.Create(null, null, node);
-                Config = new NameValueCollection(section as NameValueCollection);
+                object section = node == null ? null : core.Create(null, null, node);
+                Config = section == null ? new NameValueCollection() : new NameValueCollection(section as NameValueCollection);
             }
 
             // The snapshot is the baseline that Modified compares against.

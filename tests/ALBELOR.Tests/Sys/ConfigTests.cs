@@ -76,6 +76,8 @@ namespace ALBELOR.Tests.Sys
             var reloaded = new AppSettings(configFile);
             reloaded.Merge(new AppSettings(otherFile, "extra"));
             Assert.AreEqual(("1", "20", "3"), (reloaded["a"], reloaded["b"], reloaded["c"]));
+            // a file without the section gives empty settings
+            Assert.IsNull(new AppSettings(otherFile)["b"]);
         }
     }
 }
