@@ -14,13 +14,16 @@ namespace ALBELOR.Sys
 		public static float GetCPUUsagePercent() => GetCPUUsagePercent(TimeSpan.FromSeconds(5));
 		public static float GetIdleValue(TimeSpan timeSpan)
 		{
-			if (_IdleCounter == null) _IdleCounter = new PerformanceCounter("Processor", "% Idle Time", "_Total");
+			bool freshCounter = _IdleCounter == null;
+			if (freshCounter) _IdleCounter = new PerformanceCounter("Processor", "% Idle Time", "_Total");
 			float val1, val2;
 			val1 = _IdleCounter.NextValue();
 			Thread.Sleep(timeSpan);
 			val2 = _IdleCounter.NextValue();
 			System.Diagnostics.Trace.WriteLine($"idle val1:{val1} val2:{val2}");
 			// Returns the lower of the two idle readings, which is the busier moment.
+			// A newly created counter's first reading carries no rate, so only the second is used then.
+			if (freshCounter) return val2;
 			return val1< val2? val1:val2;
 
 		}
