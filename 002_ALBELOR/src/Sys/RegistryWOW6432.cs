@@ -200,7 +200,7 @@ public static class RegistryWOW6432 {
 			}
 			else {
 				Microsoft.Win32.RegistryValueKind lpRegKeyDataType = Microsoft.Win32.RegistryValueKind.Unknown;
-				uint lpcbLength = 8;
+				uint lpcbLength = 4;
 				uint lpData;
 				RegQueryValueEx(handle, inPropertyName, 0, ref lpRegKeyDataType, out lpData, ref lpcbLength);
 				return (lpData);
@@ -223,7 +223,7 @@ public static class RegistryWOW6432 {
 			}
 			else {
 				Microsoft.Win32.RegistryValueKind lpRegKeyDataType = Microsoft.Win32.RegistryValueKind.Unknown;
-				uint lpcbLength = 2048;
+				uint lpcbLength = 1000;
 				byte[] lpData = new byte[1000];
 
 				// First call learns the data size in lpcbLength; the second reads into a buffer of
