@@ -41,6 +41,7 @@ public class SOAPTools
             case decimal d: return d.ToString(CultureInfo.InvariantCulture);
             case KeyValuePair<string, object> kvp: return $"<{kvp.Key}>{GetParameters(kvp.Value)}</{kvp.Key}>";
             case IEnumerable enu: return string.Join(Environment.NewLine, enu.Cast<object>().Select(GetParameters));
+            case null: return string.Empty;
         }
 
         var type = obj.GetType();
