@@ -174,6 +174,12 @@ public class TcpConsole
         {
             EnsureStream();
             var line = Reader.ReadLine();
+            if (line == null)
+            {
+                Reader.Dispose();
+                Reader = null;
+                Stream = null;
+            }
             yield return line;
         }
     }
@@ -187,7 +193,7 @@ public class TcpConsole
 
     private void EnsureStream()
     {
-        // The connection is made once and then reused, so Read and WriteLine share one stream.
+        // The connection is made once and then reused until the server closes it, so Read and WriteLine share one stream.
         if (Stream != null) return;
         var client = new TcpClient(Host, Port)
         {

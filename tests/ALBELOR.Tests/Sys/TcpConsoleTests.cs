@@ -22,5 +22,21 @@ namespace ALBELOR.Tests.Sys
                 server.Close();
             }
         }
+
+        [Test]
+        public void ReadConnectsAgainAfterTheServerClosed()
+        {
+            var server = new TcpConsole { OnClientStream = stream => stream.WriteString("hi\n") };
+            var port = server.Listen();
+            try
+            {
+                var client = new TcpConsole("127.0.0.1", port, TimeSpan.FromSeconds(5));
+                CollectionAssert.AreEqual(new[] { "hi", null, "hi" }, client.Read().Take(3).ToArray());
+            }
+            finally
+            {
+                server.Close();
+            }
+        }
     }
 }
