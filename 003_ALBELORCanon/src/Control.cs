@@ -81,6 +81,7 @@ namespace ALBELOR.Canon
                 Close();
             }
 
+            var pipe = PipeStream;
             try
             {
                 while (PipeRunning)
@@ -141,9 +142,9 @@ namespace ALBELOR.Canon
             catch (Exception x)
             {
                 Debug.WriteLine("canon control receive pipe error: " + x.Message);
-                // After Close has cleared PipeRunning, a read failure is expected and does not
-                // trigger a restart.
-                if (PipeRunning) { Reset(); }
+                // After Close has cleared PipeRunning, or a newer pipe has replaced this one, a
+                // read failure is expected and does not trigger a restart.
+                if (PipeRunning && pipe == PipeStream) { Reset(); }
             }
         }
 
@@ -162,8 +163,16 @@ namespace ALBELOR.Canon
                 info.Arguments = token;
                 info.UseShellExecute = false;
                 HostProcess.Start();
-                // Blocks until the helper connects; if it never does, Start never returns.
-                PipeStream.WaitForConnection();
+                // Blocks until the helper connects, or throws if the helper exits first.
+                var connecting = PipeStream.BeginWaitForConnection(null, null);
+                while (!connecting.AsyncWaitHandle.WaitOne(500))
+                {
+                    if (HostProcess.HasExited)
+                    {
+                        throw new IOException("canon host exited before connecting");
+                    }
+                }
+                PipeStream.EndWaitForConnection(connecting);
                 Reader = new BinaryReader(PipeStream);
                 Writer = new BinaryWriter(PipeStream);
                 // The writer must exist before Open, because SendMessage uses it.

@@ -73,5 +73,30 @@ namespace ALBELOR.Tests.Canon
                     Directory.Delete(pictures, true);
             }
         }
+
+        [Test]
+        public void StartReturnsWhenTheHelperEndsBeforeConnecting()
+        {
+            Assume.That(File.Exists("/bin/false"), "needs /bin/false to stand for a helper that ends at once");
+            var dir = Path.Combine(Path.GetTempPath(), "albelor-canon-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.Copy("/bin/false", Path.Combine(dir, "CanonHost.exe"));
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + path);
+            var errors = new BlockingCollection<string>();
+            var control = new Control();
+            control.Error += errors.Add;
+            try
+            {
+                Assert.IsTrue(Task.Run(control.Start).Wait(10000));
+                Assert.IsTrue(errors.TryTake(out _, 10000));
+            }
+            finally
+            {
+                control.Close();
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
