@@ -45,6 +45,10 @@ namespace ALBELOR.Sys
                         OutOfRangeExceptionCount++;
                         continue; // try again
                     }
+                    catch (Exception ex) when ((ex is InvalidOperationException || ex is NullReferenceException) && _Version != ver)
+                    {
+                        continue; // the lookup overlapped a write; try again
+                    }
 
                     // Rereading the version after the lookup rejects a read that overlapped a
                     // write; each completed write adds 2, so a changed value means the result may

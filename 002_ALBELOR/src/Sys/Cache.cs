@@ -58,6 +58,7 @@ namespace ALBELOR.Sys
 					// that attempt is counted and retried at once.
 					try{ok=_Dictionary.TryGetValue(key,out val);}
 					catch(IndexOutOfRangeException){ OutOfRangeExceptionCount++; continue;}
+					catch(Exception ex) when((ex is InvalidOperationException || ex is NullReferenceException) && _Version!=v){ continue;}
 					var v1=_Version;
 					// A changed version means a write overlapped the lookup, so the result may be
 					// stale or wrong and the loop retries.
