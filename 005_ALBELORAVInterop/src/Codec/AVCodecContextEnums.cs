@@ -408,9 +408,9 @@ namespace ALBELOR.AV.Interop.Codec
     public unsafe delegate int RegetBufferCallback(ref AVCodecContext pAVCodecContext, ref AVFrame pAVFrame);
 
     /// <summary>
-    /// This delegate is the only one here without UnmanagedFunctionPointer, so it marshals with the
-    /// platform default calling convention rather than Cdecl.
+    /// This delegate marshals with the Cdecl calling convention, like the other callbacks here.
     /// </summary>
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate int ExecuteCallback(ref AVCodecContext pAVCodecContext, [MarshalAs(UnmanagedType.FunctionPtr)]FuncCallback func, ref IntPtr arg2, ref int ret, int count);
 
 
