@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using ALBELOR.Sys.AlignmentChecks;
+using static ALBELOR.Sys.AlignmentChecks;
 
 namespace ALBELOR.AV.Interop.Codec
 {

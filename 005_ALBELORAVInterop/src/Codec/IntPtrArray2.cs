@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using ALBELOR.Sys.AlignmentChecks;
+using static ALBELOR.Sys.AlignmentChecks;
 
 namespace ALBELOR.AV.Interop.Codec
 {

@@ -1,4 +1,4 @@
-using ALBELOR.Sys.AlignmentChecks;
+using static ALBELOR.Sys.AlignmentChecks;
 
 namespace ALBELOR.AV.Interop.Codec
 {

@@ -1,5 +1,5 @@
 using ALBELOR.AV.Interop.Util;
-using ALBELOR.Sys.AlignmentChecks;
+using static ALBELOR.Sys.AlignmentChecks;
 
 namespace ALBELOR.AV.Interop.Filter
 {

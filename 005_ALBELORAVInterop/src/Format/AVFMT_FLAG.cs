@@ -1,5 +1,5 @@
 using System;
-using ALBELOR.Sys.AlignmentChecks;
+using static ALBELOR.Sys.AlignmentChecks;
 
 namespace ALBELOR.AV.Interop.Format
 {
