@@ -354,9 +354,9 @@ namespace ALBELOR.AV
             internal void Overlay(AVImage overlay, int alpha)
             {
                 Rectangle r = new Rectangle(overlay.Location, overlay.Size);
-                // The whole overlay must fit strictly inside the image; Right and Bottom must be
-                // less than the size, so one touching the far edge is skipped silently.
-                if (r.Left < 0 || r.Right >= Size.Width || r.Top < 0 || r.Bottom >= Size.Height)
+                // The whole overlay must fit inside the image; Right and Bottom are exclusive and
+                // may equal the size, and an overlay reaching past the image is skipped silently.
+                if (r.Left < 0 || r.Right > Size.Width || r.Top < 0 || r.Bottom > Size.Height)
                      return;
                 VideoFilter.Overlay(this.Frame, overlay.Frame, this.Frame, overlay.Size.Width, overlay.Size.Height, overlay.Location.X,overlay.Location.Y, alpha);
             }
