@@ -1,3 +1,4 @@
+using System;
 using ALBELOR.Sys;
 
 namespace ALBELOR.AV
@@ -30,8 +31,8 @@ namespace ALBELOR.AV
         protected override unsafe void Execute(long clockInUnits, long lengthInUnits, AVSamples sampleA, AVSamples sampleB, AVSamples sampleC)
         {
             // Percent becomes 8.8 fixed point: 150% gives 384, and a sample of 1000 becomes
-            // 1000*384>>8 = 1500. The result is cast to short without clamping, so large factors
-            // wrap around. Only the factor is applied; the adjust type is not used here.
+            // 1000*384>>8 = 1500. The result is clamped to the short range before the cast.
+            // Only the factor is applied; the adjust type is not used here.
             int adjust = (_FactorInPercent << 8) / 100;
 
             short* a = sampleA.Samples;
@@ -41,7 +42,7 @@ namespace ALBELOR.AV
             // shorts.
             int n = (int)lengthInUnits * sampleA.ChannelsPerSample;
             while (n-- > 0)
-                *c++ = (short)(*a++ * adjust >> 8);
+                *c++ = (short)Math.Max(short.MinValue, Math.Min(short.MaxValue, *a++ * adjust >> 8));
         }
         /// <summary>
         /// The different types of Audio adjustment
