@@ -86,9 +86,10 @@ namespace ALBELOR.AV
                             {
                                 // The array holds MapLength entries so any byte value can be used
                                 // as an index without a bounds problem.
-                                _Map = new byte[256];
+                                var map = new byte[256];
                                 for (int i = 0; i < MapLength; i++)
-                                    _Map[i] = (byte)(((Faktor * (i - MidPoint)) >> 8) + MidPoint);
+                                    map[i] = (byte)(((Faktor * (i - MidPoint)) >> 8) + MidPoint);
+                                _Map = map;
                             }
                         }
                     }
@@ -450,9 +451,9 @@ namespace ALBELOR.AV
 
         private unsafe static void MixPlaneFast(AVFrame* sourceA, AVFrame* sourceB, AVFrame* destination, int plane, int width, int height, int scale1, int scale2)
         {
-            // Widths that are multiples of 8 use the per-byte path. Other widths go to the
-            // four-byte path.
-            if (width % 8 != 0)
+            // Widths that are multiples of 4 use the four-byte path. Other widths go to the
+            // per-byte path.
+            if (width % 4 == 0)
                 MixPlaneCalcInt(sourceA, sourceB, destination, plane, width, height, scale1, scale2);
             else
                 MixPlaneCalc(sourceA, sourceB, destination, plane, width, height, scale1, scale2);
@@ -636,6 +637,8 @@ namespace ALBELOR.AV
             {
                 CopyPlane(fromFrame, 0, 1, toFrame, 0, 1, 1, -u_size);
             }
+            if (pixelformat == AVPixelFormat.AV_PIX_FMT_YUVA420P)
+                CopyPlane(fromFrame, 0, 1, toFrame, 0, 1, AlphaPlane, height);
         }
 
         public unsafe static void Copy(AVFrame* fromFrame, Point fromPoint, AVFrame* toFrame,
@@ -673,7 +676,8 @@ namespace ALBELOR.AV
                 default:
                     throw new Exception("unknown pixel format " + pixelformat.ToString() + " for copy");
             }
-            CopyPlane(fromFrame, fromPoint.Y, 1, fromPoint.X, toFrame, toPoint.Y, 1, toPoint.X, 0, height, width);
+            int bytesPerPixel = u_size == 0 ? 4 : 1;
+            CopyPlane(fromFrame, fromPoint.Y, 1, fromPoint.X * bytesPerPixel, toFrame, toPoint.Y, 1, toPoint.X * bytesPerPixel, 0, height, width * bytesPerPixel);
             if (u_size > 0)
             {
                 CopyPlane(fromFrame, planeIndex, 1, from_u_left, toFrame, planeHeight, 1, to_u_left, 1, u_size, u_width);
@@ -693,10 +697,9 @@ namespace ALBELOR.AV
 
             int planeIndex = 0;
             int planeHeight = 0;
-            // Chroma steps are halved along with the chroma resolution. Odd shrink factors
-            // therefore lose precision, and a shrink of 1 yields a step of 0, which repeats a
-            // single chroma sample.
-            int u_shrink_x = shrinkX / 2;
+            // Chroma steps equal the luma steps, because chroma offsets and widths are already
+            // given in chroma samples.
+            int u_shrink_x = shrinkX;
             int u_shrink_y = 1;
             switch (pixelformat)
             {
@@ -710,7 +713,7 @@ namespace ALBELOR.AV
                     u_size = height / 2;
                     planeIndex = fromPoint.Y / 2;
                     planeHeight = toPoint.Y / 2;
-                    u_shrink_y = shrinkY / 2;
+                    u_shrink_y = shrinkY;
                     break;
                 case AVPixelFormat.AV_PIX_FMT_YUV422P:
                     u_size = height;
@@ -720,6 +723,18 @@ namespace ALBELOR.AV
                     break;
                 default:
                     throw new Exception("unknown pixel format " + pixelformat.ToString() + " for copy");
+            }
+            if (u_size == 0)
+            {
+                // Packed formats hold 4 bytes per pixel, so whole pixels are sampled.
+                for (int y = 0; y < height; y++)
+                {
+                    int* s = (int*)((byte*)fromFrame->data[0] + (fromPoint.Y + y * shrinkY) * fromFrame->linesize[0]) + fromPoint.X;
+                    int* d = (int*)((byte*)toFrame->data[0] + (toPoint.Y + y) * toFrame->linesize[0]) + toPoint.X;
+                    for (int x = 0; x < width; x++, s += shrinkX)
+                        *d++ = *s;
+                }
+                return;
             }
             CopyPlane(fromFrame, fromPoint.Y, shrinkY, fromPoint.X, shrinkX, toFrame, toPoint.Y, toPoint.X, 0, height, width);
             if (u_size > 0)
@@ -768,13 +783,17 @@ namespace ALBELOR.AV
                     break;
                 case AVPixelFormat.AV_PIX_FMT_GBRAP:
                     u_size = height;
+                    u_value = 0;
+                    u_width = width;
+                    to_u_left = toPoint.X;
                     planeIndex = toPoint.Y;
                     a_size = height;
                     break;
                 default:
                     throw new Exception("unknown pixel format " + pixelformat.ToString() + " for fill");
             }
-            FillPlane(toFrame, toPoint.Y, toPoint.X, 0, height, width, 0);
+            int bytesPerPixel = u_size == 0 ? 4 : 1;
+            FillPlane(toFrame, toPoint.Y, toPoint.X * bytesPerPixel, 0, height, width * bytesPerPixel, 0);
             if (u_size > 0)
             {
                 FillPlane(toFrame, planeIndex, to_u_left, 1, u_size, u_width, u_value);
