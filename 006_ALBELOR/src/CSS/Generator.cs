@@ -187,7 +187,7 @@ namespace ALBELOR.CSS {
 				case MediaQuery query: {
 					var parts = FlattenRuleParts(rule).ToArray();
 					var p = query.Media;
-					var allRulesFlattened = parts.OfType<Rule>().SelectMany(r => GetAllRulesInTree(r)).ToArray();
+					var allRulesFlattened = parts.OfType<Rule>().SelectMany(r => GetAllRulesInTree(r, parentSelector)).ToArray();
 					var newQuery = new MediaQuery(p, allRulesFlattened);
 					yield return newQuery;
 					yield break;
@@ -233,13 +233,16 @@ namespace ALBELOR.CSS {
 			return rule.Declarations.SelectMany(FlattenRulePart);
 		}
 		/// <summary>
-		/// A selectorless rule is inlined, so its declarations and nested rules become part of the
-		/// parent.
+		/// A selectorless rule other than a media query is inlined, so its declarations and nested
+		/// rules become part of the parent. A media query stays a rule of its own.
 		/// </summary>
 		private static IEnumerable<IRulePart> FlattenRulePart(IRulePart part) {
 			switch (part) {
 				case Declaration decl:
 					yield return decl;
+					yield break;
+				case MediaQuery query:
+					yield return query;
 					yield break;
 				case Rule r when r.Selector == null:
 					foreach (var p in FlattenRuleParts(r)) {

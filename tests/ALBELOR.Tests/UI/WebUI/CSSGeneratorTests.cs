@@ -44,5 +44,15 @@ namespace ALBELOR.Tests.UI.WebUI
                 "@media (max-width: 600px) \n{\n    .app_active \n    {\n        font-size: 2rem;\n    }\n}\n",
                 css);
         }
+
+        [Test]
+        public void MediaQueryNestedInRuleKeepsParentSelector()
+        {
+            var rules = CSSDOM.RuleSet(
+                CSSDOM.Def(Styles.Button, CSSDOM.MediaQuery("(max-width: 600px)", CSSDOM.AndDef(":hover", CSSDOM.Color("blue")))));
+            var css = Generator.GetCSS(rules).Replace("\r\n", "\n");
+
+            StringAssert.EndsWith("@media (max-width: 600px) \n{\n    .app_Button:hover \n    {\n        color: blue;\n    }\n}\n", css);
+        }
     }
 }
