@@ -98,6 +98,7 @@ namespace ALBELOR.Cryptography
             if (encrypted == null || encrypted.Length == 0) return null;
 
             byte[] decrypted = RijndaelDecrypt(encrypted, password);
+            if (decrypted == null) return null;
             string result = encoding.GetString(decrypted);
 
             return result;
@@ -196,7 +197,8 @@ namespace ALBELOR.Cryptography
             finally
             {
                 memstream.Close();
-                crystream.Close();
+                // After a failed read the final block is still pending, and Close may try it again.
+                try { crystream.Close(); } catch (CryptographicException) { }
             }
 
             return returntext;
@@ -226,11 +228,12 @@ namespace ALBELOR.Cryptography
                 }
 
             }
-            catch (Exception ex) { Trace.WriteLine(ex); }
+            catch (Exception ex) { Trace.WriteLine(ex); buffer = null; }
             finally
             {
                 memstream.Close();
-                crystream.Close();
+                // After a failed read the final block is still pending, and Close may try it again.
+                try { crystream.Close(); } catch (CryptographicException) { }
             }
 
             return buffer;
@@ -267,6 +270,7 @@ namespace ALBELOR.Cryptography
             if (encrypted == null || encrypted.Length == 0) return null;
 
             byte[] decrypted = TripleDESDecrypt(encrypted, password);
+            if (decrypted == null) return null;
             string result = encoding.GetString(decrypted);
 
             return result;
@@ -326,11 +330,12 @@ namespace ALBELOR.Cryptography
                 }
 
             }
-            catch (Exception ex) { Trace.WriteLine(ex); }
+            catch (Exception ex) { Trace.WriteLine(ex); buffer = null; }
             finally
             {
                 memstream.Close();
-                crystream.Close();
+                // After a failed read the final block is still pending, and Close may try it again.
+                try { crystream.Close(); } catch (CryptographicException) { }
             }
 
             return buffer;

@@ -103,6 +103,20 @@ namespace ALBELOR.Cryptography
 		}
 
 		/// <summary>
+		/// A wrong password fails the padding check; decoding gives null, not the bytes decrypted
+		/// so far.
+		/// </summary>
+		[Test]
+		public void DecodeWithWrongPasswordGivesNull()
+		{
+			string strOriginal = "Hier der erste Probetext";
+			string crypted = CryptoAdapter.TextRijndaelEncode(strOriginal, Encoding.UTF8, "Ima7Dict");
+			Assert.IsNull(CryptoAdapter.TextRijndaelDecode(crypted, Encoding.UTF8, "Falsch"));
+			crypted = CryptoAdapter.TextTripleDESEncode(strOriginal, Encoding.UTF8, "Ima7Dict");
+			Assert.IsNull(CryptoAdapter.TextTripleDESDecode(crypted, Encoding.UTF8, "Falsch"));
+		}
+
+		/// <summary>
 		/// Each byte becomes two hex digits, so 10 bytes give 20 characters and 256 bytes give 512.
 		/// </summary>
 		[Test]
