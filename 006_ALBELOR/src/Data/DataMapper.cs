@@ -622,9 +622,9 @@ namespace ALBELOR.Data
 			}
 			catch (Exception ex)
 			{
-                // Read errors are written to the debug output and not thrown, so the caller gets
-                // the rows read so far.
+                // Read errors are written to the debug output and then passed on to the caller.
                 System.Diagnostics.Debug.WriteLine(ex.ToString());
+                throw;
 			}
 			finally
 			{
