@@ -106,9 +106,8 @@ namespace ALBELOR.Data
 			get { return _Id; }
 			set 
 			{
-				// This is a reference comparison on boxed values, so an equal int in a different
-				// box does not count as the same.
-				if (_Id == value)
+				// Equal values count as the same, even in different boxes.
+				if (object.Equals(_Id, value))
 					return;
 				// Ids are fixed once an object is loaded because the mapper's map is keyed by
 				// them.
@@ -190,7 +189,7 @@ namespace ALBELOR.Data
 			IDataObject elm = obj as IDataObject;
 			if (elm == null)
 				return false;
-			else if (_Id != elm.Id)
+			else if (!object.Equals(_Id, elm.Id))
 				return false;
 			else if (elm.GetType() != GetType())
 				return false;
@@ -232,6 +231,8 @@ namespace ALBELOR.Data
 				return;
 
 			Workspace ws = _Mapper.Workspace;
+			if (ws == null)
+				return;
 			// The lock is acquired and never released in this method.
 			ws.AcquireWriterLock();
 		}
@@ -272,7 +273,7 @@ namespace ALBELOR.Data
 		{
 			// Monitor locking on the dataset applies only when the workspace does not do its own
 			// locking; Enter and Exit must be called in pairs.
-			if (!Workspace.Locking)
+			if (Workspace != null && !Workspace.Locking)
 			{
 				DataSet ds = WorkspaceDataset;
 				if (ds != null)
@@ -282,7 +283,7 @@ namespace ALBELOR.Data
 
 		public void UnlockWorkspaceDataset()
 		{
-			if (!Workspace.Locking)
+			if (Workspace != null && !Workspace.Locking)
 			{
 				DataSet ds = WorkspaceDataset;
 				if (ds != null)
@@ -364,7 +365,7 @@ namespace ALBELOR.Data
 
 			ArrayList diffs = new ArrayList();
 
-			if (this.Id != obj.Id)
+			if (!object.Equals(this.Id, obj.Id))
 				diffs.Add("Id");
 
 			return diffs;
