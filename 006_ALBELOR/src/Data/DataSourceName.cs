@@ -82,6 +82,7 @@ namespace ALBELOR.Data
       {
         BuildProperties();
         _Properties[name.ToLower()] = value;
+        _DSN = null;
       }
     }
 
