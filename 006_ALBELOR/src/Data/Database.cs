@@ -454,14 +454,18 @@ namespace ALBELOR.Data
     }
 
     /// <summary>
-    /// The command is released only after a successful run. If it throws, releasing stays with the
-    /// caller.
+    /// The command is released whether the run succeeds or throws.
     /// </summary>
     public int ExecAndReleaseCommand(IDbCommand cmd)
     {
-      int i = ExecCommand(cmd);
-      ReleaseCommand(cmd);
-      return i;
+      try
+      {
+        return ExecCommand(cmd);
+      }
+      finally
+      {
+        ReleaseCommand(cmd);
+      }
     }
 
     public object ExecSQLScalar(string sql, IDbTransaction trans)
@@ -725,26 +729,26 @@ namespace ALBELOR.Data
       {
         foreach (Field field in unit.Fields)
         {
-          string s = CreateFieldRefSQL(field);
+          string s = CreateFieldRefSQL(field, tablename);
           if (s != null)
             res.Add(s);
         }
       }
       if ((mode & TableSQLModes.Constraints) > 0)
       {
-        AddFieldConstraintsForTable(res, unit);
+        AddFieldConstraintsForTable(res, unit, tablename);
       }
 
       return res;
     }
 
-    private string CreateFieldRefSQL(Field field)
+    private string CreateFieldRefSQL(Field field, string tablename)
     {
       if (!field.IsReference)
         return null;
       // The constraint name is "fk" plus the unit's DbName plus the field name. For unit Order and
       // field Customer this gives fkOrderCustomer.
-      string sql = "alter table " + SQLPrefixTableName(field.Unit) + Environment.NewLine +
+      string sql = "alter table " + SQLPrefixTableName(tablename) + Environment.NewLine +
                    "add constraint " + SQLName("fk" + field.Unit.DbName + field.Name) + Environment.NewLine +
                    "foreign key ( " + SQLName(field) + " ) references " + 
                    SQLPrefixTableName(field.RefUnit) + " ( " + SQLName(field.RefUnit.IDField) + " ) " + Environment.NewLine;
@@ -825,7 +829,7 @@ namespace ALBELOR.Data
       sql.Append(Environment.NewLine);
     }
 
-    private void AddFieldConstraintsForTable(ArrayList sql, Unit unit)
+    private void AddFieldConstraintsForTable(ArrayList sql, Unit unit, string tablename)
     {
       foreach (Field field in unit.Fields)
       {
@@ -834,7 +838,7 @@ namespace ALBELOR.Data
         string s = DefaultVal(field);
         if (!string.IsNullOrEmpty(s))
         {
-          string line = "alter table " + SQLName(unit) + " add constraint default " +
+          string line = "alter table " + SQLName(tablename) + " add " +
             s + " for " + SQLName(field);
           sql.Add(line);
           // An empty entry follows each constraint statement in the list.
