@@ -766,6 +766,7 @@ namespace ALBELOR.MSOutlook
                         if (recipientParam == null) continue;
                         Microsoft.Office.Interop.Outlook.Recipient recipient
                             = eaimailItem.Recipients.Add(recipientParam.Address);
+                        recipient.Resolve();
                         recipientParam.EntryID = recipient.EntryID;
                         recipientParam.Name = recipient.Name;
                     }
@@ -806,6 +807,7 @@ namespace ALBELOR.MSOutlook
                         // matching address is updated, so duplicate entries all receive the same
                         // recipient data, and an entry with no match keeps what it got at resolve
                         // time.
+                        if (recipientParam == null) continue;
                         if (string.Compare(recipientParam.Address, recipient.Address, true) == 0)
                         {
                             recipientParam.Address = recipient.Address;
@@ -1515,6 +1517,9 @@ namespace ALBELOR.MSOutlook
             RecurringPatternParam recurrenceParam, RecurrencePattern recurrenceItem)
         {
             if (recurrenceParam == null || recurrenceItem == null) return;
+            // The type is set before range, times, interval, day and month, so the client applies
+            // those fields to the pattern type they belong to.
+            recurrenceItem.RecurrenceType = RecurrenceType(recurrenceParam.RecurrenceType);
             recurrenceItem.PatternStartDate = recurrenceParam.PatternStartDate;
             // The end of the range is chosen by precedence: NoEndDate, then a positive occurrence
             // count, then an explicit end date. If none is given, the pattern gets no end date.
@@ -1533,9 +1538,6 @@ namespace ALBELOR.MSOutlook
                 recurrenceItem.StartTime = recurrenceParam.StartTime;
                 recurrenceItem.Duration = recurrenceParam.Duration;
             }
-            // The type is set before interval, day and month, so the client applies those fields
-            // to the pattern type they belong to.
-            recurrenceItem.RecurrenceType = RecurrenceType(recurrenceParam.RecurrenceType);
 
             // The values are clamped before use: Interval and DayOfMonth at least 1, Instance 1 to
             // 5, MonthOfYear 1 to 12. For example Interval 0 becomes 1, Instance 7 becomes 5 and
