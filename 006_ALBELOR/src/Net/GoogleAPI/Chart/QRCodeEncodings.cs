@@ -45,7 +45,7 @@ namespace ALBELOR.Net.GoogleAPI.Chart
 
         static QRCodeEncodings()
         {
-            UTF8 = new QRCodeEncodings("UTF-8 ", "UTF-8 ");
+            UTF8 = new QRCodeEncodings("UTF-8", "UTF-8");
             Shift_JIS = new QRCodeEncodings("Shift_JIS", "Shift_JIS");
             ISO_8859_1 = new QRCodeEncodings("ISO-8859-1", "ISO-8859-1");
             
