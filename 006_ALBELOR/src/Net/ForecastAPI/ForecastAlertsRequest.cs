@@ -97,9 +97,8 @@ namespace ALBELOR.Net.ForecastAPI
                 streamreader.Close();
 
                 ForecastAlertsResponse response = new ForecastAlertsResponse();
-                // The LoadXml result is ignored, so malformed XML still returns an empty, non-null
-                // response.
-                response.LoadXml(responsetext);
+                // Malformed XML gives null.
+                if (!response.LoadXml(responsetext)) return null;
                 return response;
             }
             catch (Exception x)

@@ -97,9 +97,8 @@ namespace ALBELOR.Net.ForecastAPI
                 streamreader.Close();
 
                 ForecastGeoLookupResponse response = new ForecastGeoLookupResponse();
-                // The parse result is not checked, so an unparsable body still gives a non-null
-                // response.
-                response.LoadXml(responsetext);
+                // An unparsable body gives null.
+                if (!response.LoadXml(responsetext)) return null;
                 return response;
             }
             catch (Exception x)

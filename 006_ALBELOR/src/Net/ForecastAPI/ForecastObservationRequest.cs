@@ -148,9 +148,8 @@ namespace ALBELOR.Net.ForecastAPI
                 readstream.Close();
 
                 ForecastObservationResponse objresponse = new ForecastObservationResponse();
-                // The result of LoadXml is not checked. A reply that fails to parse still yields
-                // an object that keeps its default values.
-                objresponse.LoadXml(jsonresponse);
+                // A reply that fails to parse gives null.
+                if (!objresponse.LoadXml(jsonresponse)) return null;
 
                 return objresponse;
             }

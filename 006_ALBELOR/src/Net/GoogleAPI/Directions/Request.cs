@@ -133,9 +133,8 @@ namespace ALBELOR.Net.GoogleAPI.Directions {
             sr.Close();
 
             Response res = new Response();
-            // LoadXml's false result is ignored, so a malformed body still returns a Response,
-            // just with no status and no routes.
-            res.LoadXml(xml);
+            // A body that is not valid XML gives null.
+            if (!res.LoadXml(xml)) return null;
 
             return res;
         }

@@ -180,9 +180,8 @@ namespace ALBELOR.Net.GoogleAPI.Elevation
                 sr.Close();
 
                 Response response = new Response();
-                // A body that is not valid XML still returns a Response object with no Status and
-                // a null ResultList.
-                response.LoadXml(data);
+                // A body that is not valid XML gives null.
+                if (!response.LoadXml(data)) return null;
                 return response;
             }
             catch(Exception ex )

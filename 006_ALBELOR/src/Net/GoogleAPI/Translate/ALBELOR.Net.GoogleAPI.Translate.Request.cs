@@ -159,7 +159,7 @@ namespace ALBELOR.Net.GoogleAPI.Translate
 				}
 
 				Response reply = new Response();
-				reply.LoadXml(textResponse);
+				if (!reply.LoadXml(textResponse)) return null;
 				return reply;
 			}
 			catch(Exception ex) 
