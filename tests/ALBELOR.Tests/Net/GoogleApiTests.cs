@@ -67,6 +67,10 @@ namespace ALBELOR.Tests.Net
             var none = new Elevation.Request().Response;
             Assert.AreSame(Elevation.ResponseStatus.INVALID_REQUEST, none.Status);
             Assert.IsNull(none.ResultList);
+
+            // a JSON answer is no XML, so there is no response rather than an empty one
+            var json = new Elevation.Request { Locations = new LocationList { a }, OutputFormat = Elevation.OutputFormats.JSON }.Response;
+            Assert.IsNull(json);
         }
 
         [Test]
@@ -86,6 +90,14 @@ namespace ALBELOR.Tests.Net
             Assert.AreEqual("markers=size:mid|color:red|label:A|Bergdorf|52.5,13.4", marker.Code);
             var path = new StaticMap.Path(3, StaticMap.Colors.Blue, StaticMap.Colors.None, places);
             Assert.AreEqual("path=weight:3|color:blue|Bergdorf|52.5,13.4", path.Code);
+        }
+
+        [Test]
+        public void GMSOfSouthernAndWesternPointHasNoMinusSign()
+        {
+            var location = new Location(-33.5, -70.25);
+            Assert.AreEqual("S33° 30' 0\"", location.LatitudeGMS);
+            Assert.AreEqual("W70° 15' 0\"", location.LongitudeGMS);
         }
 
         [Test]

@@ -73,16 +73,6 @@ namespace ALBELOR.Net.GoogleAPI
             Longitude = location.Lng;
         }
 
-        public static implicit operator Location(Coordinate coord)
-        {
-            return new Location(coord);
-        }
-
-        public static implicit operator ALBELOR.Net.GoogleAPI.Coordinate(Location location)
-        {
-            return new Coordinate(location);
-        }
-
         public override string ToString()
         {
             // Concatenation uses the current culture, so the decimal separator can differ from the
@@ -312,7 +302,7 @@ namespace ALBELOR.Net.GoogleAPI
             rem = Math.Abs((decimal)(rem - (decimal)m)) * 60;
             int s = (int)rem;
 
-            return t + d.ToString() + "° " + m.ToString() + "' " + s.ToString() + "\"";
+            return t + Math.Abs(d).ToString() + "° " + m.ToString() + "' " + s.ToString() + "\"";
         }
         #endregion Class Imlimentation
 
