@@ -118,8 +118,8 @@ namespace ALBELOR.Net.GoogleAPI
             }
             encodeNumber.Append((char)(num + 63));
 
-            // Each backslash in the output is doubled.
-            return encodeNumber.ToString().Replace(@"\", @"\\");
+            // Each backslash in the output is kept as a single character.
+            return encodeNumber.ToString();
         }
         private static string EncodeSignedNumber(int num)
         {

@@ -21,6 +21,17 @@ namespace ALBELOR.Net.GoogleAPI
             NUnit.Framework.Assert.AreEqual(exp_enc, act_enc);
 
         }
+
+        [NUnit.Framework.Test]
+        public static void EncodedBackslashDecodesBack()
+        {
+            // Latitude 4.875 gives 487500, doubled 975000, whose last 5-bit chunk is 29: '\'.
+            string enc = PointEncoder.Encode(new Location(4.875, 0));
+            NUnit.Framework.Assert.AreEqual(@"wcw\?", enc);
+            LocationList decoded = PointDecoder.Decode(enc);
+            NUnit.Framework.Assert.AreEqual(1, decoded.Count);
+            NUnit.Framework.Assert.AreEqual(4.875, decoded[0].Lat, 1e-9);
+        }
     }
     #endregion PointEncoderTester
 }
