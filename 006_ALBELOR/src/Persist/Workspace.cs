@@ -361,7 +361,7 @@ namespace ALBELOR.Persist
             var mapping = new List<int>();
 
             // debugging
-            if (DebugOutput)
+            if (DebugOutput || Dump)
             {
                 _ClassNames = new List<string>();
                 _FieldNames = new List<string>();
@@ -384,7 +384,7 @@ namespace ALBELOR.Persist
                 // A dropped class maps to 0, and so does every class when dumping, so its records
                 // are read as plain fields instead of being applied.
                 mapping.Add((mappedClass == null || Dump) ? 0 : mappedClass.Code);
-                if (DebugOutput)
+                if (DebugOutput || Dump)
                 {
                     lastClassName = GetShortName((mappedClass ?? cls).Name);
                     Trace.WriteLine(_ClassNames.Count + " " + lastClassName);
@@ -404,7 +404,7 @@ namespace ALBELOR.Persist
                         // An unmapped or dumped property takes an ignore type code from the old
                         // model. This lets the reader skip the payload by type.
                         mapping.Add((mappedProp == null || Dump) ? p.GetIgnoreTypeCode(i) : mappedProp.Code + i);
-                        if (DebugOutput)
+                        if (DebugOutput || Dump)
                         {
                             Property prop = mappedProp ?? p;
                             Trace.WriteLine("\t" + _ClassNames.Count + " " + prop.Name + " [" + prop.DataType + "]");
