@@ -105,6 +105,7 @@ namespace ALBELOR.SVG
             #endregion
             break;
           case System.Drawing.Drawing2D.PathPointType.Line:
+          case System.Drawing.Drawing2D.PathPointType.Line | System.Drawing.Drawing2D.PathPointType.PathMarker:
             #region 直线路径点
 
             // A point with the same X as the previous one becomes a V command and one with the
@@ -167,7 +168,8 @@ namespace ALBELOR.SVG
 
             // Only the third point's type decides whether the subpath is closed; the types of the
             // two control points are read but not checked.
-            if (b4type == System.Drawing.Drawing2D.PathPointType.Bezier3)
+            if (b4type == System.Drawing.Drawing2D.PathPointType.Bezier3 ||
+                b4type == (System.Drawing.Drawing2D.PathPointType.Bezier3 | System.Drawing.Drawing2D.PathPointType.PathMarker))
               pathData.Append(PathData_CurveTo(b2, b3, b4));
             else if (b4type == (System.Drawing.Drawing2D.PathPointType.Bezier3 | System.Drawing.Drawing2D.PathPointType.CloseSubpath) ||
                      b4type == (System.Drawing.Drawing2D.PathPointType.Bezier3 | System.Drawing.Drawing2D.PathPointType.PathMarker | System.Drawing.Drawing2D.PathPointType.CloseSubpath))
