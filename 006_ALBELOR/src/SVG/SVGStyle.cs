@@ -201,7 +201,11 @@ namespace ALBELOR.SVG
       StrokeMiterlimit = pen.MiterLimit;
       // A solid pen's dash pattern is not read, so StrokeDashArray stays null and no dash style is
       // written.
-      if (pen.DashStyle != System.Drawing.Drawing2D.DashStyle.Solid) StrokeDashArray = pen.DashPattern;
+      if (pen.DashStyle != System.Drawing.Drawing2D.DashStyle.Solid)
+      {
+        StrokeDashArray = pen.DashPattern;
+        for (int i = 0; i < StrokeDashArray.Length; i++) StrokeDashArray[i] *= pen.Width;
+      }
       StrokeDashOffset = pen.DashOffset;
     }
     public SVGStyle(System.Drawing.Brush brush)
@@ -277,8 +281,8 @@ namespace ALBELOR.SVG
         style.Append(b);
         style.Append(");");
 
-        // Opacity 0 or 1 is left out, so a fully transparent stroke still draws with full opacity.
-        if (StrokeOpacity > 0 && StrokeOpacity < 1)//透明度有效
+        // Opacity 1 is left out; opacity 0 is written so a fully transparent stroke stays invisible.
+        if (StrokeOpacity >= 0 && StrokeOpacity < 1)//透明度有效
         {
           style.Append("stroke-opacity:");
           style.Append(SVGDocument.WriteNumber(StrokeOpacity));
@@ -361,7 +365,7 @@ namespace ALBELOR.SVG
           style.Append(b);
           style.Append(");");
 
-          if (FillOpacity > 0 && FillOpacity < 1)//透明度有效
+          if (FillOpacity >= 0 && FillOpacity < 1)//透明度有效
           {
             style.Append("fill-opacity:");
             style.Append(SVGDocument.WriteNumber(FillOpacity));
@@ -400,10 +404,10 @@ namespace ALBELOR.SVG
         style.Append(fontFamily);
         style.Append("';");
 
-        float fontSize = Font.Size;
+        float fontSize = Font.Unit == System.Drawing.GraphicsUnit.Pixel ? Font.Size : Font.SizeInPoints * 96F / 72F;
         style.Append("font-size:");
         style.Append(SVGDocument.WriteNumber(fontSize));
-        // Font.Size is in the font's own unit but is written as px with no conversion.
+        // The size is converted to CSS px (96 per inch) unless the font already uses pixels.
         style.Append("px;");
 
         string fontStyle = null;
@@ -510,20 +514,24 @@ namespace ALBELOR.SVG
       for (float angle = 0; angle < 360.0f; angle += 0.1f)
       {
         angle = (float)(System.Math.Round(angle, 2));
-        // A new brush is made at each step and never disposed.
-        System.Drawing.Drawing2D.LinearGradientBrush testBrush = new System.Drawing.Drawing2D.LinearGradientBrush(testRectangle, System.Drawing.Color.White, System.Drawing.Color.Black, angle);
+        // A new brush is made at each step and disposed after the test.
+        using (System.Drawing.Drawing2D.LinearGradientBrush testBrush = new System.Drawing.Drawing2D.LinearGradientBrush(testRectangle, System.Drawing.Color.White, System.Drawing.Color.Black, angle))
+        using (System.Drawing.Drawing2D.Matrix testTransform = testBrush.Transform)
+        {
         // Floats are compared for exact equality, so an angle that is not a multiple of 0.1, or a
         // transform changed after the brush was made, finds no match and returns 0.
-        if (testBrush.Transform.OffsetX == offsetX && testBrush.Transform.OffsetY == offsetY)
+        if (testTransform.OffsetX == offsetX && testTransform.OffsetY == offsetY)
         {
-          if (testBrush.Transform.Elements[0] == e1
-             && testBrush.Transform.Elements[1] == e2
-             && testBrush.Transform.Elements[2] == e3
-             && testBrush.Transform.Elements[3] == e4
+          float[] testElements = testTransform.Elements;
+          if (testElements[0] == e1
+             && testElements[1] == e2
+             && testElements[2] == e3
+             && testElements[3] == e4
              )
           {
             return angle;
           }
+        }
         }
       }
 
