@@ -100,6 +100,10 @@ namespace ALBELOR.SVG
         {
             GraphicsPath graphicsPath = new GraphicsPath();
 
+            // AddString takes the em size in world units, which are CSS px (96 per inch) here, as
+            // for the font-size SVGStyle writes; a size in points is converted unless already px.
+            float emSize = this.Font.Unit == GraphicsUnit.Pixel ? this.Font.Size : this.Font.SizeInPoints * 96f / 72f;
+
             // A zero-size rectangle means point placement. Any nonzero width or height lays the
             // text out inside the rectangle, wrapping and clipping it to that box.
             if (this.LayoutRectangle.Width == 0 && this.LayoutRectangle.Height == 0)
@@ -108,7 +112,7 @@ namespace ALBELOR.SVG
                     this.Text,
                     this.Font.FontFamily,
                     (int)this.Font.Style,
-                    this.Font.Size,
+                    emSize,
                     this.StartPoint,
                     StringFormat.GenericDefault);
             }
@@ -118,7 +122,7 @@ namespace ALBELOR.SVG
                     this.Text,
                     this.Font.FontFamily,
                     (int)this.Font.Style,
-                    this.Font.Size,
+                    emSize,
                     this.LayoutRectangle,
                     StringFormat.GenericDefault);
             }
