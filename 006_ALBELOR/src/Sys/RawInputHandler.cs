@@ -121,7 +121,7 @@ namespace ALBELOR.Sys
         private static void ReadRegistry(string item, out String devDescription, out String devClass)
         {
             // extract registry information
-            if (item.Length < 4)
+            if (item == null || item.Length < 4)
             {
                 devDescription = item;
                 devClass = "?";
@@ -147,9 +147,15 @@ namespace ALBELOR.Sys
 
             RegistryKey rk = Registry.LocalMachine;
             string keyName = String.Format(@"System\CurrentControlSet\Enum\{0}\{1}\{2}", dType, dSubType, dGUID);
-            // OpenSubKey returns null when the key is missing, and in that case the GetValue calls
-            // that follow throw.
+            // OpenSubKey returns null when the key is missing, and in that case the description
+            // falls back to the device path.
             rk = rk.OpenSubKey(keyName);
+            if (rk == null)
+            {
+                devDescription = "?? " + item;
+                devClass = "?";
+                return;
+            }
 
             devDescription = (string)rk.GetValue("DeviceDesc");
             devClass = (string)rk.GetValue("Class");
@@ -540,7 +546,7 @@ namespace ALBELOR.Sys
                 if (null != DeviceEvent)
                 {
                     // msb bit isn't set by rawinput
-                    if (flags != 0)
+                    if ((flags & 0x0001) != 0)
                         makeCode |= 0xF000;
 
                     // filter
