@@ -58,7 +58,7 @@ namespace ALBELOR.Sys
 
 			//Falls das "T für Tag" weggelassen wurde, wird es hinzugefügt
 			if ( dateargument.StartsWith("+" ) == true || dateargument.StartsWith("-") == true )
-				dateargument = "T" + dateargument;
+				dateargument = "T" + dateargument + ( Char.IsDigit( dateargument , dateargument.Length - 1 ) ? "T" : "" );
 
 			// The pattern is not anchored, so unknown trailing characters are ignored and a
 			// leading unknown letter fails the match (MinValue).

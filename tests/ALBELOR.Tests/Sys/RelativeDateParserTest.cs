@@ -1013,6 +1013,9 @@ namespace ALBELOR.Sys.Test {
       Assert.AreEqual(d.AddYears(  2   ), RelativeDateParser.Parse("H2J"), "Parse 'H2J'");
       Assert.AreEqual(d.AddYears(  2   ), RelativeDateParser.Parse("H+2J"), "Parse 'H+2J'");
       Assert.AreEqual(d.AddYears( -2   ), RelativeDateParser.Parse("H-2J"), "Parse 'H-2J'");
+      // A sign and a number without a unit counts days from today.
+      Assert.AreEqual(d.AddDays(  3   ), RelativeDateParser.Parse("+3"), "Parse '+3'");
+      Assert.AreEqual(d.AddDays( -2   ), RelativeDateParser.Parse("-2"), "Parse '-2'");
       _ParseWith1Group = true;
     }
     /// <summary>
