@@ -9,6 +9,8 @@ namespace ALBELOR.Sys
 {
     public class ScreenCapture
     {
+        [DllImport("user32.dll")]
+        private static extern bool ClientToScreen(IntPtr hWnd, ref Ax.Point lpPoint);
 
         public static Ax.Image CaptureScreen()
         {
@@ -29,10 +31,12 @@ namespace ALBELOR.Sys
             {
                 WinApi.RECT clientRect = new WinApi.RECT();
                 WinApi.GetClientRect(handle, ref clientRect);
+                Ax.Point clientOrigin = new Ax.Point(0, 0);
+                ClientToScreen(handle, ref clientOrigin);
                 width = partrect.Width;
                 height = partrect.Height;
-                x = clientRect.left + partrect.Left;
-                y = clientRect.top + partrect.Top;
+                x = clientOrigin.X - windowRect.left + clientRect.left + partrect.Left;
+                y = clientOrigin.Y - windowRect.top + clientRect.top + partrect.Top;
             }
 
             // create a device context we can copy to
