@@ -359,8 +359,8 @@ namespace ALBELOR.Sys
                     fname = fname.Substring(0, fname.Length - ext.Length);
 
 
-                // A stored value beginning with a quote mark fails this prefix test.
-                var res = shell.StartsWith(fname, StringComparison.InvariantCultureIgnoreCase);
+                // A leading quote mark on the stored value is skipped for this prefix test.
+                var res = shell.TrimStart('"').StartsWith(fname, StringComparison.InvariantCultureIgnoreCase);
                 System.Diagnostics.Debug.WriteLine("shell check " + res.ToString() + ": [" + shell + "] prog:" + fname);
                 return res;
 
