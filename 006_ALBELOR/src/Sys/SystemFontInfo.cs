@@ -79,8 +79,10 @@ namespace ALBELOR.Sys
             //Windows
             string windowspath = Environment.GetEnvironmentVariable("SystemRoot");
 
-            // SystemRoot exists only on Windows; elsewhere it is null and this constructor throws
-            // before any platform check.
+            // SystemRoot exists only on Windows; elsewhere it is null and null is returned.
+            if ( String.IsNullOrEmpty( windowspath ) )
+                return null;
+
             DirectoryInfo windowsinfo = new DirectoryInfo( windowspath );
 
             if ( windowsinfo.Exists == false )
