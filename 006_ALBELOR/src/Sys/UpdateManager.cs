@@ -157,8 +157,9 @@ namespace ALBELOR.Sys
                 {
                     State = States.Download;
                     int contentLength = (int)response.ContentLength;
-                    byte[] responseBytes = new byte[contentLength];
-                    int pos = 0;
+                    byte[] responseBytes = contentLength < 0 ? ReadAllBytes(responseStream) : new byte[contentLength];
+                    int pos = contentLength < 0 ? responseBytes.Length : 0;
+                    if (contentLength < 0) contentLength = responseBytes.Length;
                     while (pos < contentLength)
                     {
                         if (!Running)
@@ -167,7 +168,7 @@ namespace ALBELOR.Sys
                         int blockSize = responseStream.Read(responseBytes, pos, remaining);
                         if (blockSize == 0)
                         {
-                            break;
+                            throw new IOException("connection closed before download completed");
                         }
                         pos += blockSize;
                         _PercentCompleted = (int)(pos * 100L / contentLength);
@@ -271,7 +272,7 @@ namespace ALBELOR.Sys
                     while ((theEntry = s.GetNextEntry()) != null)
                     {
                         long size = theEntry.Size;
-                        byte[] content = new byte[size];
+                        byte[] content = size < 0 ? ReadAllBytes(s) : new byte[size];
                         int readpos = 0;
                         while (true)
                         {
@@ -291,10 +292,21 @@ namespace ALBELOR.Sys
                         string directoryName = Path.GetDirectoryName(filename);
                         if (!Directory.Exists(directoryName))
                             Directory.CreateDirectory(directoryName);
+                        if (theEntry.IsDirectory)
+                            continue;
                         Trace.WriteLine("  " + filename);
                         File.WriteAllBytes(filename, content);
                     }
                 }
+            }
+        }
+
+        private static byte[] ReadAllBytes(Stream stream)
+        {
+            using (var ms = new MemoryStream())
+            {
+                stream.CopyTo(ms);
+                return ms.ToArray();
             }
         }
 

@@ -28,12 +28,14 @@ namespace ALBELOR.Tests.Sys
                 zipStream.PutNextEntry(new ZipEntry("data/config.txt"));
                 zipStream.Write(new byte[] { (byte)'v', (byte)'3' }, 0, 2);
             }
+            var withLength = true;
             var server = new ProtocolSocket(new IPAddressAndPort("127.0.0.1:0"), request =>
             {
                 if (!(request is HttpRequest { Ready: true } http))
                     return null;
                 var response = new HttpResponse();
                 response.AddMimeContent(http, new SimpleFileStream(zip));
+                response.UseContentLength = withLength;
                 return response;
             });
             if (Directory.Exists(tempDir))
@@ -56,6 +58,12 @@ namespace ALBELOR.Tests.Sys
                 Directory.Delete(tempDir, true);
                 Assert.IsTrue(new UpdateManager($"http://127.0.0.1:{server.ListenerPort}/update?update.zip").Run());
                 Assert.AreEqual("v3", File.ReadAllText(Path.Combine(tempDir, "data", "config.txt")));
+
+                // the same without a Content-Length header: the body ends when the server closes
+                Directory.Delete(tempDir, true);
+                withLength = false;
+                Assert.IsTrue(new UpdateManager($"http://127.0.0.1:{server.ListenerPort}/update?update.zip").Run());
+                Assert.AreEqual("v3", File.ReadAllText(Path.Combine(tempDir, "data", "config.txt")));
             }
             finally
             {
@@ -63,6 +71,32 @@ namespace ALBELOR.Tests.Sys
                 Directory.Delete(source, true);
                 if (Directory.Exists(tempDir))
                     Directory.Delete(tempDir, true);
+            }
+        }
+
+        // a zip written to a stream that cannot seek stores each entry's size after its data
+        class UnseekableStream : MemoryStream { public override bool CanSeek => false; }
+
+        [Test]
+        public void UnzipExpandsFolderEntriesAndEntriesSizedAfterTheirData()
+        {
+            var target = Path.Combine(Path.GetTempPath(), "albelor-unzip-" + Guid.NewGuid().ToString("N"));
+            var zip = new UnseekableStream();
+            using (var zipStream = new ZipOutputStream(zip))
+            {
+                zipStream.PutNextEntry(new ZipEntry("docs/"));
+                zipStream.PutNextEntry(new ZipEntry("docs/readme.txt"));
+                zipStream.Write(new byte[] { (byte)'v', (byte)'3' }, 0, 2);
+            }
+            try
+            {
+                UpdateManager.UnzipToPath(zip.ToArray(), target);
+                Assert.AreEqual("v3", File.ReadAllText(Path.Combine(target, "docs", "readme.txt")));
+            }
+            finally
+            {
+                if (Directory.Exists(target))
+                    Directory.Delete(target, true);
             }
         }
     }

@@ -1134,14 +1134,22 @@ namespace ALBELOR.UI.Client
                 var length = (int)response.ContentLength;
                 if (Application.DebugClient)
                     Debug.WriteLine(string.Format("client callserver got web response with length {0}", length));
-                var result = new byte[length];
                 var responseStream = response.GetResponseStream();
+                if (length < 0)
+                {
+                    using (var ms = new MemoryStream())
+                    {
+                        responseStream.CopyTo(ms);
+                        return ms.ToArray();
+                    }
+                }
+                var result = new byte[length];
                 var read = 0;
                 while (read < length)
                 {
                     var count = responseStream.Read(result, read, length - read);
                     if (count <= 0)
-                        break;
+                        throw new IOException("connection closed before response completed");
                     read += count;
                 }
                 return result;
