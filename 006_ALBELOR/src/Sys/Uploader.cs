@@ -41,17 +41,16 @@ namespace ALBELOR.Sys
 
 		private void webclient_UploadFileCompleted( object sender , UploadFileCompletedEventArgs e )
 		{
-			// Errors are rethrown inside the WebClient completion callback, not to the caller of
-			// Run; a cancelled upload falls through to Done.
-			if ( e.Cancelled == false && e.Error != null )
+			// Errors and cancellation are reported through Done with the completion arguments;
+			// the file is kept in both cases.
+			if ( e.Cancelled || e.Error != null )
 			{
-				if ( e.Error.InnerException != null )
-					throw e.Error.InnerException;
+				if ( Done != null )
+					Done( this , e );
 
-				throw e.Error;
+				return;
 			}
-			// Done is raised and the file deleted also after cancellation, since Cancelled skips
-			// the throw.
+			// Done is raised and the file deleted only after a completed upload.
 			_Percentage = 100;
 
 			if ( Done != null )

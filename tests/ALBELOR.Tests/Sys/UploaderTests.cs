@@ -63,5 +63,34 @@ namespace ALBELOR.Tests.Sys
                 Directory.Delete(dir, true);
             }
         }
+
+        [Test]
+        public void CancelledUploadIsReportedAndKeepsTheFile()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "albelor-upload-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var file = Path.Combine(dir, "bericht.txt");
+            File.WriteAllText(file, "Umsatz");
+            // takes the connection but never answers, so the upload is still running when cancelled
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var done = new ManualResetEventSlim();
+                EventArgs args = null;
+                var uploader = new Uploader($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/upload", file, true);
+                uploader.Done += (s, e) => { args = e; done.Set(); };
+                uploader.Run();
+                uploader.Cancel();
+                Assert.IsTrue(done.Wait(10000));
+                Assert.IsTrue((args as System.ComponentModel.AsyncCompletedEventArgs)?.Cancelled == true);
+                Assert.IsFalse(SpinWait.SpinUntil(() => !File.Exists(file), 1000));
+            }
+            finally
+            {
+                listener.Stop();
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
