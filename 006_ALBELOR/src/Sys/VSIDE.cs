@@ -121,7 +121,7 @@ namespace ALBELOR.Sys
 		public static void GotoLocation(string location)
 		{
 			if(location==null) return;
-			int pos1=location.IndexOf("(");
+			int pos1=location.LastIndexOf("(");
 			if(pos1<0) return;
 
 			string path=location.Substring(0,pos1);
@@ -167,6 +167,7 @@ namespace ALBELOR.Sys
 		/// </summary>
 		private delegate object STAMethod();
 		private static object STALock=new object();
+		private static object STACallLock=new object();
 		private static bool STARunnerWaiting = false;
 		private static STAMethod STACallMethod=null;
 		private static object STACallResult=null;
@@ -177,9 +178,11 @@ namespace ALBELOR.Sys
 		private static object STACall(STAMethod method)
 		{
 				StartSTARunner();
+				Monitor.Enter(STACallLock);
 				Monitor.Enter(STALock);
 				try
 				{
+						STACallResult = null;
 						STACallMethod = method;
 						Monitor.Pulse(STALock);
 						int n=0;
@@ -188,6 +191,7 @@ namespace ALBELOR.Sys
 								if(n++>3)
 								{
 										Trace.WriteLine("leaving wait for stalock, ide is still blocked");
+										STACallMethod = null;
 										break;
 								}
 								Trace.WriteLine("timeout #"+n+" waiting for sta lock, maybe ide is blocked with message box asking for file changes");
@@ -197,6 +201,7 @@ namespace ALBELOR.Sys
 				finally
 				{
 						Monitor.Exit(STALock);
+						Monitor.Exit(STACallLock);
 				}
 		}
 
@@ -236,13 +241,15 @@ namespace ALBELOR.Sys
 						try
 						{
 								while(STACallMethod==null) Monitor.Wait(STALock);
-								STACallResult=STACallMethod();
+								STAMethod call=STACallMethod;
 								STACallMethod=null;
+								STACallResult=call();
 								Monitor.Pulse(STALock);
 						}
 						catch(Exception ex)
 						{
 								Trace.WriteLine("STA Call Exception: "+ex);
+								Monitor.Pulse(STALock);
 						}
 						finally
 						{
@@ -275,7 +282,7 @@ namespace ALBELOR.Sys
 						wreq.Timeout=VSExtenderTimeout;
 						try
 						{
-								wreq.GetResponse();
+								wreq.GetResponse().Close();
 						}
 						catch(Exception ex)
 						{
