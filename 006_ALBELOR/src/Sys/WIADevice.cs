@@ -284,6 +284,7 @@ namespace ALBELOR.Sys
         public delegate void ImageScannedDelegate(byte[] imagedata, System.Exception ex);
         public void Scan(string format = WIAFormat.BMP)
         {
+            Canceled = false;
             try
             {
                 do
