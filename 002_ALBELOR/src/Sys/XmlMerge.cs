@@ -103,8 +103,8 @@ namespace ALBELOR.Sys
         static void Merge(XmlDocument parent, XmlDocument doc)
         {
             XmlNodeList l = doc.ChildNodes;
-            int i = l.Count;
-            while (--i >= 0)
+            int i = -1;
+            while (++i < l.Count)
             {
                 XmlNode node = l[i];
                 if (node is XmlDeclaration)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 
 namespace ALBELOR.Sys
@@ -38,7 +39,7 @@ namespace ALBELOR.Sys
         {
             var tk = parent as XmlElement;
             // Include elements are not searched further and stay in the document; matching files'
-            // nodes are appended at document level.
+            // nodes are appended to the document element.
             if (tk != null && tk.Name.ToLower() == "include")
             {
                 foreach (XmlAttribute attr in tk.Attributes)
@@ -48,7 +49,7 @@ namespace ALBELOR.Sys
                 }
                 return true;
             }
-            foreach (XmlNode chld in parent.ChildNodes)
+            foreach (XmlNode chld in parent.ChildNodes.Cast<XmlNode>().ToList())
             {
                 LoadIncludes(chld, path);
             }
@@ -82,14 +83,14 @@ namespace ALBELOR.Sys
         private static void Merge(XmlDocument parent, XmlDocument doc)
         {
             var chld = doc.ChildNodes;
-            int i = chld.Count;
-            // The loop begins at Count, which is past the last node.
-            while (!(i-- < 0))
+            int i = -1;
+            // The loop begins at the first node and keeps document order.
+            while (++i < chld.Count)
             {
                 var node = chld[i];
                 if (node is XmlDeclaration)
                     continue;
-                parent.AppendChild(node);
+                parent.DocumentElement.AppendChild(parent.ImportNode(node, true));
             }
         }
     }
