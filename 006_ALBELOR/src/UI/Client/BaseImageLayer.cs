@@ -33,8 +33,8 @@ namespace ALBELOR.UI.Client
                     return;
                 this.SampleAspectRatio = this._Image.SampleAspectRatio;
                 SizeF origSize = (SizeF)this._Image.Size;
-                // Applies the sample aspect ratio, e.g. 720x576 with ratio 16/15 gives 11520x8640.
-                SizeF sourceSize = new SizeF(origSize.Width * this.SampleAspectRatio.Nominator, origSize.Height * this.SampleAspectRatio.Denominator);
+                // Applies the sample aspect ratio, e.g. 720x576 with ratio 16/15 gives 768x576.
+                SizeF sourceSize = new SizeF(origSize.Width * this.SampleAspectRatio.Nominator / this.SampleAspectRatio.Denominator, origSize.Height);
                 Size canvasSize = this._Image.CanvasSize;
                 if (canvasSize.Width != 0 && canvasSize.Height != 0)
                 {
