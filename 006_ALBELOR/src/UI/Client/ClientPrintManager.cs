@@ -105,7 +105,7 @@ namespace ALBELOR.UI.Client
                     // int.MinValue, whose subtraction overflows to int.MaxValue unchecked and so
                     // means "to the end". Afterwards the state is reset so that nothing further is
                     // yielded.
-                    stop = val - 1;
+                    stop = -val - 1;
                     while (index <= stop)
                         yield return index++;
                     index = 0;
