@@ -1684,7 +1684,7 @@ namespace ALBELOR.UI.Client
                     switch (target.Drag.Mode)
                     {
                         case DragModes.Split:
-                            var resizeHorizontal = MouseElement.Drag.Rail.Left != 0 || MouseElement.Drag.Rail.Right != 0;
+                            var resizeHorizontal = target.Drag.Rail.Left != 0 || target.Drag.Rail.Right != 0;
                             if (resizeHorizontal)
                                 cursor = MouseCursor.SizeWE;
                             else
@@ -1799,7 +1799,7 @@ namespace ALBELOR.UI.Client
 
         private bool StartDragOnTarget(RUIElement target)
         {
-            if (target.Drag.Mode == DragModes.None)
+            if (target.Drag == null || target.Drag.Mode == DragModes.None)
                 return false;
             DragElement = target;
             DragDelta = new Point(0, 0);
