@@ -1178,7 +1178,7 @@ namespace ALBELOR.UI.Client
     Element IDOMElement.Element{get { return this.Element; } }
     IDOMElement IDOMElement.this[int index] => this.Children[index];
     IDOMElement IDOMElement.Parent { get { return this.Parent; } }
-    IEnumerable<IDOMElement> IDOMElement.Children { get { foreach (IDOMElement child in this.Children) yield return child; } }
+    IEnumerable<IDOMElement> IDOMElement.Children { get { if (this.Children != null) foreach (IDOMElement child in this.Children) yield return child; } }
     #endregion IDOMElement
 
     #region Utilities
