@@ -127,7 +127,7 @@ namespace ALBELOR.UI.Client.Win
       set
       {
         base.BackgroundColor = value;
-        BackgroundColor4 = new SharpDX.Color4(value.ToArgb());
+        BackgroundColor4 = new SharpDX.Color4(value.R / 255f, value.G / 255f, value.B / 255f, value.A / 255f);
       }
     }
 
