@@ -21,6 +21,9 @@ namespace ALBELOR.UI.Client.Win
 
     [DllImport("user32.dll")]
     public static extern int ChangeDisplaySettings(ref DEVMODE1 devMode, int flags);
+
+    [DllImport("user32.dll")]
+    public static extern int ChangeDisplaySettingsEx(string deviceName, ref DEVMODE1 devMode, IntPtr hwnd, int flags, IntPtr lParam);
   }
 
 
@@ -49,7 +52,7 @@ namespace ALBELOR.UI.Client.Win
         dm.dmPelsHeight = height;
 
         // CDS_TEST checks the mode without applying it; only outright failure stops here.
-        int iRet = User32.ChangeDisplaySettings(ref dm, User32.CDS_TEST);
+        int iRet = User32.ChangeDisplaySettingsEx(deviceName, ref dm, IntPtr.Zero, User32.CDS_TEST, IntPtr.Zero);
         if (iRet == User32.DISP_CHANGE_FAILED)
         {
           throw new Exception("cannot set resolution to " + width + "x" + height + " on screen " + screen);
@@ -57,7 +60,7 @@ namespace ALBELOR.UI.Client.Win
         else
         {
           // Temporary changes are not written to the registry and revert on logoff.
-          iRet = User32.ChangeDisplaySettings(ref dm, temporary ? User32.CDS_TEMPORARY : User32.CDS_UPDATEREGISTRY);
+          iRet = User32.ChangeDisplaySettingsEx(deviceName, ref dm, IntPtr.Zero, temporary ? User32.CDS_TEMPORARY : User32.CDS_UPDATEREGISTRY, IntPtr.Zero);
           switch (iRet)
           {
             case User32.DISP_CHANGE_SUCCESSFUL:
