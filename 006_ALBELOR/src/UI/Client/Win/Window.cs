@@ -74,8 +74,8 @@ namespace ALBELOR.UI.Client.Win
     }
 
     /// <summary>
-    /// Depth-first search for the focused control; only a child search result is returned, so a
-    /// focused control with children returns null unless a child is focused.
+    /// Depth-first search for the focused control; returns the deepest control that contains focus,
+    /// so a control whose native child window holds focus is returned itself.
     /// </summary>
     private static Control GetChildWithFocus(Control control)
     {
@@ -97,6 +97,8 @@ namespace ALBELOR.UI.Client.Win
             }
           }
         }
+        if (result == null)
+          result = control;
       }
       return result;
     }
