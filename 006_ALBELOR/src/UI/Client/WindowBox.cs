@@ -55,15 +55,15 @@ namespace ALBELOR.UI.Client
                     if (_Container != null)
                         _Container.Visible = _Visible;
 
-                    // The overlay is only shown here, never hidden; hiding on false relies on the
-                    // container or on Dispose.
-                    if (Overlay && _Visible) {
+                    // The overlay window is shown or hidden here, since it has no container.
+                    if (Overlay) {
 
                         System.Diagnostics.Debug.WriteLine("set overlay window " + WindowHandle.GetInfo() + " visible " + _Visible.ToString());
                         WinApi.SetWindowVisible(WindowHandle, _Visible);
                             
                         // オーバーレイウィンドウの移動
-                        MoveOverlay();
+                        if (_Visible)
+                            MoveOverlay();
 					}
                 }
 
@@ -130,9 +130,9 @@ namespace ALBELOR.UI.Client
 
                 _WindowHandle = value;
 
-                // Clearing the rectangle forces the next Rectangle assignment to count as a change
-                // for the overlay move.
-                _Rectangle = Rectangle.Empty;
+                // Clearing the last requested rectangle forces the next Rectangle assignment to
+                // count as a change for the overlay move.
+                _LastRequestedRect = Rectangle.Empty;
 
                 // Containerを作らなかった場合は確実にオーバーレイウィンドウ
                 // なのでwindowsのスタイル処理はする必要がない
