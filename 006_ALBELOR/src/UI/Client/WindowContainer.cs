@@ -26,10 +26,16 @@ namespace ALBELOR.UI.Client {
 				if (_ManagedHandle == value)
 					return;
 
+                // 以前の制御対象ウィンドウは非表示にしてデスクトップに戻す。
+                if (_ManagedHandle != IntPtr.Zero) {
+                    WinApi.HideWindow(_ManagedHandle);
+                    WinApi.SetParent(_ManagedHandle, WinApi.GetDesktopWindow());
+                }
+
                 _ManagedHandle = value;
 
-                // Clearing the handle does not reparent or hide the previous window; only Dispose
-                // returns it to the desktop.
+                // Clearing the handle hides the previous window and returns it to the desktop, as
+                // Dispose does.
                 if (value == default(IntPtr))
                     return;
 
