@@ -340,7 +340,7 @@ namespace ALBELOR.UI.Client
                     res = OleApi.OleSave(idata, iStorage, false);
                     // SaveCompleted must follow OleSave so the object leaves its save state and
                     // keeps using its own storage.
-                    idata.SaveCompleted(iStorage);
+                    idata.SaveCompleted(null);
                 }
                 finally
                 {
