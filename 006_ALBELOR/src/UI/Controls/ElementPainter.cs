@@ -123,15 +123,18 @@ namespace ALBELOR.UI.Controls
 
         public static void DrawScrollbar(DrawContext dc, ALBELOR.UI.Elements.Scrollbar scrollbar)
         {
+            Rectangle r = scrollbar.Rect;
             if (scrollbar.IsVertical)
             {
-                ControlPaint.DrawScrollButton(dc.Graphics, scrollbar.Rect, ScrollButton.Up, ButtonState.Flat);
-                ControlPaint.DrawScrollButton(dc.Graphics, scrollbar.Rect, ScrollButton.Down, ButtonState.Flat);
+                int bh = System.Math.Min(r.Width, r.Height / 2);
+                ControlPaint.DrawScrollButton(dc.Graphics, new Rectangle(r.Left, r.Top, r.Width, bh), ScrollButton.Up, ButtonState.Flat);
+                ControlPaint.DrawScrollButton(dc.Graphics, new Rectangle(r.Left, r.Bottom - bh, r.Width, bh), ScrollButton.Down, ButtonState.Flat);
             }
             else
             {
-                ControlPaint.DrawScrollButton(dc.Graphics, scrollbar.Rect, ScrollButton.Left, ButtonState.Flat);
-                ControlPaint.DrawScrollButton(dc.Graphics, scrollbar.Rect, ScrollButton.Right, ButtonState.Flat);
+                int bw = System.Math.Min(r.Height, r.Width / 2);
+                ControlPaint.DrawScrollButton(dc.Graphics, new Rectangle(r.Left, r.Top, bw, r.Height), ScrollButton.Left, ButtonState.Flat);
+                ControlPaint.DrawScrollButton(dc.Graphics, new Rectangle(r.Right - bw, r.Top, bw, r.Height), ScrollButton.Right, ButtonState.Flat);
             }
         }
 
