@@ -63,6 +63,7 @@ namespace ALBELOR.UI.Controls
                 else
                     this._Scrollbar = new HScrollBar();
                 this.Controls.Add(this._Scrollbar);
+                this._Scrollbar.Size = this.ClientSize;
                 // Handlers are attached only when a bar is created, so a reused bar never gets
                 // them twice.
                 this._Scrollbar.ValueChanged += new EventHandler(Scrollbar_ValueChanged);
