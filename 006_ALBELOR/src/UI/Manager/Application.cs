@@ -400,8 +400,9 @@ namespace ALBELOR.UI.Manager {
 			}
 			var fileName = Path.GetFullPath(Path.Combine(CSSPath, relFilePath));
 			// Rejects relative paths such as "..\x" that resolve outside CSSPath. The comparison
-			// is by plain prefix and is case-sensitive.
-			if(!fileName.StartsWith(CSSPath)) {
+			// is by prefix ending in a directory separator and is case-sensitive.
+			var cssBase = CSSPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			if(!fileName.StartsWith(cssBase)) {
 				throw new Exception($"{fileName} for {relFilePath} outside of base css path {CSSPath}");
 			}
 			if(!File.Exists(fileName)) {
