@@ -108,6 +108,7 @@ namespace ALBELOR.UI.Manager
         private HttpResponse HandleCall(HttpRequest request)
         {
             var start = DateTime.UtcNow;
+            HttpResponse response = null;
             // Calls are serialized on one lock so that a duplicate call can wait on the same
             // monitor for the response being built.
             lock (_LockObject)
@@ -133,11 +134,24 @@ namespace ALBELOR.UI.Manager
                         // Cleared before handling so that a concurrent resend of this id waits
                         // rather than returning the previous call's response.
                         _LastResponse = null;
-                        _LastResponse = HandleCallPrimary(request, id);
-                        // Wakes any resend of this id that is waiting, and also a HandleActions
-                        // caller waiting on a worker thread.
-                        Monitor.PulseAll(_LockObject);
+                        try
+                        {
+                            _LastResponse = HandleCallPrimary(request, id);
+                        }
+                        catch
+                        {
+                            // A failed call is run again when the client resends its id.
+                            _LastHandledCallId = 0;
+                            throw;
+                        }
+                        finally
+                        {
+                            // Wakes any resend of this id that is waiting, and also a HandleActions
+                            // caller waiting on a worker thread.
+                            Monitor.PulseAll(_LockObject);
+                        }
                     }
+                    response = _LastResponse;
                     if (Logger != null)
                     {
                         var end = DateTime.UtcNow;
@@ -162,8 +176,8 @@ namespace ALBELOR.UI.Manager
                     }
                 }
             }
-            // Read outside the lock, so a later call may already have replaced it.
-            return _LastResponse;
+            // Taken inside the lock, so a later call cannot replace it before it is returned.
+            return response;
         }
 
         private HttpResponse HandleCallPrimary(HttpRequest request, int callid)
