@@ -289,9 +289,20 @@ namespace ALBELOR.UI.Manager
           // Cleared before the call runs so that a concurrent retry of the same id waits instead
           // of receiving the previous call's response.
           _LastResponse = null;
-          _LastResponse = HandleCallPrimary(request, callid);
-          // Wakes the retries blocked in Monitor.Wait above.
-          Monitor.PulseAll(_LockObject);
+          try
+          {
+            _LastResponse = HandleCallPrimary(request, callid);
+          }
+          catch
+          {
+            _LastHandledCallId = 0;
+            throw;
+          }
+          finally
+          {
+            // Wakes the retries blocked in Monitor.Wait above.
+            Monitor.PulseAll(_LockObject);
+          }
         }
 
         if (Logger != null)

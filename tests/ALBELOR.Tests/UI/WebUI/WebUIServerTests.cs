@@ -37,6 +37,17 @@ namespace ALBELOR.Tests.UI.WebUI
             string DropInfo = "nothing dropped";
             string DoubleClickInfo = "not double-clicked";
             readonly FileUploadManager Uploads;
+            bool FailedOnce;
+
+            // a "failonce" action throws the first time it is handled
+            protected override void ParseActionParameters(Command cmd, HttpAction action)
+            {
+                if (action["name"] == "failonce" && !FailedOnce)
+                {
+                    FailedOnce = true;
+                    throw new InvalidOperationException("fails once");
+                }
+            }
 
             public TestSession(SessionStartupInfo info) : base(info)
             {
@@ -327,6 +338,16 @@ namespace ALBELOR.Tests.UI.WebUI
             {
                 _Server.RemoveHandler("_early");
             }
+        }
+
+        [Test]
+        public void RetryOfAFailedCallIsHandledAgain()
+        {
+            var (url, _) = RunApp();
+            var id = ++_CallId;
+            StringAssert.Contains("internal error", Http(url + "call." + id + ".0", "name=failonce"));
+            // the client resends the same call id
+            Assert.IsNotNull(Parse(Http(url + "call." + id + ".0", "name=failonce")));
         }
     }
 }
