@@ -34,7 +34,8 @@ namespace ALBELOR.UI.Manager
                 {
                     if (first) first = false;
                     else sb.Append(',');
-                    Encode(o, sb);
+                    if (o == null) sb.Append("null");
+                    else Encode(o, sb);
                 }
                 sb.Append(']');
                 return;
