@@ -111,8 +111,8 @@ namespace ALBELOR.UI.Manager
                 sb.Append("\"");
                 sb.Append(entry.Key);
                 sb.Append("\":\"");
-                // Values are written without escaping, so a quote in a value breaks the output.
-                sb.Append(entry.Value);
+                // Values are escaped as JSON strings so the output stays well formed.
+                sb.Append(JSON.Escape(Convert.ToString(entry.Value)));
                 sb.Append("\"");
             }
         }
@@ -142,7 +142,7 @@ namespace ALBELOR.UI.Manager
             _HasRootSetStyle = false;
             // Walks backwards from the current block and stops once a root HTML and a root style
             // have both been seen, because older blocks are then fully replaced.
-            for (int i = _Index; i > _LastIndex; i--)
+            for (int i = _Index; i > _LastIndex && i < this._MessageBlockList.Count; i--)
             {
                 if (_HasRootSetStyle && _HasRootSetHTML)
                 {
@@ -223,9 +223,10 @@ namespace ALBELOR.UI.Manager
             int len1 = id1.Length;
             int len2 = id2.Length;
             int minLen = len1 > len2 ? len2 : len1;
-            // Compares the shared prefix, so ids where one starts with the other count as being on
-            // the same path.
-            bool isSubPath = id1.Substring(0, minLen) == id2.Substring(0, minLen);
+            // Compares the shared prefix, so ids where one starts with the other at a separator
+            // boundary count as being on the same path.
+            bool isSubPath = id1.Substring(0, minLen) == id2.Substring(0, minLen)
+                && (len1 == len2 || minLen == 0 || (len1 > len2 ? id1 : id2)[minLen] == PathSep);
             if (isSubPath)
             {
                 len1 = PathLen(id1);
