@@ -281,7 +281,15 @@ namespace ALBELOR.UI.Manager
                     }
                     else if (String.IsNullOrEmpty(this.CurrentFilterName))
                     {
-                        _FileList = new System.Collections.ArrayList(this.InitialDirectoryInfo.GetFiles());
+                        try
+                        {
+                            _FileList = new System.Collections.ArrayList(this.InitialDirectoryInfo.GetFiles());
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Debug.WriteLine("UIExplorer.FileList.get\n" + ex.ToString());
+                            _FileList = new System.Collections.ArrayList();
+                        }
                     }
                     else
                     {
