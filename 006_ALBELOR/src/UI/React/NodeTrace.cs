@@ -138,7 +138,7 @@ namespace ALBELOR.UI.React
             foreach (var frame in frames)
             {
                 var method = frame.GetMethod();
-                var declAsm = method.DeclaringType.Assembly;
+                var declAsm = method.DeclaringType?.Assembly;
                 if (declAsm == asm) continue;
                 if (HasHiddenAttribute(method)) continue;
                 string filename = frame.GetFileName();
