@@ -49,10 +49,10 @@ namespace ALBELOR.UI.Scripting {
 			// 13:45:10 that is 2024\202405\20240501\20240501134510, which is 33 characters.
 			name = name.Substring(0, 4) + @"\" + name.Substring(0, 6) + @"\" + name.Substring(0, 8) + @"\" + name;
 
-			// The first 21 characters reach only to the hour, 2024\202405\20240501\2, so any
+			// The first 31 characters reach to the hour, 2024\202405\20240501\2024050113, so any
 			// restart within the same hour keeps the current log.
-			if (_LogName.StartsWith(name.Substring(0, 21))) {
-				// same second
+			if (_LogName.StartsWith(name.Substring(0, 31))) {
+				// same hour
 				return;
 			}
 			if (!string.IsNullOrEmpty(_Suffix)) {
