@@ -357,8 +357,7 @@ namespace ALBELOR.UI.Web
                 var key = n?.DOMParentKey;
                 if (key != null)
                 {
-                    var newparent = ElementByKey[key];
-                    if (newparent != null)
+                    if (ElementByKey.TryGetValue(key, out var newparent) && newparent != null)
                     {
                         if (newparent != element.Parent)
                             tomove.Add((element, newparent));
