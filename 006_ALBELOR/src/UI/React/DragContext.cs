@@ -109,9 +109,9 @@ namespace ALBELOR.UI.React
 
         private void AddEntry(object key, DragMode mode, Action<DragContext, DragAction, VNode> onDrag)
         {
-            // Keys are compared by reference, and the same key can have both a Source entry and a
+            // Keys are compared with Equals, and the same key can have both a Source entry and a
             // Target entry.
-            DragEntry entry = Entries.FirstOrDefault(e => e.Key == key && e.Mode == mode);
+            DragEntry entry = Entries.FirstOrDefault(e => object.Equals(e.Key, key) && e.Mode == mode);
             if (entry == null)
             {
                 entry = new DragEntry(key, mode);
@@ -127,7 +127,7 @@ namespace ALBELOR.UI.React
         {
             // Removing an entry that is not tracked does nothing, so an unmatched End or Leave is
             // ignored.
-            DragEntry entry = Entries.FirstOrDefault(e => e.Key == key && e.Mode == mode);
+            DragEntry entry = Entries.FirstOrDefault(e => object.Equals(e.Key, key) && e.Mode == mode);
             if (entry != null)
             {
                 entry.Count--;

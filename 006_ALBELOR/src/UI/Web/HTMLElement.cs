@@ -343,7 +343,7 @@ namespace ALBELOR.UI.Web
 			}
 			if(HRef != null) {
 				sb.Append(" href=\"");
-				sb.Append(HRef);
+				sb.Append(EncodeAttribute(HRef));
 				sb.Append('"');
 			}
 			if(Drag != null) {
@@ -353,7 +353,7 @@ namespace ALBELOR.UI.Web
 			}
 			if(DataUrl != null) {
 				sb.Append(" data-url=\"");
-				sb.Append(DataUrl);
+				sb.Append(EncodeAttribute(DataUrl));
 				sb.Append('"');
 			}
 			if(Title != null) {
@@ -612,6 +612,7 @@ namespace ALBELOR.UI.Web
 		public class CSSClass
 		{
 			static int _GenId;
+			private static readonly object _GenIdLock = new object();
 			public int Id;
 			public string Name;
 			public string Style;
@@ -619,9 +620,8 @@ namespace ALBELOR.UI.Web
 
 			public CSSClass(string css)
 			{
-				// Locking on the new instance does not serialise _GenId across threads, since
-				// every constructor locks a different object.
-				lock(this) {
+				// Locking on a shared static object serialises _GenId across threads.
+				lock(_GenIdLock) {
 					Id = ++_GenId;
 				}
 				Name = GetName(Id);
@@ -714,7 +714,7 @@ namespace ALBELOR.UI.Web
 						HTMLElement matchOther;
 						if(childKey != null) {
 							// look for a matching key; ignore other
-							matchOther = otherChildren?.FirstOrDefault(c => c.Key == childKey);
+							matchOther = otherChildren?.FirstOrDefault(c => object.Equals(c.Key, childKey));
 						}
 						else { 
 							// the children must match in order anyway
@@ -743,8 +743,7 @@ namespace ALBELOR.UI.Web
 
 		static bool NodeAttributesDiffer(VNode a, VNode b)
 		{
-			// Keys here are compared with Equals, unlike the reference match used when pairing
-			// children.
+			// Keys here are compared with Equals, as when pairing children.
 			return a != b 
 				&& (a == null || b == null 
 				|| a.FocusMode != b.FocusMode
@@ -778,7 +777,7 @@ namespace ALBELOR.UI.Web
 			get { return Children[index]; }
 		}
 		IEnumerable<IDOMElement> IDOMElement.Children {
-			get { foreach(IDOMElement element in Children) { yield return element; } }
+			get { if(Children == null) { yield break; } foreach(IDOMElement element in Children) { yield return element; } }
 		}
 
 		public bool HasDebugInfo {
