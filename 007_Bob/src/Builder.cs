@@ -125,10 +125,18 @@ namespace Bob
             // on the stored docker login.
             if (!LoggedInRepoHosts.Contains(host))
             {
-                RunProcess("login to " + host, "docker", "login", host, "-u", Credentials.Instance.ContainerRepoUser, "-p", Credentials.Instance.ContainerRepoPassword);
+                DockerLogin(host, Credentials.Instance.ContainerRepoUser, Credentials.Instance.ContainerRepoPassword);
                 LoggedInRepoHosts.Add(host);
             }
             RunProcess("push container " + containerAndTagWithHost, "docker", "push", containerAndTagWithHost);
+        }
+
+        private static void DockerLogin(string host, string user, string password)
+        {
+            // The password goes in on standard input, where no process listing shows it.
+            var pr = new ProcessRunner("docker", "login", host, "-u", user, "--password-stdin") { BinaryInputStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(password)) };
+            pr.Run();
+            if (pr.ExitCode != 0) throw new Exception($"error running login to {host}: exit code {pr.ExitCode}");
         }
 
         public static void RunProcess(string info, string program, params string[] args)
@@ -172,7 +180,7 @@ namespace Bob
             // name after it, with -dirty added when the work tree has changes.
             string version = GitDescribe(buildDir);
 
-            if (buildPackage)
+            if (buildPackage || buildCanary)
             {
                 if (buildCanary) version += "-pre";
                 else

@@ -71,6 +71,8 @@ namespace Bob.Tests
             var appReleaseDir = Path.Combine(BobRun.ReleaseDir, AppId + "-b-app");
             BobRun.WaitFor(() => File.Exists(Path.Combine(BobRun.FeedDir, "CycleLib.1.0.1.nupkg"))
                 && Directory.GetFiles(appReleaseDir, "App.dll", SearchOption.AllDirectories).Length == 2);
+            // The app's untagged autoupdate commit is built as a canary, in a -pre dir.
+            Assert.AreEqual(1, Directory.GetDirectories(appReleaseDir, "*-pre").Length);
 
             using (var lib = new Repository(Path.Combine(BobRun.RootDir, "gitlab", "a-lib.git")))
                 Assert.IsNotNull(lib.Tags["1.0.1"]);
