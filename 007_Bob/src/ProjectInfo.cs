@@ -198,7 +198,7 @@ namespace Bob
         {
             copyright = GetUpdatedCopyright(copyright);
 
-            if (!Directory.Exists(outputDir))
+            if (outputDir != null && !Directory.Exists(outputDir))
                 Directory.CreateDirectory(outputDir);
 
             bool isContainer = false;
