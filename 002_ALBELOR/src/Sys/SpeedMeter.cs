@@ -28,22 +28,21 @@ namespace ALBELOR.Sys
     {
       try
       {
-        long num1 = size / 1048576L;
+        long megabytes = size / 1048576L;
         TimeSpan timeSpan = DateTime.UtcNow - this.Start;
         // Hours come from TotalHours, so spans over a day show as 25:03:10 instead of wrapping.
-        string str1 = ((int) timeSpan.TotalHours).ToString() + ":" + timeSpan.ToString("mm\\:ss");
+        string elapsed = ((int) timeSpan.TotalHours).ToString() + ":" + timeSpan.ToString("mm\\:ss");
         double totalSeconds = timeSpan.TotalSeconds;
         // A zero elapsed time is replaced so the rate stays finite.
         if (totalSeconds == 0.0)
           totalSeconds = 0.001;
-        long num2 = num1 * 8L;
-        double num3 = totalSeconds;
-        double num4 = (double) num2 / num3;
-        return $"{num1.ToString("N1")} MB in {str1} {num4.ToString("N1")} mbit";
+        long megabits = megabytes * 8L;
+        double megabitsPerSecond = megabits / totalSeconds;
+        return $"{megabytes.ToString("N1")} MB in {elapsed} {megabitsPerSecond.ToString("N1")} mbit";
       }
       catch (Exception ex)
       {
-        string str = $"error getting time info: {(object) ex}";
+        string str = $"error getting time info: {ex}";
         Trace.WriteLine(str);
         return str;
       }

@@ -1,7 +1,4 @@
-using WinApi = ALBELOR.Sys.WinApi;
-using Ax = System.Drawing;
-using RectangleX = System.Drawing.Rectangle;
-using Bitmap = System.Drawing.Bitmap;
+using System.Drawing;
 using System.Runtime.InteropServices;
 using System;
 
@@ -10,14 +7,14 @@ namespace ALBELOR.Sys
     public class ScreenCapture
     {
         [DllImport("user32.dll")]
-        private static extern bool ClientToScreen(IntPtr hWnd, ref Ax.Point lpPoint);
+        private static extern bool ClientToScreen(IntPtr hWnd, ref Point lpPoint);
 
-        public static Ax.Image CaptureScreen()
+        public static Image CaptureScreen()
         {
-            return CaptureWindow(WinApi.GetDesktopWindow(), RectangleX.Empty);
+            return CaptureWindow(WinApi.GetDesktopWindow(), Rectangle.Empty);
         }
 
-        public static Ax.Image CaptureWindow(IntPtr handle, RectangleX partrect )
+        public static Image CaptureWindow(IntPtr handle, Rectangle partrect )
         {
             // get te hDC of the target window
             IntPtr hdcSrc = WinApi.GetWindowDC(handle);
@@ -31,7 +28,7 @@ namespace ALBELOR.Sys
             {
                 WinApi.RECT clientRect = new WinApi.RECT();
                 WinApi.GetClientRect(handle, ref clientRect);
-                Ax.Point clientOrigin = new Ax.Point(0, 0);
+                Point clientOrigin = new Point(0, 0);
                 ClientToScreen(handle, ref clientOrigin);
                 width = partrect.Width;
                 height = partrect.Height;
@@ -53,7 +50,7 @@ namespace ALBELOR.Sys
             GDI32.DeleteDC(hdcDest);
             WinApi.ReleaseDC(handle, hdcSrc);
             // get a .NET image object for it
-            Ax.Image img = Bitmap.FromHbitmap(hBitmap);
+            Image img = Bitmap.FromHbitmap(hBitmap);
             // free up the Bitmap object
             GDI32.DeleteObject(hBitmap);
 

@@ -174,27 +174,27 @@ namespace ALBELOR.UI.Manager
 				TableDetail(sb, "" + session.CreationTime);
 				TableDetail(sb, "" + session.LinkExpires);
 				TableDetail(sb, "" + session.SessionExpires);
-				string text2;
+				string sessionText;
                 try
                 {
-                    text2 = "" + session;
+                    sessionText = "" + session;
                 }
                 catch (Exception x)
                 {
-                    text2 = x.ToString().Substring(40);
+                    sessionText = x.ToString().Substring(40);
                 }
-			    TableDetail(sb, WebUtility.HtmlEncode(text2));
-			    string text3;
+			    TableDetail(sb, WebUtility.HtmlEncode(sessionText));
+			    string requestInfoText;
 			    try
 			    {
-			        text3 = "" + session.RequestInfo;
+			        requestInfoText = "" + session.RequestInfo;
 			    }
 			    catch (Exception x)
 			    {
-			        text3 = x.ToString().Substring(40);
+			        requestInfoText = x.ToString().Substring(40);
 			    }
 				
-				TableDetail(sb, WebUtility.HtmlEncode("" + text3));
+				TableDetail(sb, WebUtility.HtmlEncode("" + requestInfoText));
             sb.Append(closetr);
 		}
 		}

@@ -67,7 +67,7 @@ namespace ALBELOR.UI.Manager
             if (s != null)
             {
                 char[] charArray = null;
-                int num = 0;
+                int runStart = 0;
                 for (int i = 0; i < s.Length; i++)
                 {
                     char c = s[i];
@@ -76,7 +76,7 @@ namespace ALBELOR.UI.Manager
                     // this test skips it.
                     if (c < ' ' || c >= 128 || c == '\\' || c == '"')
                     {
-                        String s5 = c switch
+                        string text = c switch
                         {
                             '\t' => "\\t",
                             '\n' => "\\n",
@@ -91,28 +91,27 @@ namespace ALBELOR.UI.Manager
                             '"'  => "\\\"",
                             _    => c <= '\x001f' ? ToCharAsUnicode(c) : null,
                         };
-                        string text = s5;
                         if (text != null)
                         {
-                            // Unescaped runs are copied in one block up to the escaped char; num
-                            // marks where the next run starts.
-                            if (i > num)
+                            // Unescaped runs are copied in one block up to the escaped char;
+                            // runStart marks where the next run starts.
+                            if (i > runStart)
                             {
                                 if (charArray == null)
                                 {
                                     charArray = s.ToCharArray();
                                 }
-                                sb.Append(charArray, num, i - num);
+                                sb.Append(charArray, runStart, i - runStart);
                             }
 
-                            num = i + 1;
+                            runStart = i + 1;
                             sb.Append(text);
                         }
                     }
                 }
 
-                // num stays 0 when nothing was escaped, so the input is appended whole.
-                if (num == 0)
+                // runStart stays 0 when nothing was escaped, so the input is appended whole.
+                if (runStart == 0)
                 {
                     sb.Append(s);
                 }
@@ -122,7 +121,7 @@ namespace ALBELOR.UI.Manager
                     {
                         charArray = s.ToCharArray();
                     }
-                    sb.Append(charArray, num, s.Length - num);
+                    sb.Append(charArray, runStart, s.Length - runStart);
                 }
             }
             return sb.ToString();

@@ -14,7 +14,6 @@ using ALBELOR.UI.Manager;
 using static ALBELOR.UI.Manager.JSON;
 using static ALBELOR.UI.Web.HTMLAdapter;
 using ALBELOR.UI.React;
-using INode=ALBELOR.UI.React.VNode;
 
 namespace ALBELOR.UI.Web
 {
@@ -158,9 +157,9 @@ namespace ALBELOR.UI.Web
 
         public static bool DebugUID;
         public int DOMVersion;
-        public INode CurrentNode;
-        INode LastReconciledNode;
-        public Func<INode> RenderRoot;
+        public VNode CurrentNode;
+        VNode LastReconciledNode;
+        public Func<VNode> RenderRoot;
         public HTMLAdapter(Boolean flexBox = true)
         {
             FlexBox = flexBox;
@@ -719,7 +718,7 @@ $@"<!DOCTYPE html PUBLIC ""-//W3C//DTD XHTML 1.0 Transitional//EN"" ""http://www
 
         void CollectJSCode(HTMLElement elem, Action<JSFunc> registerJS, Action<string> runJS)
         {
-            var curele = (INode)elem.Node;
+            var curele = elem.Node;
             if (curele != null)
             {
                 if (curele.RegisterJS != null)
@@ -755,7 +754,7 @@ $@"<!DOCTYPE html PUBLIC ""-//W3C//DTD XHTML 1.0 Transitional//EN"" ""http://www
             ResetComponents(CurrentNode);
         }
 
-        private static void ResetComponents(INode node)
+        private static void ResetComponents(VNode node)
         {
             if (node == null)
                 return;
