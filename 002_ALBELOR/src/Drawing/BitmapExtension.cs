@@ -32,7 +32,7 @@ namespace ALBELOR.Drawing
         // rows with the same padding.
         if (newdata.Stride != origdata.Stride)
           throw new Exception($"non matching stride in bitmap copy:{origdata.Stride} copy:{newdata.Stride}");
-        Memory.memcpy(newdata.Scan0, origdata.Scan0, (int)origdata.Stride * origdata.Height);
+        Memory.memcpy(newdata.Scan0, origdata.Scan0, origdata.Stride * origdata.Height);
       }
       finally
       {

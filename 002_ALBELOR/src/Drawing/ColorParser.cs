@@ -393,9 +393,9 @@ namespace ALBELOR.Drawing
 			double H, S, V;
 			double R = 0, G = 0, B = 0;
 			// Hue 0..255 maps to 0..360 degrees. For example, 128 -> about 180.7.
-			H = ((double)HSV.Hue / 255.0) * 360.0;
-			S = (double)HSV.Saturation / 255.0;
-			V = (double)HSV.Value / 255.0;
+			H = (HSV.Hue / 255.0) * 360.0;
+			S = HSV.Saturation / 255.0;
+			V = HSV.Value / 255.0;
 
 			H %= 360;
 			if (S == 0f)

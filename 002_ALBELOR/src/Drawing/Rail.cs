@@ -220,10 +220,10 @@ namespace ALBELOR.Drawing
 		/// Unset sides stay unset; others are scaled and truncated, e.g. 5 by 1.5 gives 7.
 		/// </summary>
 		public void Zoom(float factor) {
-			if (_Top!=NoValue) _Top=(int) ((float)_Top*factor);
-			if (_Left!=NoValue) _Left=(int) ((float)_Left*factor);
-			if (_Right!=NoValue) _Right=(int) ((float)_Right*factor);
-			if (_Bottom!=NoValue) _Bottom=(int) ((float)_Bottom*factor);
+			if (_Top!=NoValue) _Top=(int) (_Top*factor);
+			if (_Left!=NoValue) _Left=(int) (_Left*factor);
+			if (_Right!=NoValue) _Right=(int) (_Right*factor);
+			if (_Bottom!=NoValue) _Bottom=(int) (_Bottom*factor);
 		}
 	}
 	

@@ -172,10 +172,10 @@ namespace ALBELOR.Drawing {
 		/// Unset corners stay unset; others are scaled and truncated toward zero.
 		/// </summary>
 		public void Zoom(float factor) {
-			if (_TopLeft!=NoValue) _TopLeft=(int) ((float)_TopLeft*factor);
-			if (_TopRight!=NoValue) _TopRight=(int) ((float)_TopRight*factor);
-			if (_BottomLeft!=NoValue) _BottomLeft=(int) ((float)_BottomLeft*factor);
-			if (_BottomRight!=NoValue) _BottomRight=(int) ((float)_BottomRight*factor);
+			if (_TopLeft!=NoValue) _TopLeft=(int) (_TopLeft*factor);
+			if (_TopRight!=NoValue) _TopRight=(int) (_TopRight*factor);
+			if (_BottomLeft!=NoValue) _BottomLeft=(int) (_BottomLeft*factor);
+			if (_BottomRight!=NoValue) _BottomRight=(int) (_BottomRight*factor);
 		}
 	}
 }

@@ -872,7 +872,7 @@ namespace ALBELOR.Math
 		public override object Eval(Expression expr)
 		{
 			// Count reads Parts directly, so a call with no arguments fails here.
-			return ((decimal)base.Eval(expr))/((decimal)expr.Count);
+			return ((decimal)base.Eval(expr))/expr.Count;
 		}
 	}
 

@@ -146,7 +146,7 @@ namespace ALBELOR.Net
             var arg = obj as IPAddrPortCert;
             // Addresses are compared by value, so two equal addresses parsed separately are equal.
             return arg != null ?
-                (object.Equals(this.IPAddr, arg.IPAddr) && (this.Port == arg.Port) && (Certificate != null ? Certificate.Equals(arg.Certificate) : (object)Certificate == (object)arg.Certificate))
+                (object.Equals(this.IPAddr, arg.IPAddr) && (this.Port == arg.Port) && (Certificate != null ? Certificate.Equals(arg.Certificate) : Certificate == arg.Certificate))
             :
                 base.Equals(obj)
             ;
@@ -341,7 +341,7 @@ namespace ALBELOR.Net
                     }
                     // First throws if the loaded assembly exports no ACMECLI.Program; that is
                     // caught and traced below.
-                    acmeCliProgramType = (Type?)ACMECLIAssembly.ExportedTypes.First(t => t.FullName == "ACMECLI.Program");
+                    acmeCliProgramType = ACMECLIAssembly.ExportedTypes.First(t => t.FullName == "ACMECLI.Program");
                 }
                 var entryPoint = acmeCliProgramType.GetMethod("Main");
                 entryPoint.Invoke(null, new object[] { args });

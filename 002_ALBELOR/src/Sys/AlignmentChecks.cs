@@ -273,8 +273,7 @@ namespace ALBELOR.Sys
 			{
 				if ( HasCustomAttribute( fieldinfo, typeof( ExcludeAttribute ) ) )
 					continue;
-				string name = fieldinfo.Name;
-				string variablename = name;
+				string variablename = fieldinfo.Name;
 				// The enum member name is emitted as a bare C identifier, so it must match the
 				// native constant name exactly. The type name is kept only inside a C comment.
 				sb.Append( "*sizeptr++ = (int64_t)( /*" + type.Name + ".*/" + variablename + " );" + NewLine );
@@ -312,8 +311,7 @@ namespace ALBELOR.Sys
 
 		static string GetNativeFieldName( FieldInfo fieldinfo )
 		{
-			string name = fieldinfo.Name;
-			string fieldname = name;
+			string fieldname = fieldinfo.Name;
 			var attrs = fieldinfo.GetCustomAttributes( typeof( IncludeAttribute ), false );
 			foreach ( IncludeAttribute attr in attrs )
 			{

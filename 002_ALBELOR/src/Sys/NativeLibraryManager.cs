@@ -222,12 +222,12 @@ namespace ALBELOR.Sys
             internal const string SHIM = "mscoree.dll";
             internal const int STANDARD_RIGHTS_READ = 0x00020000;
             internal const int STANDARD_RIGHTS_WRITE = 0x00020000;
-            internal const uint STATUS_ACCESS_DENIED = unchecked((uint)0xC0000022);
+            internal const uint STATUS_ACCESS_DENIED = unchecked(0xC0000022);
             internal const int STATUS_ACCOUNT_RESTRICTION = unchecked((int)0xC000006E);
-            internal const uint STATUS_INSUFFICIENT_RESOURCES = unchecked((uint)0xC000009A);
-            internal const uint STATUS_NO_MEMORY = unchecked((uint)0xC0000017);
-            internal const uint STATUS_NONE_MAPPED = unchecked((uint)0xC0000073);
-            internal const uint STATUS_OBJECT_NAME_NOT_FOUND = unchecked((uint)0xC0000034);
+            internal const uint STATUS_INSUFFICIENT_RESOURCES = unchecked(0xC000009A);
+            internal const uint STATUS_NO_MEMORY = unchecked(0xC0000017);
+            internal const uint STATUS_NONE_MAPPED = unchecked(0xC0000073);
+            internal const uint STATUS_OBJECT_NAME_NOT_FOUND = unchecked(0xC0000034);
             internal const uint STATUS_SOME_NOT_MAPPED = 0x00000107;
             internal const uint STATUS_SUCCESS = 0;
             internal const int STD_ERROR_HANDLE = -12;

@@ -9,8 +9,8 @@ public static class RegistryWOW6432 {
 	/// <summary>
 	/// Predefined hive handle values as passed to the Win32 registry calls.
 	/// </summary>
-	public static nuint HKEY_LOCAL_MACHINE = (nuint)0x80000002u;
-	public static nuint HKEY_CURRENT_USER = (nuint)0x80000001u;
+	public static nuint HKEY_LOCAL_MACHINE = 0x80000002u;
+	public static nuint HKEY_CURRENT_USER = 0x80000001u;
 
 	internal const int ERROR_SUCCESS = 0x0;
 	internal const int ERROR_ACCESS_DENIED = 0x5;

@@ -620,7 +620,7 @@ out int lpdwProcessId);
 
         public static int ExecProgram(string pgm, string args, bool console)
         {
-            return ExecProgram(pgm, args, console ? s => Trace.WriteLine(s) : (Action<string>)null);
+            return ExecProgram(pgm, args, console ? s => Trace.WriteLine(s) : null);
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace ALBELOR.Sys
             }
 
             // Binding to a local endpoint chooses which interface the broadcast leaves through.
-            using (var udpClient = local == null ? new UdpClient() : new UdpClient((IPEndPoint)local))
+            using (var udpClient = local == null ? new UdpClient() : new UdpClient(local))
             {
                 udpClient.Send(payload, payload.Length, remote);
             }

@@ -86,7 +86,7 @@ namespace ALBELOR.AV
                             {
                                 // The array holds MapLength entries so any byte value can be used
                                 // as an index without a bounds problem.
-                                var map = new byte[256];
+                                var map = new byte[MapLength];
                                 for (int i = 0; i < MapLength; i++)
                                     map[i] = (byte)(((Faktor * (i - MidPoint)) >> 8) + MidPoint);
                                 _Map = map;

@@ -49,7 +49,7 @@ namespace ALBELOR.CSS
             var p = n / m;
             // Appending null leaves the string unchanged, so a single-digit value produces just
             // that one letter.
-            return (p > 0 ? CodeFromInt(p) : null) + Letters[(int)(n % m)];
+            return (p > 0 ? CodeFromInt(p) : null) + Letters[n % m];
         }
 
         static Cache<Type, string> TypeNamespaceNames = new(GetNameSpaceForStyle);

@@ -23,7 +23,7 @@ namespace ALBELOR.CSS {
 				throw new ArgumentNullException("no rules given to generate css");
 			}
 
-			Func<Declaration, string> modifyDecl = modify == null ? (Func<Declaration, string>) null : (decl => {
+			Func<Declaration, string> modifyDecl = modify == null ? null : (decl => {
 				var declString = decl.ToString();
 				var modDeclString = modify(declString);
 				return modDeclString;

@@ -36,7 +36,7 @@ namespace ALBELOR.CSS {
 		/// Content is read through Cache by path. Missing content throws when ThrowErrors is set,
 		/// otherwise it yields null.
 		/// </summary>
-		public string Code => Cache[FilePath] ?? (_ThrowErrors ? throw new Exception("cannot find content for include file " + FilePath) : (string)null);
+		public string Code => Cache[FilePath] ?? (_ThrowErrors ? throw new Exception("cannot find content for include file " + FilePath) : null);
 		static Cache<string, string> Cache = new Cache<string, string>(ReadFile);
 	}
 }

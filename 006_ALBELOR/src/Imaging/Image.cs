@@ -43,12 +43,12 @@ namespace ALBELOR.Imaging
 
 			// Channels are divided by 256, not 255, so 255 maps to about 0.996 and a full channel
 			// never quite reaches 1.
-			float bkR = (float)background.R / 256.0f;
-			float bkG = (float)background.G / 256.0f;
-			float bkB = (float)background.B / 256.0f;
-			float fgR = (float)foreground.R / 256.0f;
-			float fgG = (float)foreground.G / 256.0f;
-			float fgB = (float)foreground.B / 256.0f;
+			float bkR = background.R / 256.0f;
+			float bkG = background.G / 256.0f;
+			float bkB = background.B / 256.0f;
+			float fgR = foreground.R / 256.0f;
+			float fgG = foreground.G / 256.0f;
+			float fgB = foreground.B / 256.0f;
 
 			// Maps gray g to bk + g*(fg - bk) per channel: black becomes the background colour and
 			// white nearly the foreground colour.

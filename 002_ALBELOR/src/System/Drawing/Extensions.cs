@@ -40,8 +40,8 @@ namespace System.Drawing
             int destHeight = destRect.Height;
             // Choose an image size (destwidth, destHeight), based on the aspect
             // ratio of the source rect (iSourceWidth, iSourceHeight).
-            long ratioSourceByDest = (long)iSourceWidth * (long)destHeight;
-            long ratioDestBySource = (long)iSourceHeight * (long)destWidth;
+            long ratioSourceByDest = iSourceWidth * (long)destHeight;
+            long ratioDestBySource = iSourceHeight * (long)destWidth;
             // Cross products compare the two aspects without division; long keeps them from
             // overflowing int.
             if (ratioSourceByDest < ratioDestBySource)
@@ -50,14 +50,14 @@ namespace System.Drawing
                 // of the area
                 destWidth = (int)(ratioSourceByDest / iSourceHeight);
                 // Recomputed from the truncated width so both sides follow the same rounding.
-                destHeight = (int)((long)destWidth * (long)iSourceHeight / iSourceWidth);
+                destHeight = (int)(destWidth * (long)iSourceHeight / iSourceWidth);
             }
             else
             {
                 // Source image is wider than the area; use the full width
                 // of the area
                 destHeight = (int)(ratioDestBySource / iSourceWidth);
-                destWidth = (int)((long)destHeight * (long)iSourceWidth / iSourceHeight);
+                destWidth = (int)(destHeight * (long)iSourceWidth / iSourceHeight);
             }
             // Assumes that the image should be centered in the area.
             return new Rectangle(destRect.Left + (destRect.Width - destWidth) / 2,
@@ -93,8 +93,8 @@ namespace System.Drawing
         {
             float iSourceWidth = sourceSizeF.Width;
             float iSourceHeight = sourceSizeF.Height;
-            if (iSourceWidth == (float)0) iSourceWidth = (float)1;
-            if (iSourceHeight == (float)0) iSourceHeight = (float)1;
+            if (iSourceWidth == 0) iSourceWidth = 1;
+            if (iSourceHeight == 0) iSourceHeight = 1;
             float destWidth = destRect.Width;
             float destHeight = destRect.Height;
             // Choose an image size (destwidth, destHeight), based on the aspect

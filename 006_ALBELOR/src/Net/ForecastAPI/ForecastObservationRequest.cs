@@ -141,7 +141,7 @@ namespace ALBELOR.Net.ForecastAPI
                 // HttpWebRequest.Timeout is in milliseconds, so 20 becomes 20000.
                 request.Timeout = timeoutInSecondes * 1000;
 
-                System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)(System.Net.HttpWebResponse)request.GetResponse();
+                System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse();
 
                 System.IO.StreamReader readstream = new System.IO.StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8);
                 string jsonresponse = readstream.ReadToEnd();

@@ -297,9 +297,9 @@ namespace ALBELOR.Net.GoogleAPI
             string t = type[0].ToString();
             if (val < 0) t = type[1].ToString();
             int d = (int)val;
-            decimal rem = Math.Abs((decimal)(val - d)) * 60;
+            decimal rem = Math.Abs(val - d) * 60;
             int m = (int)rem;
-            rem = Math.Abs((decimal)(rem - (decimal)m)) * 60;
+            rem = Math.Abs(rem - m) * 60;
             int s = (int)rem;
 
             return t + Math.Abs(d).ToString() + "° " + m.ToString() + "' " + s.ToString() + "\"";

@@ -416,7 +416,7 @@ namespace ALBELOR.UI.Manager
 			if (max > 0)
                 sb.Append(max.ToString("n0"));
 			sb.Append("</td><td>");
-			BarInfo(sb, (int)(scaleV / 10), (int)(scaleM / 10));
+			BarInfo(sb, scaleV / 10, scaleM / 10);
 			sb.Append("</td></tr>");
 		}
 

@@ -19,7 +19,7 @@ internal class FocusManager
     {
         var smallerLength = System.Math.Min(oldChain.Length, newChain.Length);
         var i = 0;
-        while (i < smallerLength && (object)oldChain[i] == (object)newChain[i])
+        while (i < smallerLength && oldChain[i] == newChain[i])
         {
             i++;
         }

@@ -585,7 +585,7 @@ namespace ALBELOR.UI.Manager
                     if (!this.HasFileInfo)
                         return Decimal.Zero;
 
-                    return (decimal)this.LengthByte / ((decimal)1024);
+                    return LengthByte / ((decimal)1024);
                 }
             }
 
@@ -596,7 +596,7 @@ namespace ALBELOR.UI.Manager
                     if (!this.HasFileInfo)
                         return Decimal.Zero;
 
-                    return (decimal)this.LengthByte / ((decimal)1048576);
+                    return LengthByte / ((decimal)1048576);
                 }
             }
 
@@ -610,7 +610,7 @@ namespace ALBELOR.UI.Manager
                     if (!this.HasFileInfo)
                         return Decimal.Zero;
 
-                    return (decimal)this.LengthByte / ((decimal)1073741824);
+                    return LengthByte / ((decimal)1073741824);
                 }
             }
 
@@ -632,22 +632,22 @@ namespace ALBELOR.UI.Manager
                     // decimals.
                     if (lengthByte >= 1073741824)
                     {
-                        decimal val = decimal.Divide((decimal)lengthByte, new decimal(1073741824));
+                        decimal val = decimal.Divide(lengthByte, new decimal(1073741824));
                         return String.Format("{0:##.##} GB", val);
                     }
                     else if (lengthByte >= 1048576)
                     {
-                        decimal val = decimal.Divide((decimal)lengthByte, new decimal(1048576));
+                        decimal val = decimal.Divide(lengthByte, new decimal(1048576));
                         return String.Format("{0:##.##} MB", val);
                     }
                     else if (lengthByte >= 1024)
                     {
-                        decimal val = decimal.Divide((decimal)lengthByte, new decimal(1024));
+                        decimal val = decimal.Divide(lengthByte, new decimal(1024));
                         return String.Format("{0:##.##} KB", val); 
                     }
                     else if (lengthByte > 0 & lengthByte < 1024)
                     {
-                        decimal val = (decimal)lengthByte;
+                        decimal val = lengthByte;
                         return String.Format("{0:##.##} Bytes", val); 
                     }
 

@@ -52,7 +52,7 @@ namespace ALBELOR.UI.React
                 (previousNode as ComponentNode<T>).RenderFunc = null; // garbage collect this
 
                 // and we set our state instance
-                this.State = (T)(previousNode as ComponentNode<T>)?.State;
+                this.State = (previousNode as ComponentNode<T>)?.State;
             }
 
             // Renders on every call, so the single child always reflects the current state.

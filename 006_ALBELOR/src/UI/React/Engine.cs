@@ -41,7 +41,7 @@ namespace ALBELOR.UI.React
             BuildIntoHtmlElement(node, root, adapter);
             // The root only collects the top-level elements; the caller gets it typed as a plain
             // HTMLElement.
-            return (HTMLElement)root;
+            return root;
         }
         public static void Reconcile(VNode nextNode, VNode previousNode)
         {

@@ -741,7 +741,7 @@ namespace ALBELOR.UI.React
 				else if ( valType == typeof( Guid ) )
 					obj = default( Guid );
 				else if ( valType == typeof( LocalizableString ) )
-					obj = ( (LocalizableString) orgValue ).SetValue( Local.CurrentLanguage, (string?) null );
+					obj = ( (LocalizableString) orgValue ).SetValue( Local.CurrentLanguage, null);
 				else if ( valType.IsValueType )
 				{
 					Trace.WriteLine( $"unknown null value for type {valType}" );

@@ -322,7 +322,7 @@ namespace ALBELOR.UI.Web
 
         public static string Encode(MessageList messages)
         {
-            return "( " + JSON.Encode((object)messages) + " )";
+            return "( " + JSON.Encode(messages) + " )";
         }
 
         public void CreateDOM()
