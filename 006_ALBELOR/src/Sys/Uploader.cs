@@ -62,6 +62,10 @@ namespace ALBELOR.Sys
 
 		public void webclient_UploadProgressChanged( object sender , UploadProgressChangedEventArgs e )
 		{
+			// Progress events can arrive after the completion, on another thread; a finished upload
+			// stays at 100.
+			if ( _Percentage == 100 )
+				return;
 			_Percentage = e.ProgressPercentage;
 			if ( Progress != null )
 				Progress( this , null );
