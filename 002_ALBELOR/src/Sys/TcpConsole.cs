@@ -193,7 +193,8 @@ public class TcpConsole
 
     private void EnsureStream()
     {
-        // The connection is made once and then reused until the server closes it, so Read and WriteLine share one stream.
+        // The connection is made once and then reused until the server closes it, so Read and
+        // WriteLine share one stream.
         if (Stream != null) return;
         var client = new TcpClient(Host, Port)
         {

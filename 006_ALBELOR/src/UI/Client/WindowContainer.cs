@@ -26,7 +26,6 @@ namespace ALBELOR.UI.Client {
 				if (_ManagedHandle == value)
 					return;
 
-                // 以前の制御対象ウィンドウは非表示にしてデスクトップに戻す。
                 if (_ManagedHandle != IntPtr.Zero) {
                     WinApi.HideWindow(_ManagedHandle);
                     WinApi.SetParent(_ManagedHandle, WinApi.GetDesktopWindow());
