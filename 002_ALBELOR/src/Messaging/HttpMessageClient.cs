@@ -65,8 +65,9 @@ public class HttpMessageClient : IDisposable
 				using (var sr = new StreamReader( resp.GetResponseStream()))
 				{
                     var msg = Serializer.Deserialize<Message>( sr.ReadToEnd());
-					ack = msg.ID.CompactString();
 					Handler( msg);
+					// acknowledged only once handled, so a message whose handler threw comes again
+					ack = msg.ID.CompactString();
 				}
 			} catch(Exception ex)
 			{

@@ -29,7 +29,14 @@ namespace ALBELOR.Tests.Messaging
                 var args = new HttpHandlerArgs(null, http);
                 return server.HandleRequest(args) ? args.Response ?? new HttpResponse("ok") : new HttpResponse("?") { Status = HttpResponse.Header.NotFound };
             });
-            var client = new HttpMessageClient($"http://127.0.0.1:{listener.ListenerPort}/messageexchange", atClient.Add, serializer, "secret") { RetryInterval = TimeSpan.FromMilliseconds(100) };
+            // the handler fails on its first call for order 8
+            var failed = false;
+            Action<Message> handler = m =>
+            {
+                if (((Order)m.Data).Number == 8 && !failed) { failed = true; throw new InvalidOperationException("busy"); }
+                atClient.Add(m);
+            };
+            var client = new HttpMessageClient($"http://127.0.0.1:{listener.ListenerPort}/messageexchange", handler, serializer, "secret") { RetryInterval = TimeSpan.FromMilliseconds(100) };
             try
             {
                 // more sends than connections per host: each gives its connection back
@@ -52,6 +59,12 @@ namespace ALBELOR.Tests.Messaging
                 // the next poll acknowledged the first message
                 Assert.IsTrue(delivered.TryTake(out var acked, 5000));
                 Assert.AreEqual(first.ID, acked.ID);
+
+                // a message whose handler threw is not acknowledged, so it comes again
+                server.Send(new Message(new Order { Number = 8 }));
+                Assert.IsTrue(atClient.TryTake(out polled, 5000));
+                Assert.AreEqual(8, ((Order)polled.Data).Number);
+                Assert.IsTrue(failed);
             }
             finally
             {
