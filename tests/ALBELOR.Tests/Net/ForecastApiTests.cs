@@ -1,3 +1,4 @@
+using System.Globalization;
 using ALBELOR.Net.ForecastAPI;
 using ALBELOR.Net.GoogleAPI;
 using NUnit.Framework;
@@ -36,6 +37,11 @@ namespace ALBELOR.Tests.Net
             Assert.AreEqual(1, forecast.FirstDay.Period);
             Assert.GreaterOrEqual(forecast.FirstDay.High.Celsius, forecast.FirstDay.Low.Celsius);
             Assert.AreEqual(DateTime.UtcNow.Year, forecast.FirstDay.Date.Year, 1);
+            // the date reads the same under a month-first culture
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try { Assert.AreEqual(new DateTime(2026, 3, 4), new ForecastDate { Year = 2026, Month = 3, Day = 4 }.DateTime); }
+            finally { CultureInfo.CurrentCulture = culture; }
             Assert.IsNotNull(forecast.MoonPhase.Sunrise);
 
             Assert.IsFalse(new ForecastAlertsRequest(south).Response.HasAlerts);

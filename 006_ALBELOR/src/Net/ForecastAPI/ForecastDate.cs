@@ -11,16 +11,15 @@ namespace ALBELOR.Net.ForecastAPI
     public class ForecastDate : ForecastTime
     {
         /// <summary>
-        /// Parses ToString() (day.month.year time) using the current culture and yields
-        /// DateTime.MinValue if parsing fails, e.g. when the fields are still 0 or the culture
-        /// expects month first.
+        /// Parses ToString() (day.month.year time) in that fixed layout and yields
+        /// DateTime.MinValue if parsing fails, e.g. when the fields are still 0.
         /// </summary>
         public DateTime DateTime
         {
             get 
             {
                 DateTime dt = DateTime.MinValue;
-                DateTime.TryParse(ToString(), out dt);
+                DateTime.TryParseExact(ToString(), "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dt);
                 return dt;
             }
         }
