@@ -154,14 +154,14 @@ namespace ALBELOR.Math
 		private static readonly Function _Minus = new Minus();
 
 		/// <summary>
-		/// Sets each variable from vars by its lower-cased name; a name that is not a key gives
-		/// null.
+		/// Sets each variable from vars by its lower-cased name; a name that is not a key, or
+		/// the EmptyVal marker that GetVariables put in, gives null.
 		/// </summary>
 		private void SetVariables(IDictionary vars)
 		{
 			if (IsVar)
 			{
-				_VarVal = vars[VarName];
+				_VarVal = vars[VarName]==EmptyVal ? null : vars[VarName];
 			}
 			else if (Parts!=null)
 			{
@@ -471,11 +471,12 @@ namespace ALBELOR.Math
 		private const string openbrace = "( ";
 		private const string closebrace = " )";
 
-		private void BracedSubExpr(CultureInfo culture, StringBuilder result, Expression expr, int parentlevel)
+		private void BracedSubExpr(CultureInfo culture, StringBuilder result, Expression expr, int parentlevel, bool right = false)
 		{
-			// Braces are added only when the child binds more loosely than the parent, so for
-			// a*(b+c) the sum gets braces and for a+b*c the product does not.
-			bool braced = expr.Level<parentlevel;
+			// Braces are added when the child binds more loosely than the parent, so for
+			// a*(b+c) the sum gets braces and for a+b*c the product does not; a right operand of
+			// the same level gets them too, as a-(b-c) is not a-b-c.
+			bool braced = expr.Level<parentlevel || (right && expr.Level==parentlevel && (object)expr.Rhs!=null);
 			if (braced) result.Append(openbrace);
 			result.Append(expr.Format(culture));
 			if (braced) result.Append(closebrace);
@@ -504,7 +505,7 @@ namespace ALBELOR.Math
 				result.Append(space);
 				result.Append(Token);
 				result.Append(space);
-				BracedSubExpr(culture, result, Rhs, Level);
+				BracedSubExpr(culture, result, Rhs, Level, true);
 			}
 			else if ((Function.Notation&Notations.Prefix)!=0)
 			{

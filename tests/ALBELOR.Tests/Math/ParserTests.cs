@@ -43,5 +43,24 @@ namespace ALBELOR.Tests.Math
             Assert.AreEqual("a)", Parser.ParseExpr("'a'+')'", inv).Val);
             Assert.AreEqual(5, new Expression("Xor", new Xor(), 6m, 3m).Val);
         }
+
+        /// <summary>
+        /// Variables read, partly filled and given back, and a formula printed after its right
+        /// operand was replaced by one of the same level.
+        /// </summary>
+        [Test]
+        public void VariablesGivenBackAndReplacedOperandsKeepTheirMeaning()
+        {
+            var inv = CultureInfo.InvariantCulture;
+            var withVars = Parser.ParseExpr("'x'+a+b", inv);
+            var vars = withVars.Variables;
+            vars["a"] = 3m;
+            withVars.Variables = vars;
+            Assert.AreEqual("x3", withVars.Val);
+
+            var difference = Parser.ParseExpr("a-b", inv);
+            difference.Rhs = Parser.ParseExpr("b-c", inv);
+            Assert.AreEqual("a - ( b - c )", difference.Format(inv));
+        }
     }
 }
