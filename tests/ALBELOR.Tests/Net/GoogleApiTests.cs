@@ -78,7 +78,7 @@ namespace ALBELOR.Tests.Net
         {
             var de = new CultureInfo("de-DE");
             var query = Query.GetQueryString("Hauptstraße", "5", "12345", "Bergdorf");
-            Assert.AreEqual("http://maps.google.de/maps?&f=d&hl=de&t=h&ie=utf-8&oe=utf-8&output=kml&q=Hauptstra%C3%9Fe%2B5%2C12345%2BBergdorf&",
+            Assert.AreEqual("http://maps.google.de/maps?&f=d&hl=de&t=h&ie=utf-8&oe=utf-8&output=kml&q=Hauptstra%C3%9Fe+5%2C12345+Bergdorf&",
                 Query.GetLinkString(QueryForms.Direction, de, Encoding.UTF8, MapTypes.Hybrid, OutputFormats.Kml, query));
             // undefined choices fall back to the defaults
             Assert.AreEqual("http://maps.google.de/maps?&f=q&hl=de&t=m&ie=utf-8&oe=utf-8&q=x&",

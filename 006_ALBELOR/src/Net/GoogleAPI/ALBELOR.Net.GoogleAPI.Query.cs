@@ -100,20 +100,20 @@ namespace ALBELOR.Net.GoogleAPI
 		}
 
 		/// <summary>
-		/// Spaces become '+' before UrlEncode, which then encodes that '+' as "%2B"; "Bad Tölz"
-		/// gives "Bad%2BT%C3%B6lz". Null or empty input comes back unchanged.
+		/// UrlEncode writes spaces as '+'; "Bad Tölz" gives "Bad+T%C3%B6lz". Null or empty input
+		/// comes back unchanged.
 		/// </summary>
 		public static string GetQueryString(string ort)
 		{
 			if (string.IsNullOrEmpty(ort))
 				return ort;
 			else
-                return WebUtility.UrlEncode(ort.Trim().Replace(" ", "+"));
+                return WebUtility.UrlEncode(ort.Trim());
 		}
 
 		/// <summary>
-		/// Joins postcode and town with '+', e.g. "80331", "München" gives "80331+München" before
-		/// encoding; with no town a trailing '+' stays.
+		/// Joins postcode and town with a space, e.g. "80331", "München" gives "80331 München"
+		/// before encoding; with no town a trailing space stays.
 		/// </summary>
 		public static string GetQueryString(string plz, string ort)
 		{
@@ -121,37 +121,37 @@ namespace ALBELOR.Net.GoogleAPI
 			if (! string.IsNullOrEmpty(plz)) 
 			{
 				query.Append(plz.Trim());
-                query.Append("+");
+                query.Append(" ");
 			}
 			if (! string.IsNullOrEmpty(ort))
-                query.Append(ort.Trim().Replace(" ", "+"));
+                query.Append(ort.Trim());
             return WebUtility.UrlEncode(query.ToString());
 		}
 
 		/// <summary>
 		/// The comma is always appended, so an empty street still gives a leading ",", e.g.
-		/// ",80331+München".
+		/// ",80331 München" before encoding.
 		/// </summary>
 		public static string GetQueryString(string strasse, string plz, string ort)
 		{
 			StringBuilder query = new StringBuilder();
 			if (! string.IsNullOrEmpty(strasse)) 
 			{
-				query.Append(strasse.Trim().Replace(" ", "+"));
+				query.Append(strasse.Trim());
 			}
             query.Append(",");
             if (!string.IsNullOrEmpty(plz))
             {
                 query.Append(plz.Trim());
-                query.Append("+");
+                query.Append(" ");
             }
             if (!string.IsNullOrEmpty(ort))
-                query.Append(ort.Trim().Replace(" ", "+"));
+                query.Append(ort.Trim());
             return WebUtility.UrlEncode(query.ToString());
 		}
 
 		/// <summary>
-		/// Street and house number are joined by '+', and the comma before postcode and town is
+		/// Street and house number are joined by a space, and the comma before postcode and town is
 		/// always present.
 		/// </summary>
 		public static string GetQueryString(string strasse, string hausnr, string plz, string ort)
@@ -159,26 +159,26 @@ namespace ALBELOR.Net.GoogleAPI
 			StringBuilder query = new StringBuilder();
             if (!string.IsNullOrEmpty(strasse))
             {
-                query.Append(strasse.Trim().Replace(" ", "+"));
-                query.Append("+");
+                query.Append(strasse.Trim());
+                query.Append(" ");
             }
             if (!string.IsNullOrEmpty(hausnr))
             {
-                query.Append(hausnr.Trim().Replace(" ", "+"));
+                query.Append(hausnr.Trim());
             }
             query.Append(",");
             if (!string.IsNullOrEmpty(plz))
             {
                 query.Append(plz.Trim());
-                query.Append("+");
+                query.Append(" ");
             }
             if (! string.IsNullOrEmpty(ort)) 
-                query.Append(ort.Trim().Replace(" ", "+"));
+                query.Append(ort.Trim());
             return WebUtility.UrlEncode(query.ToString());
 		}
 
 		/// <summary>
-		/// Gives "street+nr,plz+town,country"; both commas are written even when the parts around
+		/// Gives "street nr,plz town,country"; both commas are written even when the parts around
 		/// them are empty.
 		/// </summary>
 		public static string GetQueryString(string strasse, string hausnr, string plz, string ort, string land)
@@ -186,24 +186,24 @@ namespace ALBELOR.Net.GoogleAPI
 			StringBuilder query = new StringBuilder();
             if (!string.IsNullOrEmpty(strasse))
             {
-                query.Append(strasse.Trim().Replace(" ", "+"));
-                query.Append("+");
+                query.Append(strasse.Trim());
+                query.Append(" ");
             }
             if (!string.IsNullOrEmpty(hausnr))
             {
-                query.Append(hausnr.Trim().Replace(" ", "+"));
+                query.Append(hausnr.Trim());
             }
             query.Append(",");
             if (!string.IsNullOrEmpty(plz))
             {
                 query.Append(plz.Trim());
-                query.Append("+");
+                query.Append(" ");
             }
             if (!string.IsNullOrEmpty(ort))
-                query.Append(ort.Trim().Replace(" ", "+"));
+                query.Append(ort.Trim());
             query.Append(",");
             if (!string.IsNullOrEmpty(land))
-                query.Append(land.Trim().Replace(" ", "+"));
+                query.Append(land.Trim());
             return WebUtility.UrlEncode(query.ToString());
 		}
 
