@@ -120,9 +120,9 @@ namespace Bob
             ExplicitPackage = packageName != null;
         }
         /// <summary>
-        /// Any value except a literal lowercase "false" counts as true, e.g. "False" or "yes".
+        /// Any value except "false" in any case counts as true, e.g. "yes".
         /// </summary>
-        bool GetNodeBool(string prop) => (GetNodeText(prop) ?? "false") != "false";
+        bool GetNodeBool(string prop) => !string.Equals(GetNodeText(prop) ?? "false", "false", StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// sadly you can have more than one PropertyGroup, but they will be merged for the outcome

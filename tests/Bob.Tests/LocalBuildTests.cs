@@ -39,6 +39,18 @@ namespace Bob.Tests
         }
 
         [Test]
+        public void ProjectMarkedFalseWithACapitalIsBuiltNotPacked()
+        {
+            var dir = BobRun.NewDirectory();
+            BobRun.CreateRepository(dir, "1.4.0", (".gitignore", "bin/\nobj/\nrelease/\n"),
+                ("Lib3/Lib3.csproj", Library.Replace("<IsPackable>true", "<IsPackable>False")));
+
+            BobRun.Run(Path.Combine(dir, "Lib3", "Lib3.csproj"));
+
+            FileAssert.Exists(Path.Combine(dir, "release", "bin", "Lib3.dll"));
+        }
+
+        [Test]
         public void FailingProjectIsReportedNotThrown()
         {
             var dir = BobRun.NewDirectory();
