@@ -25,6 +25,9 @@ namespace ALBELOR.Tests.Net
             // 21 modules and a margin of 4 at 5 pixels each: the finder pattern's dark corner
             Assert.AreEqual(Color.Black.ToArgb(), code.GetPixel(22, 22).ToArgb());
             Assert.AreEqual(Color.White.ToArgb(), code.GetPixel(2, 2).ToArgb());
+            // no margin at the default correction level: 6-pixel modules, centred, dark from 9 on
+            var tight = (Bitmap)new QRCode { Data = "Hello ALBELOR", Size = new Size(145, 145), Margin = 0 }.Image.GetImageClone();
+            Assert.AreEqual(Color.Black.ToArgb(), tight.GetPixel(12, 12).ToArgb());
             // nothing to encode, nothing fetched
             Assert.IsNull(new QRCode { Data = "" }.Image);
 

@@ -97,7 +97,7 @@ namespace ALBELOR.Net.GoogleAPI.Chart
                     url.Append("&");
                 }
 
-                if (CorrectionLevel != null && CorrectionLevel != QRCodeCorrectionLevels.L)
+                if (CorrectionLevel != null && (CorrectionLevel != QRCodeCorrectionLevels.L || Margin != 4))
                 {
                     url.Append("chld=");
                     url.Append(CorrectionLevel.Code);
