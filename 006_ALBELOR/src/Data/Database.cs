@@ -41,7 +41,7 @@ namespace ALBELOR.Data
       Indexes = 2,
       References = 4,
       All = 3,
-      Constraints = 4,
+      Constraints = 8,
     }
 
     public string DSN;
