@@ -343,9 +343,8 @@ namespace ALBELOR.AV
 
 
         /// <summary>
-        /// Converts packed 16-bit samples to float without scaling, so the values keep the short
-        /// range (-32768..32767). For example, a 4096-byte line gives 2048 samples and an 8192-byte
-        /// float buffer.
+        /// Converts packed 16-bit samples to float in the range -1..1 that float codecs take. For
+        /// example, a 4096-byte line gives 2048 samples and an 8192-byte float buffer.
         /// </summary>
         private void ConvertToFloat(AVFrame* frame)
         {
@@ -362,7 +361,7 @@ namespace ALBELOR.AV
 
             while (c-- > 0)
             {
-                *o = (*s);
+                *o = (*s) / 32768f;
                 s++;
                 o++;
             }
