@@ -508,9 +508,9 @@ namespace Bob
         private static UsernamePasswordCredentials GetDefaultCredential()
         {
             var config = Credentials.Instance;
-            // A configured password is used directly; without one, the credential comes from the
-            // "git" secret store for the GitLab URL.
-            if (config.GitLabPassword != null)
+            // A configured password, else the token, is used directly; without either, the
+            // credential comes from the "git" secret store for the GitLab URL.
+            if ((config.GitLabPassword ?? config.GitLabToken) != null)
                 return new UsernamePasswordCredentials { Username = config.GitLabUser, Password = config.GitLabPassword ?? config.GitLabToken };
             else
             {
