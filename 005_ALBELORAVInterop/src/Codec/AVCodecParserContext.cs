@@ -15,6 +15,6 @@ namespace ALBELOR.AV.Interop.Codec
     /// AVCodecParser.parser_init
     /// </summary>
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    public unsafe delegate int ParserInitCallback(ref AVCodecContext pAVCodecParserContext);
+    public unsafe delegate int ParserInitCallback(ref AVCodecParserContext pAVCodecParserContext);
 
 }
