@@ -161,7 +161,8 @@ namespace ALBELOR.Math
 		{
 			if (IsVar)
 			{
-				_VarVal = vars[VarName]==EmptyVal ? null : vars[VarName];
+				object val = vars[VarName];
+				_VarVal = val==EmptyVal ? null : val;
 			}
 			else if (Parts!=null)
 			{
